@@ -1,0 +1,7 @@
+namespace Cyvator.qdex.Core.Bindings
+{
+    /// <summary>
+    /// Invoked when a view has been tapped.
+    /// </summary>
+    public delegate void QTapHandler();
+}

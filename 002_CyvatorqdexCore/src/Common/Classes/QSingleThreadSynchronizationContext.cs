@@ -1,0 +1,98 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Threading;
+using System.Threading.Tasks;
+
+namespace Cyvator.qdex.Core.Common.Classes
+{
+    /// <summary>
+    /// Allows for a single delegate to coordinate asyncronous access on the same thread.
+    /// </summary>
+    public class QSingleThreadSynchronizationContext : SynchronizationContext
+    {
+        /// <summary>
+        /// Dispatches an asynchronous message to a synchronization queue.
+        /// </summary>
+        public override void Post(SendOrPostCallback d, object state)
+        {
+            // Throws once CompleteAdding has run, so continuations posted after the task finishes
+            // are not accepted.
+            queue.Add(new KeyValuePair<SendOrPostCallback, object>(d, state));
+        }
+
+        /// <summary>
+        /// Creates a copy of this instance.
+        /// </summary>
+        public override SynchronizationContext CreateCopy()
+        {
+            // The copy gets its own empty queue; it does not share pending work with this
+            // instance.
+            return new QSingleThreadSynchronizationContext();
+        }
+
+        /// <summary>
+        /// Execute the task on the current thread.
+        /// </summary>
+        public void RunOnCurrentThread(Func<Task> asyncCallback)
+        {
+            // The previous context is restored in finally, even when the task faults.
+            SynchronizationContext oldContext = SynchronizationContext.Current;
+            SynchronizationContext.SetSynchronizationContext(this);
+            try
+            {
+                var runningTask = asyncCallback();
+                // Completing the queue ends the pump loop; without this TryTake would block
+                // forever after the task finished.
+                runningTask.ContinueWith((_) => queue.CompleteAdding(), TaskScheduler.Default);
+
+                KeyValuePair<SendOrPostCallback, object> item;
+                // Pumps posted continuations on the calling thread until the task completes, which
+                // keeps awaits on this thread.
+                while (queue.TryTake(out item, Timeout.Infinite))
+                {
+                    item.Key(item.Value);
+                }
+
+                // Rethrows the task's own exception unwrapped rather than as an
+                // AggregateException.
+                runningTask.GetAwaiter().GetResult();
+            }
+            finally { SynchronizationContext.SetSynchronizationContext(oldContext); }
+        }
+
+        /// <summary>
+        /// Execute the task on the current thread and get the result.
+        /// </summary>
+        /// <typeparam name="T">Type of the result.</typeparam>
+        public T RunOnCurrentThread<T>(Func<Task<T>> asyncCallback)
+        {
+            SynchronizationContext oldContext = SynchronizationContext.Current;
+            SynchronizationContext.SetSynchronizationContext(this);
+            T result = default(T);
+            try
+            {
+                var runningTask = asyncCallback();
+                // The queue is never reset, so each instance can run only one callback; a second
+                // call finds it already completed.
+                runningTask.ContinueWith((_) => queue.CompleteAdding(), TaskScheduler.Default);
+
+                KeyValuePair<SendOrPostCallback, object> item;
+                while (queue.TryTake(out item, Timeout.Infinite))
+                {
+                    item.Key(item.Value);
+                }
+
+                result = runningTask.GetAwaiter().GetResult();
+            }
+            finally { SynchronizationContext.SetSynchronizationContext(oldContext); }
+            return result;
+        }
+
+        /// <summary>
+        /// Unbounded, so Post never blocks the posting thread.
+        /// </summary>
+        private readonly BlockingCollection<KeyValuePair<SendOrPostCallback, object>> queue =
+            new BlockingCollection<KeyValuePair<SendOrPostCallback, object>>();
+    }
+}

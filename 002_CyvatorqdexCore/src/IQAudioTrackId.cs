@@ -1,0 +1,10 @@
+namespace Cyvator.qdex.Core
+{
+    /// <summary>
+    /// Exposes an integer audio track identifier.
+    /// </summary>
+    public interface IQAudioTrackId
+    {
+        int TrackId { get; }
+    }
+}

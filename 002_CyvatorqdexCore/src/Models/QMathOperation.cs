@@ -1,0 +1,55 @@
+namespace Cyvator.qdex.Core.Models {
+  public enum QMathOperation {
+    /// <summary>
+    /// Values are positional, Reciprocal 0 through Atan2 45; inserting a member shifts every later
+    /// value wherever the number is stored.
+    /// </summary>
+    Reciprocal,
+    Square,
+    Sqrt,
+    Exp,
+    Ln,
+    Pow10,
+    Log10,
+    Pow2,
+    Log2,
+    Sin,
+    Cos,
+    Tan,
+    Csc,
+    Sec,
+    Cot,
+    Asin,
+    Acos,
+    Atan,
+    Acsc,
+    Asec,
+    Acot,
+    Sinh,
+    Cosh,
+    Tanh,
+    Csch,
+    Sech,
+    Coth,
+    Asinh,
+    Acosh,
+    Atanh,
+    Acsch,
+    Asech,
+    Acoth,
+    Floor,
+    Ceil,
+    Round,
+    Trunc,
+    Sign,
+    Abs,
+    RadToDeg,
+    DegToRad,
+    Mod,
+    Rem,
+    Pow,
+    Log,
+    Atan2
+  }
+
+}

@@ -1,0 +1,10 @@
+namespace Cyvator.qdex.Core.Models {
+  public enum QWaveformType {
+    Sine,
+    Square,
+    Triangle,
+    Sawtooth,
+    Random
+  }
+
+}

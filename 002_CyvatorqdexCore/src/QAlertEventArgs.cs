@@ -1,0 +1,14 @@
+using System;
+
+namespace Cyvator.qdex.Core
+{
+    /// <summary>
+    /// Carries no data.
+    /// </summary>
+    public class QAlertEventArgs : EventArgs
+    {
+        public QAlertEventArgs() : base()
+        {
+        }
+    }
+}

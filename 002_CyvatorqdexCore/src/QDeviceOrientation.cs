@@ -1,0 +1,11 @@
+namespace Cyvator.qdex.Core
+{
+    /// <summary>
+    /// Landscape is the zero value and so is the default orientation.
+    /// </summary>
+    public enum QDeviceOrientation
+    {
+        Landscape,
+        Portrait
+    }
+}

@@ -1,0 +1,11 @@
+namespace Cyvator.qdex.Core.Style {
+  public enum QHorizontalAlignment {
+    /// <summary>
+    /// Left is member zero and so the default alignment.
+    /// </summary>
+    Left,
+    Center,
+    Right,
+  }
+
+}

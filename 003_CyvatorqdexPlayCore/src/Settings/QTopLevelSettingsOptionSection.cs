@@ -1,0 +1,9 @@
+namespace Cyvator.qdex.Play.Core.Settings
+{
+    public enum QTopLevelSettingsOptionSection
+    {
+        Account,
+        Defaults,
+        Hidden
+    }
+}
