@@ -1,5 +1,4 @@
 using Cyvator.qdex.Core.Style;
-using Cyvator.qdex.Core.UI;
 using System;
 using System.Threading.Tasks;
 

@@ -317,7 +317,7 @@ namespace Cyvator.qdex.Core
                             properties.Add("Value", analyticsEvent.Value);
                         // The App Center event name is "ViewName+Action". A missing Action leaves
                         // a trailing "+", e.g. "Home+".
-                        Analytics.TrackEvent(String.Format("{0}+{1}", analyticsEvent.ViewName, 
+                        Microsoft.AppCenter.Analytics.Analytics.TrackEvent(String.Format("{0}+{1}", analyticsEvent.ViewName, 
                             String.IsNullOrEmpty(analyticsEvent.Action) ? String.Empty : analyticsEvent.Action), properties);
                     }
                     return;

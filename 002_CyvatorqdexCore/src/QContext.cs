@@ -10,6 +10,7 @@ using Cyvator.qdex.Core.Communications.Classes;
 using Cyvator.qdex.Core.Communications.Interfaces;
 using Cyvator.qdex.Core.Diagnostics;
 using Cyvator.qdex.Core.Files;
+using Cyvator.qdex.Core.HTTP;
 using Cyvator.qdex.Core.Threading;
 using Cyvator.qdex.Core.Timing;
 using Cyvator.qdex.Core.Library;

@@ -1,7 +1,6 @@
 using Newtonsoft.Json;
 using Cyvator.qdex.Core.Account.Models;
 using Cyvator.qdex.Core.Communications;
-using Cyvator.qdex.Core.ExceptionHandling;
 using Cyvator.qdex.Core.Files;
 using Cyvator.qdex.Core.State;
 using Cyvator.qdex.Core.Timing;

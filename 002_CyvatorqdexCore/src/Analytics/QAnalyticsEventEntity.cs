@@ -1,4 +1,3 @@
-using Cyvator.qdex.Core.Localization;
 
 namespace Cyvator.qdex.Core.Analytics
 {

@@ -1,4 +1,3 @@
-using Cyvator.qdex.Core.Common.Constants;
 using Cyvator.qdex.Core.Threading;
 using Cyvator.qdex.Core.Utilities;
 using System;

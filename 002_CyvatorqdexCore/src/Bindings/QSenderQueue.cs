@@ -46,7 +46,7 @@ namespace Cyvator.qdex.Core.Bindings
                 {
                     // One failing action is reported and logged, and the loop goes on with the
                     // next action.
-                    QException.Alert(e as QException, showBackTrace: false);
+                    QException.Alert(e as QException, false);
                     QLog.DebugException(this, e, QLogLevel.Error);
                 }
             }

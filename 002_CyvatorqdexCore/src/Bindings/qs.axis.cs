@@ -1,4 +1,3 @@
-using Cyvator.qdex.Core.Numerics.LinearAlgebra;
 using Cyvator.qdex.Core.Style;
 
 namespace Cyvator.qdex.Core.Bindings

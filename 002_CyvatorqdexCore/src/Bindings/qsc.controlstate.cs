@@ -27,6 +27,11 @@ namespace Cyvator.qdex.Core.Bindings
         /// <remarks>
         /// \since 1.3
         /// </remarks>
-        Paused
+        Paused,
+
+        /// <summary>
+        /// Controller is being set up before it runs; streams and clients that it feeds are closed meanwhile.
+        /// </summary>
+        Initializing
     }
 }

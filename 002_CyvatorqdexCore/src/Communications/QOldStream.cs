@@ -1,6 +1,7 @@
 namespace Cyvator.qdex.Core.Communications
 {
     using Cyvator.qdex.Core.Data;
+    using Cyvator.qdex.Core.Timing;
     using System;
     using System.Collections.Generic;
     using System.Linq;
@@ -704,6 +705,49 @@ namespace Cyvator.qdex.Core.Communications
         public void Shutdown()
         {
             Close();
+        }
+
+        /// <summary>
+        /// Poll flag: data is waiting to be received.
+        /// </summary>
+        public const int POLL_RECEIVE = 1;
+
+        /// <summary>
+        /// Poll flag: the send buffer has room.
+        /// </summary>
+        public const int POLL_SEND = 2;
+
+        /// <summary>
+        /// Poll flag: a connection is waiting to be accepted.
+        /// </summary>
+        public const int POLL_ACCEPT = 4;
+
+        /// <summary>
+        /// Checks every DEFAULT_BLOCKING_DELAY_MS for the events asked for in Flags (POLL_RECEIVE,
+        /// POLL_SEND, POLL_ACCEPT) until one occurs or TimeOut seconds have passed.
+        /// </summary>
+        /// <returns>The bitmask of the events that occurred, or 0 on timeout.</returns>
+        public int Poll(double TimeOut, int Flags)
+        {
+            if (Driver == null)
+                throw new QStreamException("Must call Listen(URI) or Connect(URI) before calling Poll()!", new NullReferenceException(nameof(Driver)));
+
+            DateTime end = DateTime.UtcNow.AddSeconds(TimeOut);
+            while (true)
+            {
+                int events = 0;
+                if ((Flags & POLL_ACCEPT) != 0 && Driver.PendingConnectionsAvailable)
+                    events |= POLL_ACCEPT;
+                if ((Flags & POLL_RECEIVE) != 0 && Connected && (ReceiveBuffer.Count > 0 || Driver.ReceiveBytesAvailable > 0))
+                    events |= POLL_RECEIVE;
+                if ((Flags & POLL_SEND) != 0 && Connected && SendBuffer.Count < SendBufferSize)
+                    events |= POLL_SEND;
+
+                if (events != 0 || DateTime.UtcNow >= end)
+                    return events;
+
+                QStaticThread.Sleep(DEFAULT_BLOCKING_DELAY_MS);
+            }
         }
 
         public QCharacterFormat GetCharacterFormat()

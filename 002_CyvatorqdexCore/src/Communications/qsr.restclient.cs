@@ -1,4 +1,3 @@
-using Cyvator.qdex.Core.Events;
 using Cyvator.qdex.Core.Extensions;
 using Cyvator.qdex.Core.Numerics;
 using System;

@@ -2,6 +2,7 @@ using System;
 using System.Net;
 using System.Net.Http;
 using Unity;
+using Cyvator.qdex.Core.Communications;
 
 namespace Cyvator.qdex.Core.HTTP
 {
@@ -38,7 +39,7 @@ namespace Cyvator.qdex.Core.HTTP
             {
                 // Requests give up after 30 seconds.
                 httpClient = new HttpClient() { Timeout = TimeSpan.FromMilliseconds(30000) };
-                Authentication = Http.QHttpAuthentication.None;
+                Authentication = QHttpAuthentication.None;
             }
         }
         #endregion
@@ -66,7 +67,7 @@ namespace Cyvator.qdex.Core.HTTP
 
             httpClient.Timeout = TimeSpan.FromMilliseconds(30000);
 
-            Authentication = Http.QHttpAuthentication.None;
+            Authentication = QHttpAuthentication.None;
         }
         #endregion
     }

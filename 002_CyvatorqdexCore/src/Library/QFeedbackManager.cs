@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Cyvator.qdex.Core.State;
+using Unity;
 
 namespace Cyvator.qdex.Core.Library
 {

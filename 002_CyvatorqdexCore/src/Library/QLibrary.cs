@@ -8,7 +8,6 @@ using System.Collections.Generic;
 using System.Reflection;
 using System.Threading.Tasks;
 using System.Collections.Concurrent;
-using Cyvator.qdex.Core.Resources;
 
 using Newtonsoft.Json;
 using Unity;

@@ -17,6 +17,7 @@ using Cyvator.qdex.Core.Files;
 using Cyvator.qdex.Core.Services;
 using Cyvator.qdex.Core.Utilities;
 using Cyvator.qdex.Core.Style;
+using Unity;
 
 namespace Cyvator.qdex.Core.Library
 {
@@ -64,7 +65,7 @@ namespace Cyvator.qdex.Core.Library
             .Where(r => r.StartsWith(DocumentEmbeddedResourceIdentifier, StringComparison.OrdinalIgnoreCase))
             .Select(r =>
             {
-                Path.GetFileNameWithoutExtension(r);
+                r = Path.GetFileNameWithoutExtension(r.Substring(DocumentEmbeddedResourceIdentifier.Length));
                 return r;
             })
             .ToList()
@@ -463,7 +464,7 @@ namespace Cyvator.qdex.Core.Library
                 }
             }
 
-            libraryData.Groups = response.Groups.Select(g => new QLibraryLearningModuleGroup().Synchronize(g, moduleMap)).ToList();
+            libraryData.Groups = response.Groups.Select(g => new QLibraryLearningModuleGroup().Synchronize(g, ModuleMap)).ToList();
 
             SaveLibraryData();
 

@@ -1,5 +1,4 @@
 using Cyvator.qdex.Core.Bindings;
-using Cyvator.qdex.Core.Support;
 using Cyvator.qdex.Core.Models;
 using System;
 using System.Linq;
@@ -43,6 +42,11 @@ namespace Cyvator.qdex.Core.Models
 		}
 		
 		public event QValueChangedHandler< string > OnTitleChanged;
+		
+		public void TitleChanged( string text )
+		{
+			Title = text;
+		}
 		
 		private Action titleChangedAction;
 

@@ -2,9 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.Immutable;
 using System.Linq;
-using Cyvator.qdex.Core.Documents;
 using Cyvator.qdex.Core.Bindings;
-using Cyvator.qdex.Core.Options;
 using Cyvator.qdex.Core.Data;
 using Cyvator.qdex.Core.Numerics;
 using Cyvator.qdex.Core.Style;
@@ -41,6 +39,11 @@ namespace Cyvator.qdex.Core.Models
         private string title = string.Empty;
 
         public event QValueChangedHandler<string> OnTitleChanged;
+
+        public void TitleChanged(string text)
+        {
+            Title = text;
+        }
 
         public bool ShownInLegend { get; set; }
 

@@ -1,6 +1,4 @@
 using System;
-using Cyvator.qdex.Core.Documents;
-using Cyvator.qdex.Core.Shapes;
 using Cyvator.qdex.Core.Bindings;
 using Cyvator.qdex.Core.Style;
 
@@ -77,5 +75,15 @@ namespace Cyvator.qdex.Core.Models
 
         public event QValueChangedHandler<string> OnTitleChanged;
         public event QValueChangedHandler<bool> OnShowChanged;
+
+        public void TitleChanged(string text)
+        {
+            Title = text;
+        }
+
+        public void ShowChanged(bool isShown)
+        {
+            Show = isShown;
+        }
     }
 }

@@ -742,6 +742,11 @@ namespace Cyvator.qdex.Core.Models
 		}
 		public event QValueChangedHandler<string> OnTitleChanged;
 
+		public void TitleChanged(string text)
+		{
+			Title = text;
+		}
+
 		public string Subtitle
 		{
 			get => subtitle;
@@ -758,6 +763,11 @@ namespace Cyvator.qdex.Core.Models
 			}
 		}
 		public event QValueChangedHandler<string> OnSubtitleChanged;
+
+		public void SubtitleChanged(string text)
+		{
+			Subtitle = text;
+		}
 
 		public QAxesType Type { get; set; }
 

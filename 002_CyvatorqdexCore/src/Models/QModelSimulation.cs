@@ -28,7 +28,7 @@ namespace Cyvator.qdex.Core.Models
         /// <summary>
         /// This event is fired when the simulation updates.
         /// </summary>
-        public event UpdateHandler OnUpdate;
+        public event Cyvator.qdex.Core.Models.UpdateHandler OnUpdate;
 
         private Action updateAction;
         private Action periodChangedAction;

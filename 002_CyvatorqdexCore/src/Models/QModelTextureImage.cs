@@ -27,5 +27,10 @@ namespace Cyvator.qdex.Core.Models
 		int IQTextureImage.MipMapLevel => mipmapLevel;
 
 		public event QValueChangedHandler<int> OnMipMapLevelChanged;
+
+		public void MipMapLevelChanged(int level)
+		{
+			MipMapLevel = level;
+		}
 	}
 }

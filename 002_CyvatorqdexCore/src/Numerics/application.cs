@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using Cyvator.qdex.Core.Style;
 using Cyvator.qdex.Core.Services;
-using Cyvator.qdex.Core.Graphics;
 using Cyvator.qdex.Core.Bindings;
 
 namespace Cyvator.qdex.Core.Numerics
@@ -59,7 +58,7 @@ namespace Cyvator.qdex.Core.Numerics
         {
             get
             {
-                return QTheme.TertiaryColor;
+                return QTheme.QuarternaryColor;
             }
         }
 

@@ -1070,7 +1070,7 @@ namespace Cyvator.qdex.Core.Numerics
         /// <param name="rhs"></param>
         public matrixf less(float rhs)
         {
-            return new matrixf(value.Map(x => x < rhs ? 1 : 0, Zeros.AllowSkip));
+            return new matrixf(value.Map(x => x < rhs ? 1f : 0f, Zeros.AllowSkip));
         }
 
         /// <summary>
@@ -1091,7 +1091,7 @@ namespace Cyvator.qdex.Core.Numerics
         public matrixf lessOrEqual(float rhs)
         {
             // Zeros are included because an implicit zero may satisfy x <= rhs, which gives 1.
-            return new matrixf(value.Map(x => x <= rhs ? 1 : 0, Zeros.Include));
+            return new matrixf(value.Map(x => x <= rhs ? 1f : 0f, Zeros.Include));
         }
 
         /// <summary>
@@ -1109,7 +1109,7 @@ namespace Cyvator.qdex.Core.Numerics
         /// <param name="rhs"></param>
         public matrixf greater(float rhs)
         {
-            return new matrixf(value.Map(x => x > rhs ? 1 : 0, Zeros.AllowSkip));
+            return new matrixf(value.Map(x => x > rhs ? 1f : 0f, Zeros.AllowSkip));
         }
 
         /// <summary>
@@ -1127,7 +1127,7 @@ namespace Cyvator.qdex.Core.Numerics
         /// <param name="rhs"></param>
         public matrixf greaterOrEqual(float rhs)
         {
-            return new matrixf(value.Map(x => x >= rhs ? 1 : 0, Zeros.Include));
+            return new matrixf(value.Map(x => x >= rhs ? 1f : 0f, Zeros.Include));
         }
 
         #region Point-wise functions.

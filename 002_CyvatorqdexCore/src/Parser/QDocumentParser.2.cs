@@ -6,7 +6,6 @@ using System.Linq;
 using System.Xml;
 
 using Cyvator.qdex.Core.Bindings;
-using Cyvator.qdex.Core.Interactivity;
 using Cyvator.qdex.Core.Models;
 using Cyvator.qdex.Core.Numerics;
 using Cyvator.qdex.Core.Scripting;

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Cyvator.qdex.Core.Compiler;
 using Cyvator.qdex.Core.Models;
 using Cyvator.qdex.Core.Numerics;
 using Cyvator.qdex.Core.Scripting;

@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using Newtonsoft.Json;
 using Cyvator.qdex.Core.Bindings;
-using Cyvator.qdex.Core.Markup;
 using Cyvator.qdex.Core.Models;
 using Cyvator.qdex.Core.Numerics;
 using Cyvator.qdex.Core.Scripting;

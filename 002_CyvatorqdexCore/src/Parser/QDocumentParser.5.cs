@@ -7,7 +7,6 @@ using System.Runtime.CompilerServices;
 using System.Xml;
 
 using Cyvator.qdex.Core.Bindings;
-using Cyvator.qdex.Core.Designs;
 using Cyvator.qdex.Core.Models;
 using Cyvator.qdex.Core.Numerics;
 using Cyvator.qdex.Core.Scripting;

@@ -3,13 +3,11 @@ using System.Linq;
 using System.Runtime.CompilerServices;
 using Cyvator.qdex.Core.Bindings;
 using Cyvator.qdex.Core.Data;
-using Cyvator.qdex.Core.Import;
 using Cyvator.qdex.Core.Models;
 using Cyvator.qdex.Core.Numerics;
 using Cyvator.qdex.Core.Parser;
 using Cyvator.qdex.Core.Scripting;
 using Cyvator.qdex.Core.Style;
-using Cyvator.qdex.Core.Style.Reader;
 
 namespace Cyvator.qdex.Core.Parser
 {
@@ -477,12 +475,12 @@ namespace Cyvator.qdex.Core.Parser
                 if (plot.DataSeries != null)
                 {
                     // Picks one of six rotating series styles from the number of series already on
-                    // the plot, e.g. the eighth series (Count 7) gets Series1.
+                    // the plot, e.g. the eighth series (Count 7) gets Series2.
                     idx = plot.DataSeries.Count % 6;
                 }
-                // This relies on Series0 and the five keys after it being consecutive values in
+                // This relies on Series1 and the five keys after it being consecutive values in
                 // QStyleKey.
-                series.Style.AddLinkToStyles((QStyleKey)((uint)QStyleKey.Series0 + idx));
+                series.Style.AddLinkToStyles((QStyleKey)((uint)QStyleKey.Series1 + idx));
                 // Parse attributes
                 ParseStandardAttributes(series);
                 // Optional
@@ -938,8 +936,8 @@ namespace Cyvator.qdex.Core.Parser
                         QModelDataSeriesPoint series = new QModelDataSeriesPoint(plot);
                         series.Style.AddLinkToStyles(QStyleKey.Series);
                         // The same modulo-6 cycle as ParseSeries, so the seventh series (index 6)
-                        // shares the Series0 style.
-                        series.Style.AddLinkToStyles((QStyleKey)((uint)QStyleKey.Series0 + (i % 6)));
+                        // shares the Series1 style.
+                        series.Style.AddLinkToStyles((QStyleKey)((uint)QStyleKey.Series1 + (i % 6)));
                         plot.AddChild(series);
                     }
                 }

@@ -7,16 +7,10 @@ using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using System.Xml;
 
-using Cyvator.qdex.Core.CameraControl;
-using Cyvator.qdex.Core.Controls;
 using Cyvator.qdex.Core.Data;
-using Cyvator.qdex.Core.Images;
-using Cyvator.qdex.Core.IMU;
-using Cyvator.qdex.Core.Location;
 using Cyvator.qdex.Core.Models;
 using Cyvator.qdex.Core.Scripting;
 using Cyvator.qdex.Core.Style;
-using Cyvator.qdex.Core.Text;
 using Cyvator.qdex.Core.Utilities;
 
 namespace Cyvator.qdex.Core.Parser
@@ -154,7 +148,7 @@ namespace Cyvator.qdex.Core.Parser
 
                 model.Style.AddLinkToStyles(QStyleKey.Sections, false);
                 if (model.Level <= 6)
-                    model.Style.AddLinkToStyles((QStyleKey)(QStyleKey.Heading1 + model.Level), false);
+                    model.Style.AddLinkToStyles((QStyleKey)((uint)QStyleKey.Sections + model.Level), false);
 
                 ParseStandardAttributes(model);
                 ParseOnDocumentOpenedAttribute();

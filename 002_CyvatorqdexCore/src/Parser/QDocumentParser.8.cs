@@ -3,33 +3,23 @@ using System.Collections.Generic;
 using System.Collections.Immutable;
 using System.IO;
 using Cyvator.qdex.Core.Bindings;
-using Cyvator.qdex.Core.Media;
 using Cyvator.qdex.Core.Models;
-using Cyvator.qdex.Core.MotionControl;
-using Cyvator.qdex.Core.MotionControl.Sensors;
-using Cyvator.qdex.Core.MotionControl.Servos;
-using Cyvator.qdex.Core.MotionControl.Sources;
 using Cyvator.qdex.Core.Numerics;
-using Cyvator.qdex.Core.Persistence;
-using Cyvator.qdex.Core.Reporting;
 using Cyvator.qdex.Core.Scripting;
-using Cyvator.qdex.Core.Serialization;
 using Cyvator.qdex.Core.Utilities;
-using Polygon = Cyvator.qdex.Core.Models.Polygon;
 
 namespace Cyvator.qdex.Core.Parser
 {
-    public class QDocumentParser : IQParser
+    public partial class QDocumentParser : IQParser
     {
         #region Document Parser
 
-        private class DocumentParser : QDocumentParserBase
+        private partial class DocumentParser : QDocumentParserBase
         {
             static readonly Uri cyvatorUri = new Uri("http://www.cyvator.com");
             static readonly Uri defaultStreamUri = new Uri("tcpip://localhost:18000");
             static readonly char[] matrixColumnSeparator = { ' ' };
 
-            private readonly QDocumentRoot root;
 
             /// <summary>
             /// Every callback does nothing, so the document is parsed without pagination.

@@ -532,21 +532,21 @@ namespace Cyvator.qdex.Core.Parser
         // Parses a style element within a namespace element
         protected bool ParseInlineStyleSetElement(string name)
         {
-            if (ReferenceEquals(name, QParserTags.Bold) || ReferenceEquals(name, QParserTags.BoldAlt))
+            if (ReferenceEquals(name, QParserTags.Bold) || ReferenceEquals(name, QParserTags.B))
                 ParseBooleanStyle(QStyleKey.Bold);
-            else if (ReferenceEquals(name, QParserTags.Italic) || ReferenceEquals(name, QParserTags.ItalicAlt))
+            else if (ReferenceEquals(name, QParserTags.Italic) || ReferenceEquals(name, QParserTags.I))
                 ParseBooleanStyle(QStyleKey.Italic);
-            else if (ReferenceEquals(name, QParserTags.Underline) || ReferenceEquals(name, QParserTags.UnderlineAlt))
+            else if (ReferenceEquals(name, QParserTags.Underline) || ReferenceEquals(name, QParserTags.U))
                 ParseBooleanStyle(QStyleKey.Underline);
-            else if (ReferenceEquals(name, QParserTags.Superscript) || ReferenceEquals(name, QParserTags.SuperscriptAlt))
+            else if (ReferenceEquals(name, QParserTags.Superscript) || ReferenceEquals(name, QParserTags.Sup))
                 ParseBooleanStyle(QStyleKey.Superscript);
-            else if (ReferenceEquals(name, QParserTags.Subscript) || ReferenceEquals(name, QParserTags.SubscriptAlt))
+            else if (ReferenceEquals(name, QParserTags.Subscript) || ReferenceEquals(name, QParserTags.Sub))
                 ParseBooleanStyle(QStyleKey.Subscript);
             else if (ReferenceEquals(name, QParserTags.Foreground))
                 ParseColorStyle(QStyleKey.ForegroundColor, QColor.Blue);
             else if (ReferenceEquals(name, QParserTags.Background))
                 ParseColorStyle(QStyleKey.BackgroundColor, QColor.White);
-            else if (ReferenceEquals(name, QParserTags.Size))
+            else if (ReferenceEquals(name, QParserTags.FontSize))
                 ParseFontSizeStyle();
             else if (ReferenceEquals(name, QParserTags.Font))
                 ParseFontStyle();
@@ -1084,7 +1084,7 @@ namespace Cyvator.qdex.Core.Parser
             }
             if (reader.Depth > startDepth)
             {
-                IssueError(new QParserException(reader, string.Format(CoreResources.MissingEndElement, QParserTags.Text)));
+                IssueError(new QParserException(reader, string.Format(CoreResources.MissingEndElement, elementName)));
             }
             // A single trailing space left by collapsing is dropped, unless the text ends in CDATA
             // or the result is only one character long.
@@ -1111,31 +1111,31 @@ namespace Cyvator.qdex.Core.Parser
                         // AddMixedContentNames seeds.
                         if (ReferenceEquals(name, QParserTags.Image))
                             ParseImageSpan(formatting);
-                        else if (ReferenceEquals(name, QParserTags.Bold) || ReferenceEquals(name, QParserTags.BoldAlt))
+                        else if (ReferenceEquals(name, QParserTags.Bold) || ReferenceEquals(name, QParserTags.B))
                             ParseBooleanSpan(QFormattingStyle.Bold, formatting);
-                        else if (ReferenceEquals(name, QParserTags.Italic) || ReferenceEquals(name, QParserTags.ItalicAlt))
+                        else if (ReferenceEquals(name, QParserTags.Italic) || ReferenceEquals(name, QParserTags.I))
                             ParseBooleanSpan(QFormattingStyle.Italic, formatting);
-                        else if (ReferenceEquals(name, QParserTags.Underline) || ReferenceEquals(name, QParserTags.UnderlineAlt))
+                        else if (ReferenceEquals(name, QParserTags.Underline) || ReferenceEquals(name, QParserTags.U))
                             ParseBooleanSpan(QFormattingStyle.Underline, formatting);
                         else if (ReferenceEquals(name, QParserTags.Link))
                             ParseLink(formatting);
                         else if (ReferenceEquals(name, QParserTags.Callout))
                             ParseCallout(formatting);
-                        else if (ReferenceEquals(name, QParserTags.CrossRef))
+                        else if (ReferenceEquals(name, QParserTags.CrossReference))
                             ParseCrossReference(formatting);
-                        else if (ReferenceEquals(name, QParserTags.Superscript) || ReferenceEquals(name, QParserTags.SuperscriptAlt))
+                        else if (ReferenceEquals(name, QParserTags.Superscript) || ReferenceEquals(name, QParserTags.Sup))
                             ParseBooleanSpan(QFormattingStyle.Superscript, formatting);
-                        else if (ReferenceEquals(name, QParserTags.Subscript) || ReferenceEquals(name, QParserTags.SubscriptAlt))
+                        else if (ReferenceEquals(name, QParserTags.Subscript) || ReferenceEquals(name, QParserTags.Sub))
                             ParseBooleanSpan(QFormattingStyle.Subscript, formatting);
                         else if (ReferenceEquals(name, QParserTags.Foreground))
                             ParseColorSpan(QFormattingStyle.Foreground, QColor.Black, formatting);
                         else if (ReferenceEquals(name, QParserTags.Background))
                             ParseColorSpan(QFormattingStyle.Background, QColor.White, formatting);
-                        else if (ReferenceEquals(name, QParserTags.Size))
+                        else if (ReferenceEquals(name, QParserTags.FontSize))
                             ParseFontSizeSpan(formatting);
                         else if (ReferenceEquals(name, QParserTags.Font))
                             ParseFontSpan(formatting);
-                        else if (ReferenceEquals(name, QParserTags.LineBreak))
+                        else if (ReferenceEquals(name, QParserTags.Br))
                             ParseLineBreak(formatting);
                         else if (ReferenceEquals(name, QParserTags.Style))
                             ParseAnonymousStyle();
@@ -1183,7 +1183,7 @@ namespace Cyvator.qdex.Core.Parser
             }
             if (reader.Depth > startDepth)
             {
-                IssueError(new QParserException(reader, string.Format(CoreResources.MissingEndElement, QParserTags.Text)));
+                IssueError(new QParserException(reader, string.Format(CoreResources.MissingEndElement, elementName)));
             }
         }
 

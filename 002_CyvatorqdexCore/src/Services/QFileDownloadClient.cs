@@ -65,7 +65,7 @@ namespace Cyvator.qdex.Core.Services
             try
             {
                 // Setup for calling out to the HTTP client.
-                httpClient.Authentication = requiresAuthentication ? QHttpAuthentication.Mdl : QHttpAuthentication.None;
+                httpClient.Authentication = requiresAuthentication ? QHttpAuthentication.Bearer : QHttpAuthentication.None;
 
                 // Make the HTTP request and await the response.
                 HttpResponseMessage response = await httpClient.GetAsync(requestUri, HttpCompletionOption.ResponseHeadersRead, System.Threading.CancellationToken.None, true);

@@ -1,4 +1,3 @@
-using FFImageLoading.Decoders;
 using Cyvator.qdex.Core.Communications;
 using Cyvator.qdex.Core.Files;
 using System;
@@ -86,7 +85,7 @@ namespace Cyvator.qdex.Core.Services
                 formData.Add(ByteArrayContent, "attachment", filename);
 
                 // Setup for calling out to the HTTP client.
-                httpClient.Authentication = requiresAuthentication ? QHttpAuthentication.Mdl : QHttpAuthentication.None;
+                httpClient.Authentication = requiresAuthentication ? QHttpAuthentication.Bearer : QHttpAuthentication.None;
 
                 // Make the HTTP request and await the response.
                 var response = await httpClient.PostAsync(requestUri, formData, true);

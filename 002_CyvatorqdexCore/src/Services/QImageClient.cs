@@ -1,5 +1,3 @@
-using FFImageLoading;
-using FFImageLoading.Decoders;
 using Cyvator.qdex.Core.Communications;
 using Cyvator.qdex.Core.Files;
 using Cyvator.qdex.Core.Utilities;
@@ -382,7 +380,7 @@ namespace Cyvator.qdex.Core.Services
                 {
                     // Authentication is set on the shared httpClient just before the request. A
                     // concurrent call on the same client could change it before GetAsync reads it.
-                    httpClient.Authentication = imageSource.Contains(QHttpEndpoints.RepoUrl) ? QHttpAuthentication.Mdl : QHttpAuthentication.None;
+                    httpClient.Authentication = imageSource.Contains(QHttpEndpoints.RepoUrl) ? QHttpAuthentication.Bearer : QHttpAuthentication.None;
 
                     // Make the HTTP request and await the response.
                     HttpResponseMessage response = await httpClient.GetAsync(imageSource, HttpCompletionOption.ResponseHeadersRead, System.Threading.CancellationToken.None, true);

@@ -8,6 +8,7 @@ using System.IO;
 using System.Net.Http;
 using System.Threading;
 using System.Threading.Tasks;
+using Unity;
 
 namespace Cyvator.qdex.Core.Services
 {

@@ -305,7 +305,7 @@ namespace Cyvator.qdex.Core.State
 
             try
             {
-                var response = await this.httpClient.GetAsync(QHttpEndpoints.ClientAppStateUrl);
+                var response = await this.httpClient.GetAsync(QHttpEndpoints.ClientAppStateUrl, System.Threading.CancellationToken.None, false);
                 if (response.IsSuccessStatusCode)
                 {
                     // Marked synced before the body is parsed; if parsing fails the flag stays

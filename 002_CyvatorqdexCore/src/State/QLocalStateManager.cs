@@ -116,6 +116,11 @@ namespace Cyvator.qdex.Core.State
 			}
 		}
 
+		/// <summary>
+		/// This manager keeps no remote copy; the flag is only kept for whoever sets it.
+		/// </summary>
+		public override bool AppStateIsSyncedWithRemote { get; set; }
+
 		public override event EventHandler OnAppStateDeleted;
 
 		/// <summary>

@@ -93,6 +93,11 @@ namespace Cyvator.qdex.Core.Style
         [QStyleType(typeof(float))]
         WidthPercentage = 27,
 
+        /// <summary>
+        /// Ends the keys that carry a QStyleType: keys strictly between None and SENTINEL are the
+        /// ones the QStyleSet indexer reads and writes by name.
+        /// </summary>
+        SENTINEL = 28,
 
         /// <summary>
         /// Keys strictly between FirstPredefinedStyleSetKey and LastPredefinedStyleSetKey name
@@ -202,6 +207,12 @@ namespace Cyvator.qdex.Core.Style
 
         LastPredefinedStyleSetKey = 85,
 
+        /// <summary>
+        /// Ends the predefined style-set keys for the parser's style map; it shares its value with
+        /// LastPredefinedStyleSetKey.
+        /// </summary>
+        FirstPredefinedQStyleKey = 85,
+
 
         /// <summary>
         /// Counter keys sit after LastPredefinedStyleSetKey, so any check against that range leaves
@@ -210,6 +221,19 @@ namespace Cyvator.qdex.Core.Style
         Counters = 86,
 
         CounterIncrements = 87,
+
+        /// <summary>
+        /// Whether an element's drawing is cut off at its bounds, and whether its text can be
+        /// selected or edited.
+        /// </summary>
+        [QStyleType(typeof(bool))]
+        ClipToBounds = 88,
+
+        [QStyleType(typeof(bool))]
+        Selectable = 89,
+
+        [QStyleType(typeof(bool))]
+        Editable = 90,
 
 
         /// <summary>

@@ -1,6 +1,5 @@
 using System;
 using Cyvator.qdex.Core.Bindings;
-using Cyvator.qdex.Core.Commands;
 using Cyvator.qdex.Core.Models;
 using Cyvator.qdex.Core.Style;
 

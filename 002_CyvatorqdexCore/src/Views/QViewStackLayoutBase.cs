@@ -1,6 +1,7 @@
 #region
 
 using Cyvator.qdex.Core.Bindings;
+using Cyvator.qdex.Core.Style;
 
 #endregion
 
@@ -44,7 +45,7 @@ namespace Cyvator.qdex.Core.Views
 
         public override void ApplyStyle()
         {
-            ApplyBackgroundColor(this.Style.GetStyle(Style.QStyleKey.BackgroundColor, Style.QColor.Transparent));
+            ApplyBackgroundColor(this.Style.GetStyle(QStyleKey.BackgroundColor, QColor.Transparent));
         }
 
 
@@ -98,7 +99,7 @@ namespace Cyvator.qdex.Core.Views
                 QLayout.Orientation orientation = stackModel.Orientation;
                 if(stackModel.Orientation == QLayout.Orientation.Auto)
                 {
-                    if(QContext.Device.IsTablet || QContext.Device.CurrentOrientation == QOrientation.Landscape)
+                    if(QContext.Device.IsTablet || QContext.Device.CurrentOrientation == QDeviceOrientation.Landscape)
                     {
                         orientation = QLayout.Orientation.Horizontal;
                     }

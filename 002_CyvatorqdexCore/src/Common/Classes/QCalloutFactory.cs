@@ -35,7 +35,7 @@ namespace Cyvator.qdex.Core.Common.Classes
                         QModelText text = sl?.Children[0] as QModelText;
                         // Basic only when the first child is text with exactly one unstyled span;
                         // further children are not examined.
-                        if (text != null && text.FullText.Spans.Count == 1 && text.FullText.Spans[0].Formatting.Styles == QTextStyle.None)
+                        if (text != null && text.FullText.Spans.Count == 1 && text.FullText.Spans[0].Formatting.Styles == QFormattingStyle.None)
                         {
                             basic = true;
                         }

@@ -262,7 +262,7 @@ namespace Cyvator.qdex.Core.Communications.Classes
 
         void ResetApp()
         {
-            AccountManager account = QContext.AccountManager;
+            IQAccountManager account = QContext.AccountManager;
 
             // When logged out nothing is deleted, so the change is announced at once; otherwise it
             // is announced only after the state-deleted callback.

@@ -1,6 +1,6 @@
 using System;
 
-namespace Acme.qdex.Core.Models
+namespace Cyvator.qdex.Core.Models
 {
     /// <summary>
     /// Delays its input by depth evaluations, emitting the value stored depth steps earlier and

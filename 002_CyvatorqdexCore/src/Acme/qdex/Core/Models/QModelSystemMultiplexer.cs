@@ -1,4 +1,4 @@
-namespace Acme.qdex.Core.Models
+namespace Cyvator.qdex.Core.Models
 {
     public class QModelSystemMultiplexer : QModelSystem
     {

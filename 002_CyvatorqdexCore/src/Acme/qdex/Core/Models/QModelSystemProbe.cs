@@ -1,9 +1,9 @@
 using System;
 using System.Text;
-using Acme.qdex.Core.Bindings;
-using Acme.qdex.Core.Style;
+using Cyvator.qdex.Core.Bindings;
+using Cyvator.qdex.Core.Style;
 
-namespace Acme.qdex.Core.Models
+namespace Cyvator.qdex.Core.Models
 {
     public class QModelSystemProbe : QModelSystem
     {

@@ -1,6 +1,6 @@
 using System;
 
-namespace Acme.qdex.Core.Models
+namespace Cyvator.qdex.Core.Models
 {
     public class QModelSystemProduct : QModelSystem
     {

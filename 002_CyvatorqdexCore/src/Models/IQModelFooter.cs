@@ -1,0 +1,9 @@
+namespace Cyvator.qdex.Core.Models
+{
+    /// <summary>
+    /// Section repeated at the bottom of each page.
+    /// </summary>
+    public interface IQModelFooter : IQModelSection
+    {
+    }
+}

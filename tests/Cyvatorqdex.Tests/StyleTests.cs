@@ -1,0 +1,77 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Xml;
+using Cyvator.qdex.Core;
+using Cyvator.qdex.Core.Parser;
+using Cyvator.qdex.Core.Style;
+using Xunit;
+
+namespace Cyvatorqdex.Tests
+{
+    /// <summary>
+    /// Colours in styles: the colour elements of a document's style block, read by the parser into
+    /// a QStyleSet, and read back from the set as the views do.
+    /// </summary>
+    public class StyleTests
+    {
+        /// <summary>
+        /// Reads one style element the way the document parser does inside a 'style' element.
+        /// </summary>
+        private class StyleElementReader : QDocumentParserBase
+        {
+            public StyleElementReader(QValidationEventHandler validationCallback = null)
+                : base(validationCallback)
+            { }
+
+            public void Read(string element, IQStyleSet styleSet)
+            {
+                var settings = new XmlReaderSettings();
+                settings.NameTable = new NameTable();
+                AddMixedContentNames(settings.NameTable);
+                currentStyleSet = styleSet;
+                using (reader = XmlReader.Create(new StringReader(element), settings))
+                {
+                    reader.Read();
+                    Assert.True(ParseInlineStyleSetElement(reader.LocalName));
+                }
+            }
+        }
+
+        [Fact]
+        public void NamedAndArgbColoursAreReadIntoTheStyleSet()
+        {
+            var parent = new QStyleSet();
+            var parser = new StyleElementReader();
+            parser.Read("<foreground color=\"tomato\" cascading=\"true\"/>", parent);
+            parser.Read("<background color=\"0 128 255 64\"/>", parent);
+
+            Assert.Equal(QColor.Tomato, parent.GetStyle(QStyleKey.ForegroundColor, QColor.Black));
+            QColor background = parent.GetStyle(QStyleKey.BackgroundColor, QColor.Black);
+            Assert.Equal((QColor)0x400080FFu, background);
+            Assert.Equal(new uint[] { 64, 0, 128, 255 }, new[] { background.Alpha(), background.Red(), background.Green(), background.Blue() });
+
+            // Only the cascading colour reaches a child set.
+            var child = new QStyleSet(parent);
+            Assert.Equal(QColor.Tomato, child.GetStyle(QStyleKey.ForegroundColor, QColor.Black));
+            Assert.False(child.TryGetStyle(QStyleKey.BackgroundColor, out QColor _));
+        }
+
+        [Fact]
+        public void MalformedColourIsReportedAndTheDefaultIsUsed()
+        {
+            var errors = new List<QValidationEventArgs>();
+            var styleSet = new QStyleSet();
+            new StyleElementReader((sender, args) => errors.Add(args)).Read("<foreground color=\"not-a-colour\"/>", styleSet);
+
+            var error = Assert.Single(errors);
+            Assert.Equal(QValidationSeverity.Error, error.Severity);
+            Assert.Equal(1, error.Context.LineNumber);
+            Assert.Contains("not-a-colour", error.Message);
+            // The parser's default foreground colour.
+            Assert.Equal(QColor.Blue, styleSet.GetStyle(QStyleKey.ForegroundColor, QColor.Black));
+
+            // Without a validation callback the same element stops the parse.
+            Assert.Throws<QParserException>(() => new StyleElementReader().Read("<foreground color=\"300 0 0\"/>", new QStyleSet()));
+        }
+    }
+}
