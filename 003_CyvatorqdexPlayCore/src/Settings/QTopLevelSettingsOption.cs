@@ -42,7 +42,7 @@ namespace Cyvator.qdex.Play.Core.Settings
 
                 // Signed-out users get register and login links; any status other than
                 // Authenticated is treated as signed out.
-                if (QContext.AccountManager.LoginStatus != QAccountLoginStatus.Authenticated)
+                if (QContext.AccountManager.LoginStatus != QAccountLoginStatus.LoggedIn)
                 {
                     var registerOption = new QTopLevelSettingsOptionItem(CoreResources.Registration, QHttpEndpoints.RegistrationUrl);
                     listOfOptions.Add(registerOption);
@@ -124,7 +124,7 @@ namespace Cyvator.qdex.Play.Core.Settings
             // index 1 is the login row, after registration.
             get
             {
-                if (QContext.AccountManager.LoginStatus == QAccountLoginStatus.Authenticated)
+                if (QContext.AccountManager.LoginStatus == QAccountLoginStatus.LoggedIn)
                 {
                     return 0;
                 }

@@ -12,6 +12,7 @@ using Microsoft.AppCenter.Crashes;
 using Microsoft.AppCenter.Analytics;
 using Cyvator.qdex.Core.Library;
 using System.Threading.Tasks;
+using Unity;
 
 
 namespace Cyvator.qdex.Core
@@ -36,11 +37,11 @@ namespace Cyvator.qdex.Core
                 QModelPage testButtonPage = new QModelPage(testButtonDocument);
 
                 QStyleSet buttonStyle = new QStyleSet();
-                buttonStyle.SetStyle(QStyleKey.BottomMargin, 10f);
-                buttonStyle.SetStyle(QStyleKey.RightMargin, 10f);
-                buttonStyle.SetStyle(QStyleKey.LeftMargin, 10f);
-                buttonStyle.SetStyle(QStyleKey.TopMargin, 10f);
-                buttonStyle.SetStyle(QStyleKey.ForeColor, unchecked((QColor)0xFFD3D3D3));              // Light Grey
+                buttonStyle.SetStyle(QStyleKey.MarginBottom, 10f);
+                buttonStyle.SetStyle(QStyleKey.MarginRight, 10f);
+                buttonStyle.SetStyle(QStyleKey.MarginLeft, 10f);
+                buttonStyle.SetStyle(QStyleKey.MarginTop, 10f);
+                buttonStyle.SetStyle(QStyleKey.ForegroundColor, unchecked((QColor)0xFFD3D3D3));              // Light Grey
 
                 // The style set is registered on the document under a new key. The buttons only
                 // link to that key, so they pick up later changes to the same set.
@@ -161,14 +162,14 @@ namespace Cyvator.qdex.Core
             get
             {
                 QStyleSet defaultSS = new QStyleSet();
-                defaultSS.SetStyle(QStyleKey.BottomMargin, 10f);
-                defaultSS.SetStyle(QStyleKey.RightMargin, 10f);
-                defaultSS.SetStyle(QStyleKey.LeftMargin, 10f);
-                defaultSS.SetStyle(QStyleKey.TopMargin, 10f);
-                defaultSS.SetStyle(QStyleKey.GrowFactor, 1.0F);
+                defaultSS.SetStyle(QStyleKey.MarginBottom, 10f);
+                defaultSS.SetStyle(QStyleKey.MarginRight, 10f);
+                defaultSS.SetStyle(QStyleKey.MarginLeft, 10f);
+                defaultSS.SetStyle(QStyleKey.MarginTop, 10f);
+                defaultSS.SetStyle(QStyleKey.WidthPercentage, 1.0F);
                 defaultSS.SetStyle(QStyleKey.ClipToBounds, false);
-                defaultSS.SetStyle(QStyleKey.ForeColor, unchecked((QColor)0xFFFFFFFF));
-                defaultSS.SetStyle(QStyleKey.BackColor, unchecked((QColor)0xFF000000));
+                defaultSS.SetStyle(QStyleKey.ForegroundColor, unchecked((QColor)0xFFFFFFFF));
+                defaultSS.SetStyle(QStyleKey.BackgroundColor, unchecked((QColor)0xFF000000));
                 QStyleKey defaultSSKey = QStyle.NewKey();
                 
 
@@ -184,7 +185,7 @@ namespace Cyvator.qdex.Core
                 QModelSlider testSliderModel = new QModelSlider(page);
 
                 QStyleSet whiteFont = new QStyleSet(defaultSS);
-                whiteFont.SetStyle(QStyleKey.ForeColor, unchecked((QColor)0xFFFFA500));
+                whiteFont.SetStyle(QStyleKey.ForegroundColor, unchecked((QColor)0xFFFFA500));
                 QStyleKey whiteFontKey = QStyle.NewKey();
                 // This key is later registered again on the row with a different set. Buttons
                 // inside the row get white text, while the test button directly under the page
@@ -196,8 +197,8 @@ namespace Cyvator.qdex.Core
                 QModelButton testButtonModel = new QModelButton(page);
                 testButtonModel.Text = "Click Me!";
                 testButtonModel.Style.AddLinkToStyles(whiteFontKey);
-                testButtonModel.Style.SetStyle(QStyleKey.GrowFactor, 0.5F);
-                testButtonModel.Style.SetStyle(QStyleKey.Alignment, QHorizontalAlignment.Right);
+                testButtonModel.Style.SetStyle(QStyleKey.WidthPercentage, 0.5F);
+                testButtonModel.Style.SetStyle(QStyleKey.HorizontalAlignment, QHorizontalAlignment.Right);
                 page.AddChild(testButtonModel);
                 page.AddChild(testButtonModel);
                 // testButtonModel has three click handlers, which run in the order they were
@@ -206,7 +207,7 @@ namespace Cyvator.qdex.Core
                 testButtonModel.OnClick += () =>
                 {
                     Console.WriteLine("The button model was clicked!");
-                    testButtonModel.Style.SetStyle(QStyleKey.ForeColor, unchecked((QColor)0xFF008000));
+                    testButtonModel.Style.SetStyle(QStyleKey.ForegroundColor, unchecked((QColor)0xFF008000));
                 };
 
                 // Test Image
@@ -217,8 +218,8 @@ namespace Cyvator.qdex.Core
                 };
 
                 QStyleSet imgStyle = new QStyleSet(defaultSS);
-                imgStyle.SetStyle(QStyleKey.Alignment, QHorizontalAlignment.Left);
-                imgStyle.SetStyle(QStyleKey.GrowFactor, 0.5F);
+                imgStyle.SetStyle(QStyleKey.HorizontalAlignment, QHorizontalAlignment.Left);
+                imgStyle.SetStyle(QStyleKey.WidthPercentage, 0.5F);
                 QStyleKey imgStyleKey = QStyle.NewKey();
                 testImageModel.Style.SetStyle<IQStyleSet>(imgStyleKey, imgStyle);
                 testImageModel.Style.AddLinkToStyles(imgStyleKey);
@@ -273,19 +274,19 @@ namespace Cyvator.qdex.Core
                 row.Orientation = QLayout.Orientation.Horizontal;
 
                 QStyleSet noMarginStyle = new QStyleSet();
-                noMarginStyle.SetStyle(QStyleKey.GrowFactor, 1.0F);
-                noMarginStyle.SetStyle(QStyleKey.BottomMargin, 0.0F);
-                noMarginStyle.SetStyle(QStyleKey.LeftMargin, 0.0F);
-                noMarginStyle.SetStyle(QStyleKey.RightMargin, 0.0F);
-                noMarginStyle.SetStyle(QStyleKey.TopMargin, 0.0F);
-                noMarginStyle.SetStyle(QStyleKey.ForeColor, unchecked((QColor)0xFFD3D3D3));              // Light Grey
+                noMarginStyle.SetStyle(QStyleKey.WidthPercentage, 1.0F);
+                noMarginStyle.SetStyle(QStyleKey.MarginBottom, 0.0F);
+                noMarginStyle.SetStyle(QStyleKey.MarginLeft, 0.0F);
+                noMarginStyle.SetStyle(QStyleKey.MarginRight, 0.0F);
+                noMarginStyle.SetStyle(QStyleKey.MarginTop, 0.0F);
+                noMarginStyle.SetStyle(QStyleKey.ForegroundColor, unchecked((QColor)0xFFD3D3D3));              // Light Grey
 
                 QStyleKey noMarginKey = QStyle.NewKey();
                 page.Style.SetStyle<IQStyleSet>(noMarginKey, noMarginStyle);
                 row.Style.AddLinkToStyles(noMarginKey);
 
                 QStyleSet rowFont = new QStyleSet(whiteFont);
-                rowFont.SetStyle(QStyleKey.ForeColor, unchecked((QColor)0xFFFFFFFF));
+                rowFont.SetStyle(QStyleKey.ForegroundColor, unchecked((QColor)0xFFFFFFFF));
                 // Re-registering whiteFontKey on the row overrides the page-level set for
                 // descendants of the row. This is why b1 and b2 differ from the test button.
                 row.Style.SetStyle<IQStyleSet>(whiteFontKey, rowFont);
@@ -304,8 +305,8 @@ namespace Cyvator.qdex.Core
 
                 b1.OnClick += () => { row.Orientation = QLayout.Orientation.Horizontal; };
                 b2.OnClick += () => { row.Orientation = QLayout.Orientation.Vertical; };
-                b1.Style.SetStyle(QStyleKey.GrowFactor, 0.5F);
-                b2.Style.SetStyle(QStyleKey.GrowFactor, 1.0F);
+                b1.Style.SetStyle(QStyleKey.WidthPercentage, 0.5F);
+                b2.Style.SetStyle(QStyleKey.WidthPercentage, 1.0F);
 
                 page.AddChild(row);
    
@@ -315,17 +316,17 @@ namespace Cyvator.qdex.Core
                 QStyleSet defaultW2 = new QStyleSet(defaultSS);
                 QStyleKey defaultW2Key = QStyle.NewKey();
                 page.Style.SetStyle<IQStyleSet>(defaultW2Key, defaultW2);
-                defaultW2.SetStyle(QStyleKey.GrowFactor, 0.9f);
+                defaultW2.SetStyle(QStyleKey.WidthPercentage, 0.9f);
 
                 QStyleSet defW2Tail = new QStyleSet(defaultW2);
                 QStyleKey defaultW2TailKey = QStyle.NewKey();
                 page.Style.SetStyle<IQStyleSet>(defaultW2TailKey, defW2Tail);
-                defW2Tail.SetStyle(QStyleKey.GrowFactor, 1.0f);
-                defW2Tail.SetStyle(QStyleKey.BottomMargin, 0.0f);
-                defW2Tail.SetStyle(QStyleKey.LeftMargin, 0.0f);
-                defW2Tail.SetStyle(QStyleKey.RightMargin, 0.0f);
-                defW2Tail.SetStyle(QStyleKey.TopMargin, 0.0f);
-                defW2Tail.SetStyle(QStyleKey.ForeColor, unchecked((QColor)0xFF00FFFF));
+                defW2Tail.SetStyle(QStyleKey.WidthPercentage, 1.0f);
+                defW2Tail.SetStyle(QStyleKey.MarginBottom, 0.0f);
+                defW2Tail.SetStyle(QStyleKey.MarginLeft, 0.0f);
+                defW2Tail.SetStyle(QStyleKey.MarginRight, 0.0f);
+                defW2Tail.SetStyle(QStyleKey.MarginTop, 0.0f);
+                defW2Tail.SetStyle(QStyleKey.ForegroundColor, unchecked((QColor)0xFF00FFFF));
 
                 QModelTable testTableModel = new QModelTable(page);
                 testTableModel.Style.AddLinkToStyles(defaultW2Key);
@@ -464,7 +465,7 @@ namespace Cyvator.qdex.Core
                 observerSystem.AssignOutputParameter(parameterX, 0, 0);
                 // Add simulation output text
                 QModelText testText = new QModelText(page);
-                testText.Style.SetStyle(QStyleKey.GrowFactor, 0.9f);
+                testText.Style.SetStyle(QStyleKey.WidthPercentage, 0.9f);
                 testText.Text = "Waiting for simulation to start...";
                 page.AddChild(testText);
 
@@ -481,23 +482,23 @@ namespace Cyvator.qdex.Core
 
                 QModelStackLayout simLayout = new QModelStackLayout(page);
                 simLayout.Orientation = QLayout.Orientation.Horizontal;
-                simLayout.Style.SetStyle(QStyleKey.GrowFactor, 1.0f);
-                simLayout.Style.SetStyle(QStyleKey.RightMargin, 0.0f);
-                simLayout.Style.SetStyle(QStyleKey.TopMargin, 0.0f);
-                simLayout.Style.SetStyle(QStyleKey.LeftMargin, 0.0f);
-                simLayout.Style.SetStyle(QStyleKey.BottomMargin, 0.0f);
+                simLayout.Style.SetStyle(QStyleKey.WidthPercentage, 1.0f);
+                simLayout.Style.SetStyle(QStyleKey.MarginRight, 0.0f);
+                simLayout.Style.SetStyle(QStyleKey.MarginTop, 0.0f);
+                simLayout.Style.SetStyle(QStyleKey.MarginLeft, 0.0f);
+                simLayout.Style.SetStyle(QStyleKey.MarginBottom, 0.0f);
                 page.AddChild(simLayout);
 
 
                 // Add controls for simulation...
                 QModelButton startStop = new QModelButton(simLayout);
                 startStop.Text = "Start/Pause sim";
-                startStop.Style.SetStyle(QStyleKey.GrowFactor, 0.5f);
+                startStop.Style.SetStyle(QStyleKey.WidthPercentage, 0.5f);
                 simLayout.AddChild(startStop);
                 // Start, Play and Pause are chosen by the current state. In any other state the
                 // click does nothing.
                 startStop.OnClick += () => {
-                    if (testModel.State == QControlState.Ready)
+                    if (testModel.State == QControlState.Stopped)
                     {
                         testModel.Start();
                     }
@@ -505,7 +506,7 @@ namespace Cyvator.qdex.Core
                     {
                         testModel.Play();
                     }
-                    else if (testModel.State == QControlState.Playing)
+                    else if (testModel.State == QControlState.Running)
                     {
                         testModel.Pause();
                         // The text is refreshed on pause because OnUpdate may not fire again while
@@ -515,7 +516,7 @@ namespace Cyvator.qdex.Core
                 };
 
                 QModelButton reset = new QModelButton(simLayout);
-                reset.Style.SetStyle(QStyleKey.GrowFactor, 0.5f);
+                reset.Style.SetStyle(QStyleKey.WidthPercentage, 0.5f);
                 reset.Text = "Stop sim";
                 simLayout.AddChild(reset);
                 reset.OnClick += () => {
@@ -573,14 +574,14 @@ namespace Cyvator.qdex.Core
             get
             {
                 QStyleSet defaultSS = new QStyleSet();
-                defaultSS.SetStyle(QStyleKey.BottomMargin, 10f);
-                defaultSS.SetStyle(QStyleKey.RightMargin, 10f);
-                defaultSS.SetStyle(QStyleKey.LeftMargin, 10f);
-                defaultSS.SetStyle(QStyleKey.TopMargin, 10f);
-                defaultSS.SetStyle(QStyleKey.GrowFactor, 1.0F);
+                defaultSS.SetStyle(QStyleKey.MarginBottom, 10f);
+                defaultSS.SetStyle(QStyleKey.MarginRight, 10f);
+                defaultSS.SetStyle(QStyleKey.MarginLeft, 10f);
+                defaultSS.SetStyle(QStyleKey.MarginTop, 10f);
+                defaultSS.SetStyle(QStyleKey.WidthPercentage, 1.0F);
                 defaultSS.SetStyle(QStyleKey.ClipToBounds, false);
-                defaultSS.SetStyle(QStyleKey.ForeColor, unchecked((QColor)0xFFFFFFFF));
-                defaultSS.SetStyle(QStyleKey.BackColor, unchecked((QColor)0xFF000000));
+                defaultSS.SetStyle(QStyleKey.ForegroundColor, unchecked((QColor)0xFFFFFFFF));
+                defaultSS.SetStyle(QStyleKey.BackgroundColor, unchecked((QColor)0xFF000000));
                 QStyleKey defaultSSKey = QStyle.NewKey();
 
                 QModelPage pageObject = new QModelPage(new QModelDocument(""));
@@ -832,25 +833,25 @@ namespace Cyvator.qdex.Core
             {
 
                 QStyleSet defaultSS = new QStyleSet();
-                defaultSS.SetStyle(QStyleKey.BottomMargin, 10f);
-                defaultSS.SetStyle(QStyleKey.RightMargin, 10f);
-                defaultSS.SetStyle(QStyleKey.LeftMargin, 10f);
-                defaultSS.SetStyle(QStyleKey.TopMargin, 10f);
+                defaultSS.SetStyle(QStyleKey.MarginBottom, 10f);
+                defaultSS.SetStyle(QStyleKey.MarginRight, 10f);
+                defaultSS.SetStyle(QStyleKey.MarginLeft, 10f);
+                defaultSS.SetStyle(QStyleKey.MarginTop, 10f);
                 // The third argument to SetStyle is false here and in several calls below. Its
                 // meaning is not shown, so keep it as written.
-                defaultSS.SetStyle(QStyleKey.GrowFactor, 1.0F, false);
+                defaultSS.SetStyle(QStyleKey.WidthPercentage, 1.0F, false);
                 defaultSS.SetStyle(QStyleKey.ClipToBounds, false);
-                defaultSS.SetStyle(QStyleKey.ForeColor, unchecked((QColor)0xFFFFFFFF));
-                defaultSS.SetStyle(QStyleKey.BackColor, unchecked((QColor)0xFF000000));
+                defaultSS.SetStyle(QStyleKey.ForegroundColor, unchecked((QColor)0xFFFFFFFF));
+                defaultSS.SetStyle(QStyleKey.BackgroundColor, unchecked((QColor)0xFF000000));
                 QStyleKey defaultSSKey = QStyle.NewKey();
 
 
                 QModelDocument docModel = new QModelDocument("");
-                docModel.Style.SetStyle(QStyleKey.BottomMargin, 10f);
-                docModel.Style.SetStyle(QStyleKey.RightMargin, 10f);
-                docModel.Style.SetStyle(QStyleKey.LeftMargin, 10f);
-                docModel.Style.SetStyle(QStyleKey.TopMargin, 10f);
-                docModel.Style.SetStyle(QStyleKey.GrowFactor, 1.0f);
+                docModel.Style.SetStyle(QStyleKey.MarginBottom, 10f);
+                docModel.Style.SetStyle(QStyleKey.MarginRight, 10f);
+                docModel.Style.SetStyle(QStyleKey.MarginLeft, 10f);
+                docModel.Style.SetStyle(QStyleKey.MarginTop, 10f);
+                docModel.Style.SetStyle(QStyleKey.WidthPercentage, 1.0f);
                 docModel.Style.SetStyle(QStyleKey.FontSize, -18f, false);
 
                 QModelPage pageObject = new QModelPage(docModel);
@@ -913,7 +914,7 @@ namespace Cyvator.qdex.Core
 
                 // Add simulation output text
                 QModelText testText = new QModelText(pageObject);
-                testText.Style.SetStyle(QStyleKey.GrowFactor, 0.9f);
+                testText.Style.SetStyle(QStyleKey.WidthPercentage, 0.9f);
                 testText.Text = "Waiting for simulation to start...";
                 pageObject.AddChild(testText);
 
@@ -924,15 +925,15 @@ namespace Cyvator.qdex.Core
 
                 QModelStackLayout row0Layout = new QModelStackLayout(pageObject);
                 row0Layout.Orientation = QLayout.Orientation.Horizontal;
-                row0Layout.Style.SetStyle(QStyleKey.LeftMargin, 0.0f);
-                row0Layout.Style.SetStyle(QStyleKey.RightMargin, 0.0f);
-                row0Layout.Style.SetStyle(QStyleKey.BottomMargin, 0.0f);
-                row0Layout.Style.SetStyle(QStyleKey.TopMargin, 0.0f);
+                row0Layout.Style.SetStyle(QStyleKey.MarginLeft, 0.0f);
+                row0Layout.Style.SetStyle(QStyleKey.MarginRight, 0.0f);
+                row0Layout.Style.SetStyle(QStyleKey.MarginBottom, 0.0f);
+                row0Layout.Style.SetStyle(QStyleKey.MarginTop, 0.0f);
                 pageObject.AddChild(row0Layout);
 
 
                 QModelSlider refButtonModel = new QModelSlider(row0Layout);
-                refButtonModel.Style.SetStyle(QStyleKey.GrowFactor, 0.8f);
+                refButtonModel.Style.SetStyle(QStyleKey.WidthPercentage, 0.8f);
        
                 refButtonModel.MaxValue = 10F;
                 refButtonModel.MinValue = 0.0f;
@@ -940,9 +941,9 @@ namespace Cyvator.qdex.Core
                 
                 QModelText refValue = new QModelText(row0Layout);
                 refValue.Text = $"{refButtonModel.Value:F2}";
-                refValue.Style.SetStyle(QStyleKey.GrowFactor, 0.2F);
-                refValue.Style.SetStyle(QStyleKey.LeftMargin, 0.0F);
-                refValue.Style.SetStyle(QStyleKey.TopMargin, 0.0F);
+                refValue.Style.SetStyle(QStyleKey.WidthPercentage, 0.2F);
+                refValue.Style.SetStyle(QStyleKey.MarginLeft, 0.0F);
+                refValue.Style.SetStyle(QStyleKey.MarginTop, 0.0F);
 
 
 
@@ -965,15 +966,15 @@ namespace Cyvator.qdex.Core
 
                 QModelStackLayout row1Layout = new QModelStackLayout(pageObject);
                 row1Layout.Orientation = QLayout.Orientation.Horizontal;
-                row1Layout.Style.SetStyle(QStyleKey.LeftMargin, 0.0f);
-                row1Layout.Style.SetStyle(QStyleKey.RightMargin, 0.0f);
-                row1Layout.Style.SetStyle(QStyleKey.BottomMargin, 0.0f);
-                row1Layout.Style.SetStyle(QStyleKey.TopMargin, 0.0f);
+                row1Layout.Style.SetStyle(QStyleKey.MarginLeft, 0.0f);
+                row1Layout.Style.SetStyle(QStyleKey.MarginRight, 0.0f);
+                row1Layout.Style.SetStyle(QStyleKey.MarginBottom, 0.0f);
+                row1Layout.Style.SetStyle(QStyleKey.MarginTop, 0.0f);
                 pageObject.AddChild(row1Layout);
 
 
                 QModelSlider outSlider = new QModelSlider(row1Layout);
-                outSlider.Style.SetStyle(QStyleKey.GrowFactor, 0.8f);
+                outSlider.Style.SetStyle(QStyleKey.WidthPercentage, 0.8f);
 
                 outSlider.MaxValue = 10F;
                 outSlider.MinValue = 0.0f;
@@ -981,9 +982,9 @@ namespace Cyvator.qdex.Core
 
                 QModelText outValue = new QModelText(row1Layout);
                 outValue.Text = $"{outSlider.Value:F2}";
-                outValue.Style.SetStyle(QStyleKey.GrowFactor, 0.2F);
-                outValue.Style.SetStyle(QStyleKey.LeftMargin, 0.0F);
-                outValue.Style.SetStyle(QStyleKey.TopMargin, 0.0F);
+                outValue.Style.SetStyle(QStyleKey.WidthPercentage, 0.2F);
+                outValue.Style.SetStyle(QStyleKey.MarginLeft, 0.0F);
+                outValue.Style.SetStyle(QStyleKey.MarginTop, 0.0F);
 
                 outSlider.OnValueChanged += (value) =>
                 {
@@ -1022,23 +1023,23 @@ namespace Cyvator.qdex.Core
             get
             {
                 QStyleSet defaultSS = new QStyleSet();
-                defaultSS.SetStyle(QStyleKey.BottomMargin, 10f);
-                defaultSS.SetStyle(QStyleKey.RightMargin, 10f);
-                defaultSS.SetStyle(QStyleKey.LeftMargin, 10f);
-                defaultSS.SetStyle(QStyleKey.TopMargin, 10f);
-                defaultSS.SetStyle(QStyleKey.GrowFactor, 1.0F);
+                defaultSS.SetStyle(QStyleKey.MarginBottom, 10f);
+                defaultSS.SetStyle(QStyleKey.MarginRight, 10f);
+                defaultSS.SetStyle(QStyleKey.MarginLeft, 10f);
+                defaultSS.SetStyle(QStyleKey.MarginTop, 10f);
+                defaultSS.SetStyle(QStyleKey.WidthPercentage, 1.0F);
                 defaultSS.SetStyle(QStyleKey.ClipToBounds, false);
-                defaultSS.SetStyle(QStyleKey.ForeColor, unchecked((QColor)0xFFFFFFFF));
-                defaultSS.SetStyle(QStyleKey.BackColor, unchecked((QColor)0xFF000000));
+                defaultSS.SetStyle(QStyleKey.ForegroundColor, unchecked((QColor)0xFFFFFFFF));
+                defaultSS.SetStyle(QStyleKey.BackgroundColor, unchecked((QColor)0xFF000000));
                 QStyleKey defaultSSKey = QStyle.NewKey();
 
 
                 QModelDocument docModel = new QModelDocument("");
-                docModel.Style.SetStyle(QStyleKey.BottomMargin, 10f);
-                docModel.Style.SetStyle(QStyleKey.RightMargin, 10f);
-                docModel.Style.SetStyle(QStyleKey.LeftMargin, 10f);
-                docModel.Style.SetStyle(QStyleKey.TopMargin, 10f);
-                docModel.Style.SetStyle(QStyleKey.GrowFactor, 1.0f);
+                docModel.Style.SetStyle(QStyleKey.MarginBottom, 10f);
+                docModel.Style.SetStyle(QStyleKey.MarginRight, 10f);
+                docModel.Style.SetStyle(QStyleKey.MarginLeft, 10f);
+                docModel.Style.SetStyle(QStyleKey.MarginTop, 10f);
+                docModel.Style.SetStyle(QStyleKey.WidthPercentage, 1.0f);
                 docModel.Style.SetStyle(QStyleKey.FontSize, -18f);
 
                 QModelPage pageObject = new QModelPage(docModel);
@@ -1049,25 +1050,25 @@ namespace Cyvator.qdex.Core
 
 
                 QModelTable testTableModel = new QModelTable(pageObject);
-                testTableModel.Style.SetStyle(QStyleKey.ForeColor, unchecked((QColor)0xFFFF0000));
+                testTableModel.Style.SetStyle(QStyleKey.ForegroundColor, unchecked((QColor)0xFFFF0000));
 
                 pageObject.AddChild(testTableModel);
-                testTableModel.Style.SetStyle(QStyleKey.GrowFactor, 0.8f);
+                testTableModel.Style.SetStyle(QStyleKey.WidthPercentage, 0.8f);
                 testTableModel.GridLines = true;
                 float[] columnWidths = new float[] { 0.25f, 0.75f };
                 testTableModel.ColumnWidths = columnWidths;
 
                 QModelTableRow tableRow1 = new QModelTableRow(testTableModel, false);
-                tableRow1.Style.SetStyle(QStyleKey.ForeColor, unchecked((QColor)0xFF0000FF));
+                tableRow1.Style.SetStyle(QStyleKey.ForegroundColor, unchecked((QColor)0xFF0000FF));
 
                 testTableModel.AddChild(tableRow1);
 
                 // Cells here are parented to the row, while Page1 parents cells to the table.
                 QModelTableData cell11 = new QModelTableData(tableRow1);
-                cell11.Style.SetStyle(QStyleKey.ForeColor, (QColor)0);
+                cell11.Style.SetStyle(QStyleKey.ForegroundColor, (QColor)0);
 
                 QModelTableData cell12 = new QModelTableData(tableRow1);
-                cell12.Style.SetStyle(QStyleKey.ForeColor, unchecked((QColor)0xFF00FFFF));
+                cell12.Style.SetStyle(QStyleKey.ForegroundColor, unchecked((QColor)0xFF00FFFF));
               
                 
                 tableRow1.AddChild(cell11);
@@ -1075,30 +1076,30 @@ namespace Cyvator.qdex.Core
 
                 QModelText testText11 = new QModelText(cell11);
                 testText11.Text = "Short";
-                testText11.Style.SetStyle(QStyleKey.ForeColor, unchecked((QColor)0xFFA52A2A));
+                testText11.Style.SetStyle(QStyleKey.ForegroundColor, unchecked((QColor)0xFFA52A2A));
                
                 cell11.AddChild(testText11);
                
                 QModelText testText12 = new QModelText(cell12);
                 testText12.Text = "Really really really long text that goes on and on.";
-                testText12.Style.SetStyle(QStyleKey.ForeColor, unchecked((QColor)0xFFFF00FF));                
+                testText12.Style.SetStyle(QStyleKey.ForegroundColor, unchecked((QColor)0xFFFF00FF));                
                 cell12.AddChild(testText12);
 
 
                 QModelTableRow tableRow2 = new QModelTableRow(testTableModel, false);
-                tableRow2.Style.SetStyle(QStyleKey.ForeColor, (QColor)0);
+                tableRow2.Style.SetStyle(QStyleKey.ForegroundColor, (QColor)0);
                 testTableModel.AddChild(tableRow2);
 
                 QModelTableData cell21 = new QModelTableData(tableRow2);
-                cell21.Style.SetStyle(QStyleKey.ForeColor, (QColor)0);
+                cell21.Style.SetStyle(QStyleKey.ForegroundColor, (QColor)0);
                 QModelTableData cell22 = new QModelTableData(tableRow2);
-                cell22.Style.SetStyle(QStyleKey.ForeColor, unchecked((QColor)0xFFFFA500));
+                cell22.Style.SetStyle(QStyleKey.ForegroundColor, unchecked((QColor)0xFFFFA500));
                 tableRow2.AddChild(cell21);
                 tableRow2.AddChild(cell22);
 
                 QModelText testText21 = new QModelText(cell21);
                 testText21.Text = "Lorem ipsum";
-                testText21.Style.SetStyle(QStyleKey.ForeColor, unchecked((QColor)0xFF808080));
+                testText21.Style.SetStyle(QStyleKey.ForegroundColor, unchecked((QColor)0xFF808080));
 
 
 
@@ -1106,14 +1107,14 @@ namespace Cyvator.qdex.Core
 
                 QModelText testText22 = new QModelText(cell22);
                 testText22.Text = "dolor sit amet, consectetur adipiscing elit. Nulla pretium porta lacus vel accumsan.";
-                testText22.Style.SetStyle(QStyleKey.ForeColor, unchecked((QColor)0xFF008000));
+                testText22.Style.SetStyle(QStyleKey.ForegroundColor, unchecked((QColor)0xFF008000));
                 cell22.AddChild(testText22);
 
 
                 QModelText info = new QModelText(pageObject);
 
-                info.Style.SetStyle(QStyleKey.GrowFactor, 1.0f);
-                info.Style.SetStyle(QStyleKey.ForeColor, unchecked((QColor)0xFFFF0000));
+                info.Style.SetStyle(QStyleKey.WidthPercentage, 1.0f);
+                info.Style.SetStyle(QStyleKey.ForegroundColor, unchecked((QColor)0xFFFF0000));
 
                 info.Text = "Hello Codex, let's play a game.";
                 pageObject.AddChild(info);
@@ -1121,16 +1122,16 @@ namespace Cyvator.qdex.Core
 
                 QModelTable table = new QModelTable(pageObject);
                 pageObject.AddChild(table);
-                table.Style.SetStyle(QStyleKey.GrowFactor, 1.0f);
+                table.Style.SetStyle(QStyleKey.WidthPercentage, 1.0f);
                 table.GridLines = true;
                 table.ColumnWidths = new float[] { 0.5f, 0.25f, 0.25f };
 
 
                 QModelTableRow row1 = new QModelTableRow(table, false);
-                row1.Style.SetStyle(QStyleKey.BottomMargin, 0.0f);
-                row1.Style.SetStyle(QStyleKey.LeftMargin, 0.0f);
-                row1.Style.SetStyle(QStyleKey.TopMargin, 0.0f);
-                row1.Style.SetStyle(QStyleKey.RightMargin, 0.0f);
+                row1.Style.SetStyle(QStyleKey.MarginBottom, 0.0f);
+                row1.Style.SetStyle(QStyleKey.MarginLeft, 0.0f);
+                row1.Style.SetStyle(QStyleKey.MarginTop, 0.0f);
+                row1.Style.SetStyle(QStyleKey.MarginRight, 0.0f);
 
                 
 
@@ -1147,7 +1148,7 @@ namespace Cyvator.qdex.Core
                 // One text instance is added to all six cells.
                 QModelText foo = new QModelText(table);
                 foo.Text = "foo";
-                foo.Style.SetStyle(QStyleKey.ForeColor, (QColor)0);
+                foo.Style.SetStyle(QStyleKey.ForegroundColor, (QColor)0);
 
                 QModelTableData cellr1_1 = new QModelTableData(row1);
                 cellr1_1.AddChild(foo);
@@ -1195,13 +1196,13 @@ namespace Cyvator.qdex.Core
                 int index = -1;
                 doiterTimer.OnTimerExpired += () =>
                 {
-                    prev.Style.SetStyle(QStyleKey.ForeColor, (QColor)0);
+                    prev.Style.SetStyle(QStyleKey.ForegroundColor, (QColor)0);
                     // The index starts at -1, so the first tick highlights index 0 and later ticks
                     // wrap after 5. The first tick clears the first cell before highlighting it
                     // again.
                     if (++index >= cellList.Count) index = 0;
                     prev = cellList[index];
-                    prev.Style.SetStyle(QStyleKey.ForeColor, unchecked((QColor)0xFFFFFF00));
+                    prev.Style.SetStyle(QStyleKey.ForegroundColor, unchecked((QColor)0xFFFFFF00));
                 };
                 doiterTimer.Start();
                 return pageObject;
@@ -1214,14 +1215,14 @@ namespace Cyvator.qdex.Core
             get
             {
                 QStyleSet defaultSS = new QStyleSet();
-                defaultSS.SetStyle(QStyleKey.BottomMargin, 10f);
-                defaultSS.SetStyle(QStyleKey.RightMargin, 10f);
-                defaultSS.SetStyle(QStyleKey.LeftMargin, 10f);
-                defaultSS.SetStyle(QStyleKey.TopMargin, 10f);
-                defaultSS.SetStyle(QStyleKey.GrowFactor, 1.0F);
+                defaultSS.SetStyle(QStyleKey.MarginBottom, 10f);
+                defaultSS.SetStyle(QStyleKey.MarginRight, 10f);
+                defaultSS.SetStyle(QStyleKey.MarginLeft, 10f);
+                defaultSS.SetStyle(QStyleKey.MarginTop, 10f);
+                defaultSS.SetStyle(QStyleKey.WidthPercentage, 1.0F);
                 defaultSS.SetStyle(QStyleKey.ClipToBounds, false);
-                defaultSS.SetStyle(QStyleKey.ForeColor, unchecked((QColor)0xFFFFFFFF));
-                defaultSS.SetStyle(QStyleKey.BackColor, unchecked((QColor)0xFF000000));
+                defaultSS.SetStyle(QStyleKey.ForegroundColor, unchecked((QColor)0xFFFFFFFF));
+                defaultSS.SetStyle(QStyleKey.BackgroundColor, unchecked((QColor)0xFF000000));
                 QStyleKey defaultSSKey = QStyle.NewKey();
 
 
@@ -1263,10 +1264,10 @@ namespace Cyvator.qdex.Core
                 input.PlaceholderText = "The formatted text will be replaced by this text";
                 QStyleSet inputStyleSet = new QStyleSet(defaultSS);
                 inputStyleSet.SetStyle(QStyleKey.ClipToBounds, false);
-                inputStyleSet.SetStyle(QStyleKey.BackColor, unchecked((QColor)0xFF008000));
+                inputStyleSet.SetStyle(QStyleKey.BackgroundColor, unchecked((QColor)0xFF008000));
                 inputStyleSet.SetStyle(QStyleKey.Editable, true);
                 inputStyleSet.SetStyle(QStyleKey.Selectable, true);
-                inputStyleSet.SetStyle(QStyleKey.FontFamily, "serif");
+                inputStyleSet.SetStyle(QStyleKey.FontName, "serif");
                 QStyleKey inputStyleSetKey = QStyle.NewKey();
                 input.Style.SetStyle<IQStyleSet>(inputStyleSetKey, inputStyleSet);
                 input.Style.AddLinkToStyles(inputStyleSetKey);
@@ -1282,10 +1283,10 @@ namespace Cyvator.qdex.Core
                 input2.PlaceholderText = "This text doesn't change the formatted text";
                 QStyleSet inputStyleSet2 = new QStyleSet(defaultSS);
                 inputStyleSet2.SetStyle(QStyleKey.ClipToBounds, false);
-                inputStyleSet2.SetStyle(QStyleKey.BackColor, unchecked((QColor)0xFF008000));
+                inputStyleSet2.SetStyle(QStyleKey.BackgroundColor, unchecked((QColor)0xFF008000));
                 inputStyleSet2.SetStyle(QStyleKey.Editable, true);
                 inputStyleSet2.SetStyle(QStyleKey.Selectable, true);
-                inputStyleSet2.SetStyle(QStyleKey.FontFamily, "serif");
+                inputStyleSet2.SetStyle(QStyleKey.FontName, "serif");
                 QStyleKey inputStyleSet2Key = QStyle.NewKey();
                 input2.Style.SetStyle<IQStyleSet>(inputStyleSet2Key, inputStyleSet2);
                 input2.Style.AddLinkToStyles(inputStyleSet2Key);
@@ -1302,14 +1303,14 @@ namespace Cyvator.qdex.Core
             {
 
                 QStyleSet defaultSS = new QStyleSet();
-                defaultSS.SetStyle(QStyleKey.BottomMargin, 10f);
-                defaultSS.SetStyle(QStyleKey.RightMargin, 10f);
-                defaultSS.SetStyle(QStyleKey.LeftMargin, 10f);
-                defaultSS.SetStyle(QStyleKey.TopMargin, 10f);
-                defaultSS.SetStyle(QStyleKey.GrowFactor, 1.0F);
+                defaultSS.SetStyle(QStyleKey.MarginBottom, 10f);
+                defaultSS.SetStyle(QStyleKey.MarginRight, 10f);
+                defaultSS.SetStyle(QStyleKey.MarginLeft, 10f);
+                defaultSS.SetStyle(QStyleKey.MarginTop, 10f);
+                defaultSS.SetStyle(QStyleKey.WidthPercentage, 1.0F);
                 defaultSS.SetStyle(QStyleKey.ClipToBounds, false);
-                defaultSS.SetStyle(QStyleKey.ForeColor, unchecked((QColor)0xFFFFFFFF));
-                defaultSS.SetStyle(QStyleKey.BackColor, unchecked((QColor)0xFF000000));
+                defaultSS.SetStyle(QStyleKey.ForegroundColor, unchecked((QColor)0xFFFFFFFF));
+                defaultSS.SetStyle(QStyleKey.BackgroundColor, unchecked((QColor)0xFF000000));
                 QStyleKey defaultSSKey = QStyle.NewKey();
 
 
@@ -1450,29 +1451,29 @@ namespace Cyvator.qdex.Core
             get
             {
                 QModelDocument mainPageDocument = new QModelDocument("");
-                mainPageDocument.Style.SetStyle(QStyleKey.BottomMargin, 10f);
-                mainPageDocument.Style.SetStyle(QStyleKey.RightMargin, 10f);
-                mainPageDocument.Style.SetStyle(QStyleKey.LeftMargin, 10f);
-                mainPageDocument.Style.SetStyle(QStyleKey.TopMargin, 10f);
-                mainPageDocument.Style.SetStyle(QStyleKey.GrowFactor, 1.0f, false);
+                mainPageDocument.Style.SetStyle(QStyleKey.MarginBottom, 10f);
+                mainPageDocument.Style.SetStyle(QStyleKey.MarginRight, 10f);
+                mainPageDocument.Style.SetStyle(QStyleKey.MarginLeft, 10f);
+                mainPageDocument.Style.SetStyle(QStyleKey.MarginTop, 10f);
+                mainPageDocument.Style.SetStyle(QStyleKey.WidthPercentage, 1.0f, false);
                 mainPageDocument.Style.SetStyle(QStyleKey.FontSize, -18f, false);
 
                 QModelPage pageObject = new QModelPage(mainPageDocument);
-                pageObject.Style.SetStyle(QStyleKey.BottomMargin, 10f);
-                pageObject.Style.SetStyle(QStyleKey.RightMargin, 10f);
-                pageObject.Style.SetStyle(QStyleKey.LeftMargin, 10f);
-                pageObject.Style.SetStyle(QStyleKey.TopMargin, 10f);
-                pageObject.Style.SetStyle(QStyleKey.GrowFactor, 1.0f, false);
+                pageObject.Style.SetStyle(QStyleKey.MarginBottom, 10f);
+                pageObject.Style.SetStyle(QStyleKey.MarginRight, 10f);
+                pageObject.Style.SetStyle(QStyleKey.MarginLeft, 10f);
+                pageObject.Style.SetStyle(QStyleKey.MarginTop, 10f);
+                pageObject.Style.SetStyle(QStyleKey.WidthPercentage, 1.0f, false);
                 pageObject.Style.SetStyle(QStyleKey.ClipToBounds, false);
-                pageObject.Style.SetStyle(QStyleKey.ForeColor, unchecked((QColor)0xFFF0FFFF));
-                pageObject.Style.SetStyle(QStyleKey.BackColor, unchecked((QColor)0xFF000000));
+                pageObject.Style.SetStyle(QStyleKey.ForegroundColor, unchecked((QColor)0xFFF0FFFF));
+                pageObject.Style.SetStyle(QStyleKey.BackgroundColor, unchecked((QColor)0xFF000000));
 
 
                 pageObject.PageNumber = 1;
 
                 // Add a section, and a subset of it on the page.
                 QModelSection s1 = new QModelSection(pageObject, 1);
-                s1.Style.AddLinkToStyles(QStyleKey.Channel);
+                s1.Style.AddLinkToStyles(QStyleKey.Sections);
                 QModelSectionSubset set1 = new QModelSectionSubset(mainPageDocument, s1);
 
                 mainPageDocument.AddChild(s1);
@@ -1480,21 +1481,21 @@ namespace Cyvator.qdex.Core
 
                 QModelText set1Txt = new QModelText(s1);
                 set1Txt.Text = "Choices";
-                set1Txt.Style.SetStyle(QStyleKey.GrowFactor, 1.0f);
+                set1Txt.Style.SetStyle(QStyleKey.WidthPercentage, 1.0f);
                 s1.AddChild(set1Txt);
                 set1.AddChild(set1Txt);
 
 
                 // Create a document-level Style Set for sizing buttons.
                 QStyleSet buttonStyle = new QStyleSet();
-                buttonStyle.SetStyle(QStyleKey.GrowFactor, 0.5f);
-                buttonStyle.SetStyle(QStyleKey.BottomMargin, 10f);
-                buttonStyle.SetStyle(QStyleKey.RightMargin, 10f);
-                buttonStyle.SetStyle(QStyleKey.LeftMargin, 10f);
-                buttonStyle.SetStyle(QStyleKey.TopMargin, 10f);
-                buttonStyle.SetStyle(QStyleKey.ForeColor, unchecked((QColor)0xFFD3D3D3));              // Light Grey
+                buttonStyle.SetStyle(QStyleKey.WidthPercentage, 0.5f);
+                buttonStyle.SetStyle(QStyleKey.MarginBottom, 10f);
+                buttonStyle.SetStyle(QStyleKey.MarginRight, 10f);
+                buttonStyle.SetStyle(QStyleKey.MarginLeft, 10f);
+                buttonStyle.SetStyle(QStyleKey.MarginTop, 10f);
+                buttonStyle.SetStyle(QStyleKey.ForegroundColor, unchecked((QColor)0xFFD3D3D3));              // Light Grey
                 // This overrides the 0.5 set above, so the set ends with GrowFactor -1.
-                buttonStyle.SetStyle(QStyleKey.GrowFactor, -1f);
+                buttonStyle.SetStyle(QStyleKey.WidthPercentage, -1f);
                 QStyleKey choiceStyle = QStyle.NewKey();
                 mainPageDocument.Style.SetStyle(choiceStyle, buttonStyle);
                
@@ -1505,14 +1506,14 @@ namespace Cyvator.qdex.Core
                 {
                     // Create a single list
                     QModelChoiceList listObject1 = new QModelChoiceList(s1);
-                    listObject1.Style.SetStyle(QStyleKey.BackColor, unchecked((QColor)0xFF0000FF));
-                    listObject1.Style.SetStyle(QStyleKey.ForeColor, unchecked((QColor)0xFFFF0000));
+                    listObject1.Style.SetStyle(QStyleKey.BackgroundColor, unchecked((QColor)0xFF0000FF));
+                    listObject1.Style.SetStyle(QStyleKey.ForegroundColor, unchecked((QColor)0xFFFF0000));
                     listObject1.Style.SetStyle(QStyleKey.TextAlignment, QTextAlignment.Center);
-                    listObject1.Style.SetStyle(QStyleKey.GrowFactor, -1f);
+                    listObject1.Style.SetStyle(QStyleKey.WidthPercentage, -1f);
 
                     QModelText set1Grp1 = new QModelText(s1);
                     set1Grp1.Text = "Choices Group " + gi;
-                    set1Grp1.Style.SetStyle(QStyleKey.GrowFactor, 1.0f);
+                    set1Grp1.Style.SetStyle(QStyleKey.WidthPercentage, 1.0f);
                     s1.AddChild(set1Grp1);
                     set1.AddChild(set1Grp1);
 
@@ -1520,7 +1521,7 @@ namespace Cyvator.qdex.Core
                     {
                         QModelChoice button1 = new QModelChoice(listObject1);
                         button1.Style.AddLinkToStyles(choiceStyle);
-                        button1.Style.SetStyle(QStyleKey.GrowFactor, -1f);
+                        button1.Style.SetStyle(QStyleKey.WidthPercentage, -1f);
                         // The labels are i^7: 1, 128, 2187, 16384 and 78125. All of these fit in
                         // an int.
                         button1.Text = "Choice " + (int) Math.Pow(i, 7);
@@ -1530,7 +1531,7 @@ namespace Cyvator.qdex.Core
                         // Every second choice (items 2 and 4) is purple and right-aligned.
                         if (i % 2 == 0)
                         {
-                            button1.Style.SetStyle(QStyleKey.ForeColor, unchecked((QColor)0xFF800080));
+                            button1.Style.SetStyle(QStyleKey.ForegroundColor, unchecked((QColor)0xFF800080));
                             button1.Style.SetStyle(QStyleKey.TextAlignment, QTextAlignment.Right);
                         }
                     }

@@ -160,7 +160,7 @@ namespace Cyvator.qdex.Play.Core.Services.Classes
 
                 Task.Run(async () =>
                 {
-                    await QContext.Container.Resolve<Cyvator.qdex.Core.Library.IQLibraryManager>().UpdateFromRemoteAsync(displayAlert: false);
+                    await QContext.Container.Resolve<Cyvator.qdex.Core.Library.IQLibraryManager>().UpdateFromRemoteAsync();
 
                     return;
                 });
@@ -219,7 +219,7 @@ namespace Cyvator.qdex.Play.Core.Services.Classes
 
             notificationBar.SetMessage(text);
 
-            notificationBar.SetDuration(QNotificationDuration.EndlessDuration);
+            notificationBar.SetDuration(QNotificationDuration.Indefinite);
 
             notificationBar.Show();
 
@@ -350,7 +350,7 @@ namespace Cyvator.qdex.Play.Core.Services.Classes
 
             if (model != null && model.RefreshToken != null)
             {
-                await accountManager.Logout(QLogoutOption.ForgetLogin, false);
+                await accountManager.Logout(QLogoutOption.CurrentSession, false);
             }
         }
 

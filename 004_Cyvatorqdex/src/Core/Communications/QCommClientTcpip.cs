@@ -134,7 +134,7 @@ namespace Cyvator.qdex.Core.Communications
                     // Only the send side is shut down, so the peer sees end of stream.
                     if (socket.Connected)
                         socket.Shutdown(SocketShutdown.Send);
-                    QLog.Write(this, "Closing TCP/IP socket", QLogLevel.Info);
+                    QLog.Write(this, "Closing TCP/IP socket", QLogLevel.Information);
                     socket.Close();
                     socket = null;
                 }

@@ -130,7 +130,7 @@ namespace Cyvator.qdex.Core.Communications
                     // still follows.
                     if (socket.Connected)
                         socket.Shutdown(SocketShutdown.Send);
-                    QLog.Write(this, "Closing UDP socket", QLogLevel.Info);
+                    QLog.Write(this, "Closing UDP socket", QLogLevel.Information);
                     socket.Close();
                     socket = null;
                 }

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 
 using Cyvator.qdex.Core.Scripting;
 using Cyvator.qdex.Core.Parser;
-using Cyvator.qdex.Core.Converters;
 using Cyvator.qdex.Core.Utilities;
 
 namespace Cyvator.qdex.Core.Library {

@@ -3,6 +3,7 @@ using NLua.Exceptions;
 using NLua.Method;
 using Cyvator.qdex.Core.Bindings;
 using Cyvator.qdex.Core.Communications;
+using Cyvator.qdex.Core.Files;
 using Cyvator.qdex.Core.Models;
 using Cyvator.qdex.Core.Numerics;
 using Cyvator.qdex.Core.Style;
@@ -57,6 +58,16 @@ namespace Cyvator.qdex.Core.Scripting
 
 			engine.RegisterFunction("notify", typeof(QAlertService).GetMethod("ShowNotification", new[] { typeof(string) }));
 
+			// qio holds Lua's io functions, the file functions of os and the path functions of the
+			// platform's IQDirectory; the os functions below are routed to it.
+			engine.DoString("qio = {}; for name, f in pairs(io) do qio[name] = f; end; qio.remove = os.remove; qio.rename = os.rename; qio.tmpname = os.tmpname;", "chunk");
+			IQDirectory directory = QContext.Container.Resolve<IQDirectory>();
+			engine.RegisterFunction("qio.mkdir", directory, typeof(IQDirectory).GetMethod("CreateDirectory"));
+			engine.RegisterFunction("qio.rmdir", directory, typeof(IQDirectory).GetMethod("Delete"));
+			engine.RegisterFunction("qio.exists", directory, typeof(IQDirectory).GetMethod("Exists"));
+			engine.RegisterFunction("qio.entries", directory, typeof(IQDirectory).GetMethod("EnumerateFileSystemEntries"));
+			engine.RegisterFunction("qio.files", directory, typeof(IQDirectory).GetMethod("EnumerateFiles"));
+			engine.RegisterFunction("qio.folders", directory, typeof(IQDirectory).GetMethod("EnumerateDirectories"));
 			// Restrict operator for lua os package. Any OS-related functionalities are reserved for qdex apps.
 			engine.DoString("io = qio;", "chunk");
 			// In addition to that, qio also include extentsions to manipulate paths.
@@ -565,9 +576,9 @@ namespace Cyvator.qdex.Core.Scripting
 		{
 			public float CallFunction(int row, int column)
 			{
-				// Lua numbers arrive as double, so they are unboxed as double before narrowing;
-				// any other return type makes the cast throw.
-				return (float)(double)function.Call(row, column)[0];
+				// Lua numbers arrive as double, or as long for integers, so they are converted to
+				// double before narrowing; a non-numeric return makes the conversion throw.
+				return (float)Convert.ToDouble(Function.Call(row, column)[0]);
 			}
 		}
 
@@ -575,7 +586,7 @@ namespace Cyvator.qdex.Core.Scripting
 		{
 			public double CallFunction(int row, int column)
 			{
-				return (double)function.Call(row, column)[0];
+				return Convert.ToDouble(Function.Call(row, column)[0]);
 			}
 		}
 
@@ -583,7 +594,7 @@ namespace Cyvator.qdex.Core.Scripting
 		{
 			public complex CallFunction(int row, int column)
 			{
-				return new complex(matrixc.convertToComplex(function.Call(row, column)[0]));
+				return new complex(matrixc.convertToComplex(Function.Call(row, column)[0]));
 			}
 		}
 
@@ -592,7 +603,7 @@ namespace Cyvator.qdex.Core.Scripting
 		{
 			public float CallFunction(int length)
 			{
-				return (float)(double)function.Call(length)[0];
+				return (float)Convert.ToDouble(Function.Call(length)[0]);
 			}
 		}
 
@@ -600,7 +611,7 @@ namespace Cyvator.qdex.Core.Scripting
 		{
 			public double CallFunction(int length)
 			{
-				return (double)function.Call(length)[0];
+				return Convert.ToDouble(Function.Call(length)[0]);
 			}
 		}
 
@@ -608,14 +619,14 @@ namespace Cyvator.qdex.Core.Scripting
 		{
 			public complex CallFunction(int length)
 			{
-				return new complex(matrixc.convertToComplex(function.Call(length)[0]));
+				return new complex(matrixc.convertToComplex(Function.Call(length)[0]));
 			}
 		}
 		private class VectorInitializerC : LuaDelegate
 		{
 			public QColor CallFunction(int length)
 			{
-				return (QColor)function.Call(length)[0];
+				return (QColor)Function.Call(length)[0];
 			}
 		}
 
@@ -625,7 +636,7 @@ namespace Cyvator.qdex.Core.Scripting
 			{
 				// The Lua comparator result is truncated toward zero, so -0.5 becomes 0 and counts
 				// as equal.
-				return (int)(double)function.Call(lhs, rhs)[0];
+				return (int)Convert.ToDouble(Function.Call(lhs, rhs)[0]);
 			}
 		}
 
@@ -633,7 +644,7 @@ namespace Cyvator.qdex.Core.Scripting
 		{
 			public int CallFunction(float lhs, float rhs)
 			{
-				return (int)(double)function.Call(lhs, rhs)[0];
+				return (int)Convert.ToDouble(Function.Call(lhs, rhs)[0]);
 			}
 		}
 
@@ -641,7 +652,7 @@ namespace Cyvator.qdex.Core.Scripting
 		{
 			public int CallFunction(complex lhs, complex rhs)
 			{
-				return (int)(double)function.Call(lhs, rhs)[0];
+				return (int)Convert.ToDouble(Function.Call(lhs, rhs)[0]);
 			}
 		}
 
@@ -649,7 +660,7 @@ namespace Cyvator.qdex.Core.Scripting
 		{
 			public void CallFunction(QRestResponse response)
 			{
-				function.Call(response);
+				Function.Call(response);
 			}
 		}
 

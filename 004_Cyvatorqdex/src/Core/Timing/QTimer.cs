@@ -33,7 +33,7 @@ namespace Cyvator.qdex.Core.Timing
                 var stopped = false;
                 lock (mutex)
                 {
-                    if (state != QTimerState.Started)
+                    if (state != QTimerState.Running)
                         return;
                     // Caps the backlog; past 10 queued ticks further ticks are dropped.
                     if (waitingEvents > maxWaitingEvents)
@@ -59,7 +59,7 @@ namespace Cyvator.qdex.Core.Timing
                     {
                         // Stop left the state Pending, so the running loop completes the stop and
                         // wakes StopAndWait.
-                        if (state != QTimerState.Started)
+                        if (state != QTimerState.Running)
                         {
                             waitingEvents = 0;
                             // The event is raised only when this loop made the transition, not if
@@ -91,7 +91,7 @@ namespace Cyvator.qdex.Core.Timing
                     QTimerExpiredHandler handler = OnTimerExpired;
                     // Without waiting, callbacks may overlap on pool threads and a tick after Stop
                     // is ignored.
-                    if (handler != null && state == QTimerState.Started)
+                    if (handler != null && state == QTimerState.Running)
                     {
                         handler();
                     }
@@ -159,7 +159,7 @@ namespace Cyvator.qdex.Core.Timing
         {
             // Calling Start while Started returns true; while Pending it returns false.
             if (state != QTimerState.Stopped)
-                return state == QTimerState.Started;
+                return state == QTimerState.Running;
             timer.Interval = millisecondsDueTime;
             timer.AutoReset = recurring;
 
@@ -169,7 +169,7 @@ namespace Cyvator.qdex.Core.Timing
                 stopEvent.Reset();
                 // waitingEvents and stopEvent are reset under the lock so a late tick from an
                 // earlier run cannot see stale counts.
-                State = QTimerState.Started;
+                State = QTimerState.Running;
             }
 
             timer.Start();
@@ -178,10 +178,10 @@ namespace Cyvator.qdex.Core.Timing
 
         virtual public void Stop()
         {
-            if (state != QTimerState.Started)
+            if (state != QTimerState.Running)
                 return;
             // Pending is set before stopping the timer so a tick already in flight ends its loop.
-            State = QTimerState.Pending;
+            State = QTimerState.Stopping;
             timer.Stop();
             lock (mutex)
             {

@@ -1,9 +1,10 @@
 using OpenTK.Graphics;
 
-using Extensions = Cyvator.qdex.Core.Style.Extensions;
-
 namespace Cyvator.qdex.Core.Views
 {
+  // Declared inside the namespace so it wins over the namespace Cyvator.qdex.Core.Extensions.
+  using Extensions = Cyvator.qdex.Core.Style.Extensions;
+
   /// <summary>
   /// Converts a QColor into the OpenTK colour type used for drawing.
   /// </summary>

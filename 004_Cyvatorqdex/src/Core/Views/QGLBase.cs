@@ -18,7 +18,7 @@ namespace Cyvator.qdex.Core.Views
     protected void DebugOpenGLError()
     {
       // Only compiled into DEBUG builds; callers' calls vanish in release.
-      GL.GetErrorCode();
+      GL.GetError();
     }
 
     #endregion Methods 

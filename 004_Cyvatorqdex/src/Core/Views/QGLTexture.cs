@@ -98,7 +98,7 @@ namespace Cyvator.qdex.Core.Views
         protected void DebugOpenGLError()
         {
             // Reading the error code clears the GL error flag; the value is discarded.
-            OpenTK.Graphics.ES20.GL.GetErrorCode();
+            OpenTK.Graphics.ES20.GL.GetError();
         }
 
         /// <summary>

@@ -18,6 +18,7 @@ namespace Cyvator.qdex.Core.Views
     public class QGLViewDataSeries : QViewGroup, IQGLViewDataSeries<QPoint>
     {
         public QGLViewDataSeries NativeView { get; protected set; }
+        public override string EntityName => "Plot";
 
         /// <summary>
         /// Marks a buffer slot that has no GL name yet, or whose name was deleted or dropped on
@@ -113,6 +114,14 @@ namespace Cyvator.qdex.Core.Views
             get { return model != null && model.AutoUpdateDrawBuffer; }
         }
 
+        /// <summary>
+        /// Passed on to the model, like the properties above.
+        /// </summary>
+        public void Update(QPlotEventArgs e = null)
+        {
+            model.Update(e);
+        }
+
         private enum VertexBufferObjectIndex
         {
             Position                    = 0,
@@ -158,7 +167,7 @@ namespace Cyvator.qdex.Core.Views
         [System.Diagnostics.Conditional("DEBUG")]
         protected void DebugOpenGLError()
         {
-            GL.GetErrorCode();
+            GL.GetError();
         }
 
         public void InitializeGL(IQViewTextureManager textureManager)
@@ -240,11 +249,11 @@ namespace Cyvator.qdex.Core.Views
 
                 switch (this.Anchor)
                 {
-                    case QSeriesAnchor.Grid:
+                    case QSeriesAnchor.Axes:
                     grid.ApplyTransform(transform);
                     break;
 
-                    case QSeriesAnchor.Absolute:
+                    case QSeriesAnchor.View:
                     grid.ApplyAbsoluteTransform(transform);
                     break;
 
@@ -375,7 +384,7 @@ namespace Cyvator.qdex.Core.Views
         {
             // The sign of the style value is dropped, so a negative diameter multiple behaves like
             // a positive one.
-            var thicknessMultiple = Style.GetStyle<float>(QStyleKey.PointDiameter, 1f);
+            var thicknessMultiple = Style.GetStyle<float>(QStyleKey.LineThickness, 1f);
 
             this.thickness = QGLConstants.NominalLineThickness * Math.Abs(thicknessMultiple);
             // Points are drawn 8 times the line thickness. For example, a density of 2 with a
@@ -384,7 +393,7 @@ namespace Cyvator.qdex.Core.Views
 
             QColor color;
 
-            if (Style.TryGetStyle(QStyleKey.Color, out color))
+            if (Style.TryGetStyle(QStyleKey.ForegroundColor, out color))
             {
                 this.color = color.ToColor4();
             }
@@ -425,7 +434,7 @@ namespace Cyvator.qdex.Core.Views
                     return TextureWrapMode.Repeat;
 
                 case QTextureCoordinateWrapMode.MirroredRepeat:
-                    return TextureWrapMode.MirroredRepeat;
+                    return (TextureWrapMode)All.MirroredRepeat;
             }
 
             return TextureWrapMode.ClampToEdge;
@@ -522,15 +531,15 @@ namespace Cyvator.qdex.Core.Views
         {
             switch (this.DrawMode)
             {
-                case QDrawMode.LineStrip:
+                case QDrawMode.Line:
                     this.drawMode = BeginMode.LineStrip;
                     break;
 
-                case QDrawMode.Lines:
+                case QDrawMode.LineSegments:
                     this.drawMode = BeginMode.Lines;
                     break;
 
-                case QDrawMode.LineLoop:
+                case QDrawMode.ClosedLine:
                     this.drawMode = BeginMode.LineLoop;
                     break;
 
@@ -542,11 +551,11 @@ namespace Cyvator.qdex.Core.Views
                     this.drawMode = BeginMode.Triangles;
                     break;
 
-                case QDrawMode.TriangleStrip:
+                case QDrawMode.SegmentedFill:
                     this.drawMode = BeginMode.TriangleStrip;
                     break;
 
-                case QDrawMode.TriangleFan:
+                case QDrawMode.RadialFill:
                     this.drawMode = BeginMode.TriangleFan;
                     break;
 

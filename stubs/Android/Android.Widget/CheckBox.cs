@@ -1,0 +1,27 @@
+// Stands in for Android.Widget.CheckBox of Xamarin's Mono.Android (android.widget.CheckBox).
+using System;
+using Android.Content;
+using Android.Runtime;
+using Android.Util;
+
+namespace Android.Widget
+{
+    [Register("android/widget/CheckBox", DoNotGenerateAcw = true)]
+    public class CheckBox : CompoundButton
+    {
+        public CheckBox(Context context)
+            : base(context)
+        {
+        }
+
+        public CheckBox(Context context, IAttributeSet attrs)
+            : base(context, attrs)
+        {
+        }
+
+        protected CheckBox(IntPtr javaReference, JniHandleOwnership transfer)
+            : base(javaReference, transfer)
+        {
+        }
+    }
+}

@@ -1,0 +1,181 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using System.Threading.Tasks;
+using Cyvator.qdex.Core;
+using Cyvator.qdex.Core.Communications;
+using Cyvator.qdex.Core.Models;
+using Cyvator.qdex.Core.Style;
+using Cyvator.qdex.Core.Parser;
+using Cyvator.qdex.Core.Utilities;
+using Unity;
+using Xunit;
+
+namespace Cyvatorqdex.Tests
+{
+    /// <summary>
+    /// The platform code joined to the core as the program joins it: documents open, simulate,
+    /// run scripts and read streams.
+    /// </summary>
+    [Collection("Platform")]
+    public class PlatformTests
+    {
+        public PlatformTests()
+        {
+            // As QAndroidContext.Initialize starts the program, less the Android part's own types.
+            if (QContext.PostInitialize == null)
+            {
+                QContext.PostInitialize = () => QSharedContext.Initialize();
+            }
+            QContext.Initialize();
+            // A container that other code built before the hook was set lacks the platform types.
+            if (!QContext.Container.IsRegistered<IQParser>())
+            {
+                QContext.PostInitialize();
+            }
+        }
+
+        private static Uri Data(string name)
+        {
+            return new Uri(Path.Combine(AppContext.BaseDirectory, "Data", "Platform", name));
+        }
+
+        [Fact]
+        public void ReadingScreenOpensADocumentAndTheParserRefusesAMistake()
+        {
+            QDocumentRoot root = QTestPage.LoadDocumentFromXml(Data("document.xml"));
+
+            Assert.Equal("Levers", root.Model.Metadata.Title.Text);
+            Assert.Equal(2, root.Model.Children.OfType<IQModelSection>().Count());
+            Assert.Equal(2, root.Pages.Count);
+            var models = Descendants(root.Model).ToList();
+            var paragraph = models.OfType<QModelText>().First(t => t.Text.StartsWith("A lever"));
+            Assert.Contains("<b>lever</b>", paragraph.FormattedText);
+            Assert.Single(models.OfType<QModelTable>());
+            Assert.Equal(1f, models.OfType<QModelSlider>().Single().Value);
+            Assert.Equal("Push", models.OfType<QModelButton>().Single().Text);
+
+            var parser = QContext.Container.Resolve<IQParser>();
+            var error = Assert.ThrowsAny<QSourceException>(() => parser.Parse(Data("mistake.xml")));
+            Assert.Contains("mistake.xml", error.Context.FileName);
+            Assert.Equal(10, error.Context.LineNumber);
+        }
+
+        [Fact]
+        public void DocumentScriptStartsASimulationWhoseProbeFillsThePlotSeries()
+        {
+            QDocumentRoot root = QTestPage.LoadDocumentFromXml(Data("simulation.xml"));
+            var simulation = Descendants(root.Model).OfType<QModelSimulation>().Single();
+            var series = Descendants(root.Model).OfType<QModelDataSeriesPoint>().Single();
+
+            Assert.True(SpinWait.SpinUntil(() => simulation.IsStopped() && series.Points.Count > 40, 10000));
+            var points = new QPoint[series.Points.Count];
+            series.Points.CopyTo(points, 0);
+            foreach (var point in points)
+            {
+                Assert.Equal(2 * Math.Sin(2 * Math.PI * point.X), point.Y, 3);
+            }
+            root.Close();
+        }
+
+        [Fact]
+        public void ButtonScriptChangesATextAndAScriptComputesWithAMatrixAndAVector()
+        {
+            QDocumentRoot root = QTestPage.LoadDocumentFromXml(Data("script.xml"));
+            var texts = Descendants(root.Model).OfType<QModelText>().Where(t => !string.IsNullOrEmpty(t.Name)).ToDictionary(t => t.Name);
+
+            Descendants(root.Model).OfType<QModelButton>().Single().Click();
+
+            Assert.Equal("Pressed", texts["message"].Text);
+            // [[11 12] [21 22]] times [0.5 1], from an initialiser that returns integers.
+            Assert.Equal("17.5 32.5", texts["result"].Text);
+            // io and os, routed through qio: a file written and read back, a folder made and removed.
+            Assert.Equal("lever true false", texts["files"].Text);
+            root.Close();
+        }
+
+        [Fact]
+        public void ClientAndStreamDeliverTheDoublesOfALoopbackPeerIntoTheSimulation()
+        {
+            var sent = new[] { 1.5, -2.25, 3.0 };
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            // Every connection, the client's and the stream's, gets the same doubles.
+            var peer = Task.Run(async () =>
+            {
+                var connections = new List<TcpClient>();
+                while (connections.Count < 2)
+                {
+                    var connection = await listener.AcceptTcpClientAsync();
+                    connections.Add(connection);
+                    var bytes = sent.SelectMany(BitConverter.GetBytes).ToArray();
+                    await connection.GetStream().WriteAsync(bytes, 0, bytes.Length);
+                }
+                return connections;
+            });
+            var port = ((IPEndPoint)listener.LocalEndpoint).Port.ToString();
+            var file = Path.Combine(Path.GetTempPath(), "stream-" + port + ".xml");
+            File.WriteAllText(file, File.ReadAllText(Data("stream.xml").LocalPath).Replace("{PORT}", port));
+
+            QDocumentRoot root = QTestPage.LoadDocumentFromXml(new Uri(file));
+            var simulation = Descendants(root.Model).OfType<QModelSimulation>().Single();
+            Assert.True(SpinWait.SpinUntil(() => simulation.IsStopped(), 20000));
+
+            foreach (var series in Descendants(root.Model).OfType<QModelDataSeriesPoint>())
+            {
+                var points = new QPoint[series.Points.Count];
+                series.Points.CopyTo(points, 0);
+                // The signal holds each value for a step at least, and reads 0 before the first.
+                var received = points.Select(p => (double)p.Y).Where(y => y != 0).Distinct();
+                Assert.Equal(sent, received);
+            }
+            root.Close();
+            listener.Stop();
+            peer.Result.ForEach(c => c.Dispose());
+            File.Delete(file);
+        }
+
+        [Fact]
+        public async Task AsyncTcpDriverListensAndAcceptsAPeer()
+        {
+            var free = new TcpListener(IPAddress.Loopback, 0);
+            free.Start();
+            var port = ((IPEndPoint)free.LocalEndpoint).Port;
+            free.Stop();
+            var listening = QContext.Container.Resolve<IQStreamDriverFactory>().GetAsyncDriver("tcpip");
+            listening.Listen(new Uri("tcpip://127.0.0.1:" + port));
+            var accepting = listening.AcceptAsync();
+
+            using (var peer = new TcpClient())
+            {
+                await peer.ConnectAsync(IPAddress.Loopback, port);
+                var accepted = await accepting;
+                await peer.GetStream().WriteAsync(new byte[] { 1, 2, 3 }, 0, 3);
+                var buffer = new byte[3];
+                Assert.Equal(3, await accepted.ReadAsync(new[] { new ArraySegment<byte>(buffer) }, CancellationToken.None));
+                Assert.Equal(new byte[] { 1, 2, 3 }, buffer);
+                accepted.Close();
+            }
+            listening.Close();
+        }
+
+        private static IEnumerable<IQModel> Descendants(IQModelGroup group)
+        {
+            foreach (var child in group.Children)
+            {
+                yield return child;
+                if (child is IQModelGroup childGroup)
+                {
+                    foreach (var descendant in Descendants(childGroup))
+                    {
+                        yield return descendant;
+                    }
+                }
+            }
+        }
+    }
+}
