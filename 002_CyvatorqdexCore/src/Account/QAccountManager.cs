@@ -130,6 +130,11 @@ namespace Cyvator.qdex.Core.Account
         {
             OnAccountPasswordChanged?.Invoke(this, new QAccountPasswordChangedEventArgs(success));
         }
+
+        private void NotifyRefreshTokenStatusChanged(QAccountRefreshTokenStatusCode statusCode)
+        {
+            OnRefreshTokenStatusChanged?.Invoke(this, new QRefreshTokenStatusEventArgs(statusCode));
+        }
         private QAccountManager() {
           
             file = new Lazy<IQFile>(() => QContext.Container.Resolve<IQFile>());
@@ -213,6 +218,49 @@ namespace Cyvator.qdex.Core.Account
 
         public async Task RefreshCurrentAccessToken()
         {
+            // Only one refresh runs at a time; a call that arrives while one is running is told so
+            // and returns.
+            lock (accessTokenRefreshInProgressLock)
+            {
+                if (accessTokenRefreshInProgress)
+                {
+                    NotifyRefreshTokenStatusChanged(QAccountRefreshTokenStatusCode.InProgress);
+                    return;
+                }
+                accessTokenRefreshInProgress = true;
+            }
+            try
+            {
+                switch (LoginStatus)
+                {
+                    case QAccountLoginStatus.AccessTokenNeedsRefreshing:
+                        break;
+                    case QAccountLoginStatus.NotLoggedIn:
+                        NotifyRefreshTokenStatusChanged(QAccountRefreshTokenStatusCode.NoSession);
+                        return;
+                    // Only a new login helps once the refresh token has expired; the token is kept,
+                    // so the status stays as LoginStatus computes it.
+                    case QAccountLoginStatus.ExpiredRefreshToken:
+                        NotifyRefreshTokenStatusChanged(QAccountRefreshTokenStatusCode.LoginRequired);
+                        return;
+                    default:
+                        return;
+                }
+                if (!device.Value.IsNetworkAvailable)
+                {
+                    NotifyRefreshTokenStatusChanged(QAccountRefreshTokenStatusCode.InternetNotAvailable);
+                    return;
+                }
+                // The answer is stored by Login, the same way as that of a password login.
+                var model = new QAccessTokenRequestModel(QAccessTokenGrantType.RefreshToken);
+                model.RefreshTokenId = TokenEndpointResponse.RefreshToken.Id.ToString();
+                var success = await Login(model);
+                NotifyRefreshTokenStatusChanged(success ? QAccountRefreshTokenStatusCode.Success : QAccountRefreshTokenStatusCode.RequestError);
+            }
+            finally
+            {
+                accessTokenRefreshInProgress = false;
+            }
         }
 
         private void AccessTokenRefreshTimer_OnTimerExpired()

@@ -110,8 +110,10 @@ namespace Cyvator.qdex.Core.Library
         }
 
         ///<inheritdoc/>
+        // A downloaded module has an update when the repository's modification date is newer than
+        // that of the copy on the device.
         [JsonIgnore]
-        public bool IsUpdateAvailable => false;
+        public bool IsUpdateAvailable => IsDownloaded && DateModified > LocalDateModified;
 
         ///<inheritdoc/>
         public void Synchronize(QDocumentRecord module)

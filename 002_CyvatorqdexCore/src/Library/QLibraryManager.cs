@@ -738,7 +738,7 @@ namespace Cyvator.qdex.Core.Library
             }
 
             // Add remaining local-only groups to the new groups
-            var localOnlyGroups = currentGroups.Except(Groups);
+            var localOnlyGroups = currentGroups.Except(synchronizedGroups);
             foreach (var localOnlyGroup in localOnlyGroups)
             {
                 // Reset the module IDs so only downloaded modules are available in this group

@@ -67,12 +67,23 @@ namespace Cyvator.qdex.Core.Utilities
 
         /// <summary>
         /// Turns an identifier written in a document into a Guid, e.g.
-        /// "0f8fad5b-d9cb-469f-a165-70867728950e", with or without braces.
+        /// "0f8fad5b-d9cb-469f-a165-70867728950e", with or without braces, or the name-safe form
+        /// that the library and the parser write, "G0F8FAD5B_D9CB_469F_A165_70867728950E".
         /// </summary>
         public static bool TryIdToGuid(string id, out Guid guid)
         {
             guid = Guid.Empty;
-            return id != null && Guid.TryParse(id.Trim(), out guid);
+            if (id == null)
+            {
+                return false;
+            }
+            var text = id.Trim();
+            // A Guid never starts with "G", so the prefix marks the name-safe form.
+            if (text.StartsWith("G", StringComparison.OrdinalIgnoreCase))
+            {
+                text = text.Substring(1).Replace('_', '-');
+            }
+            return Guid.TryParse(text, out guid);
         }
     }
 }

@@ -12,7 +12,7 @@ using Java.Lang;
 namespace Android.App
 {
     [Register("android/app/Activity", DoNotGenerateAcw = true)]
-    public class Activity : Context
+    public partial class Activity : Context
     {
         Window window;
         MenuInflater menuInflater;
@@ -148,10 +148,12 @@ namespace Android.App
 
         protected virtual void OnCreate(Bundle savedInstanceState)
         {
+            ((Application) Application.Context).DispatchActivityCreated(this, savedInstanceState);
         }
 
         protected virtual void OnStart()
         {
+            ((Application) Application.Context).DispatchActivityStarted(this);
         }
 
         protected virtual void OnRestart()
@@ -160,18 +162,22 @@ namespace Android.App
 
         protected virtual void OnResume()
         {
+            ((Application) Application.Context).DispatchActivityResumed(this);
         }
 
         protected virtual void OnPause()
         {
+            ((Application) Application.Context).DispatchActivityPaused(this);
         }
 
         protected virtual void OnStop()
         {
+            ((Application) Application.Context).DispatchActivityStopped(this);
         }
 
         protected virtual void OnDestroy()
         {
+            ((Application) Application.Context).DispatchActivityDestroyed(this);
         }
 
         protected virtual void OnSaveInstanceState(Bundle outState)

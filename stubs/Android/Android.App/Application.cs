@@ -7,7 +7,7 @@ using Android.Runtime;
 namespace Android.App
 {
     [Register("android/app/Application", DoNotGenerateAcw = true)]
-    public class Application : Context
+    public partial class Application : Context
     {
         static readonly object sync = new object();
         static Application current;

@@ -242,6 +242,44 @@ namespace Android.Content.Res
         }
 
         /// <summary>
+        /// The text of a value resource of the app's values files (kind "color", "dimen" …), named
+        /// by its id in the Resource class, with a reference to another value ("@color/x") followed;
+        /// null when the app has none.
+        /// </summary>
+        public string Value(string kind, int id)
+        {
+            Dictionary<string, int> ids;
+            string name = null;
+            if (idsByKind.TryGetValue(KindClass(kind), out ids))
+            {
+                name = ids.Where(pair => pair.Value == id).Select(pair => pair.Key).FirstOrDefault();
+            }
+            return name != null ? Value(kind, name) : null;
+        }
+
+        string Value(string kind, string name)
+        {
+            string folder = Path.Combine(Device.ResourcesDirectory, "values");
+            if (!Directory.Exists(folder))
+            {
+                return null;
+            }
+            foreach (string file in Directory.GetFiles(folder, "*.xml").OrderBy(f => f, StringComparer.Ordinal))
+            {
+                foreach (XElement element in XDocument.Load(file).Root.Elements(kind))
+                {
+                    if ((string) element.Attribute("name") == name)
+                    {
+                        string value = element.Value.Trim();
+                        string reference = "@" + kind + "/";
+                        return value.StartsWith(reference, StringComparison.Ordinal) ? Value(kind, value.Substring(reference.Length)) : value;
+                    }
+                }
+            }
+            return null;
+        }
+
+        /// <summary>
         /// Loads the XML file of a layout or menu resource, named by its id in the Resource class.
         /// </summary>
         public XDocument Load(string kind, int id)

@@ -10,12 +10,15 @@ using Android.Views;
 namespace Android.Content
 {
     [Register("android/content/Context", DoNotGenerateAcw = true)]
-    public abstract class Context : Java.Lang.Object
+    public abstract partial class Context : Java.Lang.Object
     {
         public const string ActivityService = "activity";
         public const string ConnectivityService = "connectivity";
         public const string LayoutInflaterService = "layout_inflater";
+        public const string LocationService = "location";
+        public const string SensorService = "sensor";
         public const string VibratorService = "vibrator";
+        public const string WindowService = "window";
 
         LayoutInflater layoutInflater;
 
@@ -43,13 +46,26 @@ namespace Android.Content
         /// </summary>
         public virtual Java.Lang.Object GetSystemService(string name)
         {
-            if (name == LayoutInflaterService)
+            switch (name)
             {
-                if (layoutInflater == null)
-                {
-                    layoutInflater = new LayoutInflater(this);
-                }
-                return layoutInflater;
+                case LayoutInflaterService:
+                    if (layoutInflater == null)
+                    {
+                        layoutInflater = new LayoutInflater(this);
+                    }
+                    return layoutInflater;
+                case ActivityService:
+                    return SystemServices.ActivityManager;
+                case ConnectivityService:
+                    return SystemServices.ConnectivityManager;
+                case VibratorService:
+                    return SystemServices.Vibrator;
+                case WindowService:
+                    return WindowManagerImpl.Instance;
+                case SensorService:
+                    return Android.Hardware.SensorManager.Instance;
+                case LocationService:
+                    return Android.Locations.LocationManager.Instance;
             }
             return null;
         }

@@ -10,6 +10,7 @@ namespace Android.Content
     [Register("android/content/Intent", DoNotGenerateAcw = true)]
     public class Intent : Java.Lang.Object
     {
+        public const string ActionChooser = "android.intent.action.CHOOSER";
         public const string ActionDial = "android.intent.action.DIAL";
         public const string ActionSend = "android.intent.action.SEND";
         public const string ActionSendMultiple = "android.intent.action.SEND_MULTIPLE";
@@ -17,9 +18,11 @@ namespace Android.Content
         public const string ExtraBcc = "android.intent.extra.BCC";
         public const string ExtraCc = "android.intent.extra.CC";
         public const string ExtraEmail = "android.intent.extra.EMAIL";
+        public const string ExtraIntent = "android.intent.extra.INTENT";
         public const string ExtraStream = "android.intent.extra.STREAM";
         public const string ExtraSubject = "android.intent.extra.SUBJECT";
         public const string ExtraText = "android.intent.extra.TEXT";
+        public const string ExtraTitle = "android.intent.extra.TITLE";
 
         readonly Bundle extras = new Bundle();
 
@@ -34,6 +37,35 @@ namespace Android.Content
         public Intent(string action)
         {
             Action = action;
+        }
+
+        /// <summary>
+        /// An intent for an action on the data at a URI (view a page, dial a number).
+        /// </summary>
+        public Intent(string action, Android.Net.Uri uri)
+        {
+            Action = action;
+            Data = uri;
+        }
+
+        /// <summary>
+        /// The URI the intent acts on, or null.
+        /// </summary>
+        internal Android.Net.Uri Data { get; }
+
+        /// <summary>
+        /// An intent that lets the user choose the app to perform the target intent with, under the
+        /// given title.
+        /// </summary>
+        public static Intent CreateChooser(Intent target, string title)
+        {
+            Intent chooser = new Intent(ActionChooser);
+            chooser.extras.Put(ExtraIntent, target);
+            if (title != null)
+            {
+                chooser.extras.Put(ExtraTitle, title);
+            }
+            return chooser;
         }
 
         /// <summary>
@@ -79,6 +111,18 @@ namespace Android.Content
             return this;
         }
 
+        public Intent PutExtra(string name, Java.Lang.ICharSequence value)
+        {
+            extras.Put(name, value);
+            return this;
+        }
+
+        public Intent PutParcelableArrayListExtra(string name, IList<IParcelable> value)
+        {
+            extras.Put(name, value == null ? null : new List<IParcelable>(value));
+            return this;
+        }
+
         public bool HasExtra(string name)
         {
             return extras.ContainsKey(name);
@@ -117,6 +161,10 @@ namespace Android.Content
             if (Action != null)
             {
                 parts.Add("act=" + Action);
+            }
+            if (Data != null)
+            {
+                parts.Add("dat=" + Data);
             }
             if (Type != null)
             {

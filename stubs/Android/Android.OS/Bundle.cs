@@ -5,7 +5,7 @@ using System.Collections.Generic;
 namespace Android.OS
 {
     [Android.Runtime.Register("android/os/Bundle", DoNotGenerateAcw = true)]
-    public sealed class Bundle : Java.Lang.Object
+    public sealed class Bundle : Java.Lang.Object, IParcelable
     {
         readonly Dictionary<string, object> values = new Dictionary<string, object>();
 
@@ -44,6 +44,24 @@ namespace Android.OS
         public void PutString(string key, string value)
         {
             values[key] = value;
+        }
+
+        public void PutParcelable(string key, IParcelable value)
+        {
+            values[key] = value;
+        }
+
+        public IParcelable GetParcelable(string key)
+        {
+            return Get<IParcelable>(key, null);
+        }
+
+        /// <summary>
+        /// The class loader that parcelables are read with; the stand-in keeps them as objects, so
+        /// there is nothing to load.
+        /// </summary>
+        public void SetClassLoader(Java.Lang.ClassLoader loader)
+        {
         }
 
         /// <summary>

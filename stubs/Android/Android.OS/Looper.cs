@@ -69,24 +69,45 @@ namespace Android.OS
         internal int RunPending()
         {
             thread = Thread.CurrentThread;
+            // As on Xamarin.Android, an await in a message resumes on the UI loop; the thread's own
+            // context comes back when the loop is idle.
+            SynchronizationContext previous = SynchronizationContext.Current;
+            SynchronizationContext.SetSynchronizationContext(new LooperSynchronizationContext(this));
             int count = 0;
-            while (true)
+            try
             {
-                Action next = null;
-                lock (sync)
+                while (true)
                 {
-                    if (queue.Count > 0 && queue[0].When <= UptimeMillis)
+                    Action next = null;
+                    lock (sync)
                     {
-                        next = queue[0].Action;
-                        queue.RemoveAt(0);
+                        if (queue.Count > 0 && queue[0].When <= UptimeMillis)
+                        {
+                            next = queue[0].Action;
+                            queue.RemoveAt(0);
+                        }
                     }
+                    if (next == null)
+                    {
+                        return count;
+                    }
+                    try
+                    {
+                        next();
+                    }
+                    catch (Exception e) when (!(e is ThreadAbortException))
+                    {
+                        if (!Android.Runtime.AndroidEnvironment.RaiseUnhandled(e))
+                        {
+                            throw;
+                        }
+                    }
+                    count++;
                 }
-                if (next == null)
-                {
-                    return count;
-                }
-                next();
-                count++;
+            }
+            finally
+            {
+                SynchronizationContext.SetSynchronizationContext(previous);
             }
         }
 
@@ -116,6 +137,53 @@ namespace Android.OS
                     }
                     Monitor.Wait(sync, (int) Math.Max(1, wait));
                 }
+            }
+        }
+
+        /// <summary>
+        /// The UI thread's synchronization context: what is posted to it runs on the UI loop.
+        /// </summary>
+        sealed class LooperSynchronizationContext : SynchronizationContext
+        {
+            readonly Looper looper;
+
+            public LooperSynchronizationContext(Looper looper)
+            {
+                this.looper = looper;
+            }
+
+            public override void Post(SendOrPostCallback d, object state)
+            {
+                looper.Enqueue(() => d(state), 0);
+            }
+
+            public override void Send(SendOrPostCallback d, object state)
+            {
+                if (looper.IsCurrentThread)
+                {
+                    d(state);
+                    return;
+                }
+                using (ManualResetEventSlim done = new ManualResetEventSlim())
+                {
+                    looper.Enqueue(() =>
+                    {
+                        try
+                        {
+                            d(state);
+                        }
+                        finally
+                        {
+                            done.Set();
+                        }
+                    }, 0);
+                    done.Wait();
+                }
+            }
+
+            public override SynchronizationContext CreateCopy()
+            {
+                return new LooperSynchronizationContext(looper);
             }
         }
 

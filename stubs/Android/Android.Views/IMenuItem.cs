@@ -15,6 +15,10 @@ namespace Android.Views
 
         IMenuItem SetTitle(string title);
 
+        IMenuItem SetCheckable(bool checkable);
+
+        IMenuItem SetChecked(bool @checked);
+
         IMenuItem SetEnabled(bool enabled);
 
         IMenuItem SetVisible(bool visible);

@@ -77,6 +77,25 @@ namespace Android.Views
             return this;
         }
 
+        public bool IsCheckable { get; private set; }
+
+        public bool IsChecked { get; private set; }
+
+        public IMenuItem SetCheckable(bool checkable)
+        {
+            IsCheckable = checkable;
+            return this;
+        }
+
+        /// <summary>
+        /// Checks the item; an item that is not checkable stays unchecked, as on Android.
+        /// </summary>
+        public IMenuItem SetChecked(bool @checked)
+        {
+            IsChecked = IsCheckable && @checked;
+            return this;
+        }
+
         public IMenuItem SetEnabled(bool enabled)
         {
             IsEnabled = enabled;

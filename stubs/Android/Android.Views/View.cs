@@ -15,7 +15,7 @@ using Java.Lang;
 namespace Android.Views
 {
     [Register("android/view/View", DoNotGenerateAcw = true)]
-    public class View : Java.Lang.Object
+    public partial class View : Java.Lang.Object
     {
         public const int NoId = -1;
 
@@ -111,6 +111,7 @@ namespace Android.Views
         public virtual void SetBackgroundColor(Color color)
         {
             BackgroundColor = color;
+            Background = new Android.Graphics.Drawables.ColorDrawable(color);
         }
 
         public void SetOnClickListener(IOnClickListener l)

@@ -10,7 +10,7 @@ using Android.Util;
 namespace Android.Views
 {
     [Register("android/view/ViewGroup", DoNotGenerateAcw = true)]
-    public abstract class ViewGroup : View
+    public abstract partial class ViewGroup : View
     {
         readonly List<View> children = new List<View>();
 
@@ -53,6 +53,14 @@ namespace Android.Views
             if (child.ParentGroup != null)
             {
                 throw new InvalidOperationException("The specified child already has a parent. You must call removeView() on the child's parent first.");
+            }
+            if (child.LayoutParameters == null)
+            {
+                child.LayoutParameters = GenerateDefaultLayoutParams();
+            }
+            else if (!CheckLayoutParams(child.LayoutParameters))
+            {
+                child.LayoutParameters = GenerateLayoutParams(child.LayoutParameters);
             }
             child.ParentGroup = this;
             if (index < 0 || index > children.Count)

@@ -1,7 +1,10 @@
 // Stands in for Android.Views.Window of Xamarin's Mono.Android (android.view.Window): the top-level view
 // tree of an activity or dialog. Its decor view holds the content frame (android.R.id.content) that
-// SetContentView fills; the host prints a screen from the decor view down.
+// SetContentView fills; the host prints a screen from the decor view down. Its attributes, flags,
+// gravity, title and colours are kept, and draw nothing.
 using Android.Content;
+using Android.Graphics;
+using Android.Graphics.Drawables;
 using Android.Runtime;
 using Android.Widget;
 
@@ -12,6 +15,7 @@ namespace Android.Views
     {
         readonly FrameLayout decorView;
         readonly FrameLayout contentParent;
+        WindowManagerLayoutParams attributes = new WindowManagerLayoutParams();
 
         internal Window(Context context)
         {
@@ -27,6 +31,60 @@ namespace Android.Views
         public View DecorView
         {
             get { return decorView; }
+        }
+
+        /// <summary>
+        /// The window's layout parameters; setting them keeps the ones given.
+        /// </summary>
+        public WindowManagerLayoutParams Attributes
+        {
+            get { return attributes; }
+            set { attributes = value; }
+        }
+
+        /// <summary>
+        /// The title set with SetTitle, or null.
+        /// </summary>
+        internal string Title { get; private set; }
+
+        /// <summary>
+        /// The colour set with SetStatusBarColor, if any.
+        /// </summary>
+        internal Color? StatusBarColor { get; private set; }
+
+        /// <summary>
+        /// The drawable set with SetBackgroundDrawable, or null.
+        /// </summary>
+        internal Drawable BackgroundDrawable { get; private set; }
+
+        public void AddFlags(WindowManagerFlags flags)
+        {
+            attributes.Flags |= flags;
+        }
+
+        public void ClearFlags(WindowManagerFlags flags)
+        {
+            attributes.Flags &= ~flags;
+        }
+
+        public void SetGravity(GravityFlags gravity)
+        {
+            attributes.Gravity = gravity;
+        }
+
+        public void SetTitle(string title)
+        {
+            Title = title;
+        }
+
+        public void SetStatusBarColor(Color color)
+        {
+            StatusBarColor = color;
+        }
+
+        public void SetBackgroundDrawable(Drawable drawable)
+        {
+            BackgroundDrawable = drawable;
         }
 
         public virtual void SetContentView(View view)

@@ -1,4 +1,5 @@
-// Stands in for Android.Widget.CheckBox of Xamarin's Mono.Android (android.widget.CheckBox).
+// Stands in for Android.Widget.CheckBox of Xamarin's Mono.Android (android.widget.CheckBox): a compound
+// button with a check box, whose drawable resource it keeps.
 using System;
 using Android.Content;
 using Android.Runtime;
@@ -22,6 +23,16 @@ namespace Android.Widget
         protected CheckBox(IntPtr javaReference, JniHandleOwnership transfer)
             : base(javaReference, transfer)
         {
+        }
+
+        /// <summary>
+        /// The drawable resource of the box, set with SetButtonDrawable, or 0.
+        /// </summary>
+        internal int ButtonDrawableResource { get; private set; }
+
+        public void SetButtonDrawable(int resId)
+        {
+            ButtonDrawableResource = resId;
         }
     }
 }

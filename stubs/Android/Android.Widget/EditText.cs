@@ -24,5 +24,13 @@ namespace Android.Widget
             : base(javaReference, transfer)
         {
         }
+
+        /// <summary>
+        /// Puts the cursor before the character at the index.
+        /// </summary>
+        public void SetSelection(int index)
+        {
+            SetSelectionRange(index, index);
+        }
     }
 }

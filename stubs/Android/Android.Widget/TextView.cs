@@ -1,6 +1,6 @@
 // Stands in for Android.Widget.TextView of Xamarin's Mono.Android (android.widget.TextView): keeps its
-// text, hint, colour and size; setting the text raises TextChanged and AfterTextChanged, and the host's
-// editor action (OnEditorAction) raises EditorAction.
+// text, hint, colour and size (in pixels, set in sp as on Android); setting the text raises TextChanged
+// and AfterTextChanged, and the host's editor action (OnEditorAction) raises EditorAction.
 using System;
 using System.Globalization;
 using Android.Content;
@@ -15,10 +15,10 @@ using Android.Views.InputMethods;
 namespace Android.Widget
 {
     [Register("android/widget/TextView", DoNotGenerateAcw = true)]
-    public class TextView : View
+    public partial class TextView : View
     {
         /// <summary>
-        /// Android's default text size, 14sp, at a density of 1.
+        /// Android's default text size, 14sp.
         /// </summary>
         const float DefaultTextSize = 14f;
 
@@ -48,6 +48,7 @@ namespace Android.Widget
             set
             {
                 text = value ?? string.Empty;
+                formatted = null;
                 EventHandler<TextChangedEventArgs> changed = TextChanged;
                 if (changed != null)
                 {
@@ -62,8 +63,6 @@ namespace Android.Widget
         }
 
         public string Hint { get; set; }
-
-        public float TextSize { get; set; }
 
         /// <summary>
         /// The colour set with SetTextColor, if any.
@@ -112,7 +111,7 @@ namespace Android.Widget
                 float parsed;
                 if (float.TryParse(size.TrimEnd('s', 'p', 'd', 'i', 'x'), NumberStyles.Float, CultureInfo.InvariantCulture, out parsed))
                 {
-                    TextSize = parsed;
+                    SetTextSize(size.EndsWith("px", StringComparison.Ordinal) ? ComplexUnitType.Px : size.EndsWith("sp", StringComparison.Ordinal) ? ComplexUnitType.Sp : ComplexUnitType.Dip, parsed);
                 }
             }
             string color = attrs.Get("textColor");

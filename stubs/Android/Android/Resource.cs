@@ -4,6 +4,26 @@ namespace Android
 {
     public sealed class Resource
     {
+        /// <summary>
+        /// Theme attributes.
+        /// </summary>
+        public sealed class Attribute
+        {
+            public const int ActionBarSize = 16843499;
+
+            public const int ProgressBarStyleLarge = 16842874;
+        }
+
+        /// <summary>
+        /// The platform's styles (window animations).
+        /// </summary>
+        public sealed class Style
+        {
+            public const int AnimationDialog = 16973826;
+
+            public const int AnimationTranslucent = 16973827;
+        }
+
         public sealed class Id
         {
             /// <summary>

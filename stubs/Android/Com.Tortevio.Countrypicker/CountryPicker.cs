@@ -149,14 +149,14 @@ namespace Com.Tortevio.Countrypicker
         {
             LinearLayout root = new LinearLayout(context);
             root.Id = RootViewId;
-            root.Orientation = Orientation.Vertical;
+            root.Orientation = Android.Widget.Orientation.Vertical;
             EditText search = new EditText(context);
             search.Id = SearchEditTextId;
             search.Hint = "Search";
             root.AddView(search);
             LinearLayout list = new LinearLayout(context);
             list.Id = RecyclerViewId;
-            list.Orientation = Orientation.Vertical;
+            list.Orientation = Android.Widget.Orientation.Vertical;
             root.AddView(list);
             return root;
         }

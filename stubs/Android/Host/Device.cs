@@ -18,7 +18,7 @@ using Android.Widget;
 
 namespace Android.Host
 {
-    public static class Device
+    public static partial class Device
     {
         static readonly object sync = new object();
         static readonly List<Intent> externalIntents = new List<Intent>();
@@ -54,7 +54,7 @@ namespace Android.Host
             {
                 if (dataDirectory == null)
                 {
-                    dataDirectory = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create), "android", PackageName);
+                    dataDirectory = Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.LocalApplicationData, System.Environment.SpecialFolderOption.Create), "android", PackageName);
                 }
                 return dataDirectory;
             }
@@ -208,6 +208,7 @@ namespace Android.Host
         /// </summary>
         public static void TypeText(TextView view, string text)
         {
+            view.TakeFocus();
             view.Text = text;
             RunUiLoop();
         }
@@ -222,13 +223,24 @@ namespace Android.Host
         }
 
         /// <summary>
-        /// The back key: cancels the top dialog if it can be cancelled, else goes to the current
-        /// activity. Runs the UI loop after.
+        /// The back key: closes a popup menu or focusable popup on screen, else cancels the top dialog
+        /// if it can be cancelled, else goes to the current activity. Runs the UI loop after.
         /// </summary>
         public static void PressBack()
         {
-            Dialog dialog = ShownDialogs.LastOrDefault();
-            if (dialog != null)
+            // A popup menu or a focusable popup takes the keys, and back closes it.
+            PopupMenu popupMenu = PopupMenusOnScreen().LastOrDefault();
+            PopupWindow popup = PopupsOnScreen().LastOrDefault();
+            Dialog dialog = DialogsOnScreen().LastOrDefault();
+            if (popupMenu != null)
+            {
+                popupMenu.Dismiss();
+            }
+            else if (popup != null && popup.Focusable)
+            {
+                popup.Dismiss();
+            }
+            else if (dialog != null)
             {
                 if (dialog.Cancelable)
                 {

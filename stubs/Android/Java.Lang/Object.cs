@@ -54,6 +54,14 @@ namespace Java.Lang
             }
         }
 
+        /// <summary>
+        /// The object's class (getClass()).
+        /// </summary>
+        public Class Class
+        {
+            get { return new Class(GetType()); }
+        }
+
         public virtual JniPeerMembers JniPeerMembers
         {
             get { return _members; }
@@ -125,6 +133,22 @@ namespace Java.Lang
             }
             Type wrapperType = JavaHeap.WrapperType(javaObject.Class, type);
             return JavaHeap.CreateWrapper(wrapperType, handle, transfer);
+        }
+
+        /// <summary>
+        /// A .NET string as a java.lang.String, as Xamarin converts it.
+        /// </summary>
+        public static implicit operator Object(string value)
+        {
+            return value == null ? null : new String(value);
+        }
+
+        /// <summary>
+        /// A .NET int as a java.lang.Integer, as Xamarin converts it.
+        /// </summary>
+        public static implicit operator Object(int value)
+        {
+            return new Integer(value);
         }
 
         public void Dispose()

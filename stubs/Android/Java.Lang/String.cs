@@ -5,7 +5,7 @@ using Android.Runtime;
 namespace Java.Lang
 {
     [Register("java/lang/String", DoNotGenerateAcw = true)]
-    public sealed class String : Object
+    public sealed class String : Object, ICharSequence
     {
         readonly string value;
 

@@ -16,6 +16,8 @@ using Cyvator.qdex.Core.Account;
 using Cyvator.qdex.Core.Analytics;
 using Cyvator.qdex.Core.Communications;
 using Cyvator.qdex.Core.Communications.Classes;
+using Cyvator.qdex.Play.Core.Features;
+using Cyvator.qdex.Play.Core.Services.Interfaces;
 using Cyvator.qdex.Play.Droid.Activities;
 using Cyvator.qdex.Play.Droid.Library;
 using Unity;
@@ -283,6 +285,10 @@ namespace Cyvator.qdex.Play.Droid
 
         protected void StartApiServer()
         {
+            if (QPlayFeatureToggle.EnableAPIServer)
+            {
+                QContext.Container.Resolve<IQApiServer>().Start();
+            }
         }
     }
 }

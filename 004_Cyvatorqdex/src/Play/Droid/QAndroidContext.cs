@@ -15,6 +15,8 @@ namespace Cyvator.qdex.Play.Droid
     using Cyvator.qdex.Core.Sensors;
     using Cyvator.qdex.Core.Threading;
     using Cyvator.qdex.Core.Views;
+    using Cyvator.qdex.Play.Core.Services.Classes;
+    using Cyvator.qdex.Play.Core.Services.Interfaces;
     using Cyvator.qdex.Play.Droid.Common;
     using Cyvator.qdex.Play.Droid.Services;
     using Cyvator.qdex.Play.Droid.Views;
@@ -275,6 +277,8 @@ namespace Cyvator.qdex.Play.Droid
             QContext.Container.RegisterType<IQShareService>(
                 new ContainerControlledLifetimeManager(),
                 new InjectionFactory(c => QShareService.Instance));
+
+            QContext.Container.RegisterType<IQApiServer, QApiServer>(new ContainerControlledLifetimeManager());
 
             // These registrations have no lifetime manager, so each resolve creates a new
             // instance.

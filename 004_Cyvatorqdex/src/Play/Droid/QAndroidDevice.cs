@@ -8,17 +8,14 @@ using Android.Content;
 using Android.Content.PM;
 using Android.Content.Res;
 using Android.Graphics;
-using Android.Locations;
 using Android.OS;
 using Android.Text;
 using Android.Text.Style;
 using Android.Util;
 using Android.Views;
-using Android.Views.Animations;
 using Android.Widget;
 
 using Cyvator.qdex.Core;
-using Cyvator.qdex.Core.SQLite;
 using Cyvator.qdex.Core.Style;
 using Cyvator.qdex.Core.Utilities;
 
@@ -147,7 +144,7 @@ namespace Cyvator.qdex.Play.Droid
 			//Be safe
 			if (!String.IsNullOrEmpty(Android.OS.Build.Manufacturer))
 			{
-				return Android.OS.Build.Manufacturer.Capitalize();
+				return char.ToUpper(Android.OS.Build.Manufacturer[0]) + Android.OS.Build.Manufacturer.Substring(1);
 			}
 
 			return "Not Available";
@@ -301,11 +298,11 @@ namespace Cyvator.qdex.Play.Droid
 
 			QDeviceOrientation defaultOrientation;
 
-			if ((currentOrientation == QDeviceOrientation.Landscape) && ((currentRotation == QDeviceRotation.R0) || (currentRotation == QDeviceRotation.R180)))
+			if ((currentOrientation == QDeviceOrientation.Landscape) && ((currentRotation == QDeviceRotation.Rotated0) || (currentRotation == QDeviceRotation.Rotated180)))
 			{
 				defaultOrientation = QDeviceOrientation.Landscape;
 			}
-			else if ((currentOrientation == QDeviceOrientation.Portrait) && ((currentRotation == QDeviceRotation.R90) || (currentRotation == QDeviceRotation.R270)))
+			else if ((currentOrientation == QDeviceOrientation.Portrait) && ((currentRotation == QDeviceRotation.Rotated90) || (currentRotation == QDeviceRotation.Rotated270)))
 			{
 				defaultOrientation = QDeviceOrientation.Landscape;
 			}
@@ -337,25 +334,25 @@ namespace Cyvator.qdex.Play.Droid
 		protected override QDeviceRotation GetCurrentRotation()
 		{
 			// Defaults to R0 for any rotation value not listed.
-			var rotation = QDeviceRotation.R0;
+			var rotation = QDeviceRotation.Rotated0;
 
 			var display = this.Display;
 			switch (display.Rotation)
 			{
 				case SurfaceOrientation.Rotation0:
-				rotation = QDeviceRotation.R0;
+				rotation = QDeviceRotation.Rotated0;
 				break;
 
 				case SurfaceOrientation.Rotation90:
-				rotation = QDeviceRotation.R90;
+				rotation = QDeviceRotation.Rotated90;
 				break;
 
 				case SurfaceOrientation.Rotation180:
-				rotation = QDeviceRotation.R180;
+				rotation = QDeviceRotation.Rotated180;
 				break;
 
 				case SurfaceOrientation.Rotation270:
-				rotation = QDeviceRotation.R270;
+				rotation = QDeviceRotation.Rotated270;
 				break;
 			}
 
@@ -413,7 +410,7 @@ namespace Cyvator.qdex.Play.Droid
 			var activeConnection = connectivityManager.ActiveNetworkInfo;
 			if (activeConnection == null)
 			{
-				return QNetworkConnection.NotReachable;
+				return QNetworkConnection.Unknown;
 			}
 			else
 			{
@@ -424,21 +421,21 @@ namespace Cyvator.qdex.Play.Droid
 				// NotReachable.
 				if ((networkType == Android.Net.ConnectivityType.Wifi) && (networkState == Android.Net.NetworkInfo.State.Connected))
 				{
-					return QNetworkConnection.ReachableViaWifi;
+					return QNetworkConnection.Wifi;
 				}
 				else if ((networkType == Android.Net.ConnectivityType.Ethernet) && (networkState == Android.Net.NetworkInfo.State.Connected))
 				{
-					return QNetworkConnection.ReachableViaEthernet;
+					return QNetworkConnection.Ethernet;
 				}
 				else if ((networkType == Android.Net.ConnectivityType.Mobile) || (networkType == Android.Net.ConnectivityType.Wimax))
 				{
 					if (networkState == Android.Net.NetworkInfo.State.Connected)
 					{
-						return QNetworkConnection.ReachableViaCellular;
+						return QNetworkConnection.Mobile;
 					}
 				}
 
-				return QNetworkConnection.NotReachable;
+				return QNetworkConnection.Unknown;
 			}
 		}
 

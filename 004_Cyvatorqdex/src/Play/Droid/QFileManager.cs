@@ -14,7 +14,7 @@ namespace Cyvator.qdex.Play.Droid
 
         protected override string GetWorkingDirectory()
         {
-            return Environment.GetFolderPath(Environment.SpecialFolder.Personal);
+            return Environment.GetFolderPath(Environment.SpecialFolder.Personal, Environment.SpecialFolderOption.Create);
         }
 
         protected override string GetCacheDirectory()

@@ -143,7 +143,7 @@ namespace Cyvator.qdex.Play.Droid
 				return;
 			} catch (Exception ex) {
 				var msg = "Failed to initialize OpenGL for plotting. Note that plotting is currently not supported on Android emulators: " + ex.Message;
-				QLog.Write (this, msg, QLogLevel.Fatal);
+				QLog.Write (this, msg, QLogLevel.Error);
 				// Gracefully handle the exception by displaying a popup on the Start page
 				QException.Alert (new QException (msg, ex){ AlertMessage = CoreResources.PlotInitializationFailure });
 				return;
@@ -182,7 +182,7 @@ namespace Cyvator.qdex.Play.Droid
 			} catch (ObjectDisposedException ex) {
 				QLog.Write (this, ex.Message + ": " + ex.ObjectName, QLogLevel.Warning);
 			} catch (Exception ex) {
-				QLog.LogException (this, ex, QLogLevel.Fatal);
+				QLog.LogException (this, ex, QLogLevel.Error);
 				QException.Alert (ex);
 			} finally {
 				FinalizeScene ();
@@ -306,7 +306,7 @@ namespace Cyvator.qdex.Play.Droid
 		{
 			var e = EGL14.EglGetError ();
 			if (e != EGL14.EglSuccess)
-				QLog.Write (sender, String.Format ("Received EGL error code: {0}", e), QLogLevel.Fatal);
+				QLog.Write (sender, String.Format ("Received EGL error code: {0}", e), QLogLevel.Error);
 		}
 	}
 }

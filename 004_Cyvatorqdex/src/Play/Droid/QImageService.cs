@@ -240,7 +240,7 @@ namespace Cyvator.qdex.Play.Droid
 					//as we should load the image as a file stream rather than retrieve a resource id. -> which won't match based on filename
 					if (imgSrc.Substring(imgSrc.LastIndexOf(".", StringComparison.Ordinal)) != resolvedFilePath.Substring(resolvedFilePath.LastIndexOf(".", StringComparison.OrdinalIgnoreCase)))
 					{
-						QLog.Write(this, $"The embedded resource for image source '{imgSrc}' is conflicting with another embedded resource of the same name but different extension '{resolvedFilePath}' in the application package. Android OS does not guarantee to return the correct resource id. Resource id is reset to 0.", QLogLevel.Info);
+						QLog.Write(this, $"The embedded resource for image source '{imgSrc}' is conflicting with another embedded resource of the same name but different extension '{resolvedFilePath}' in the application package. Android OS does not guarantee to return the correct resource id. Resource id is reset to 0.", QLogLevel.Information);
 						resourceId = 0;
 					}
 				}

@@ -105,7 +105,7 @@ namespace Cyvator.qdex.Play.Droid
 				catch (Exception ex)
 				{
 					QLog.LogException(this, ex, QLogLevel.Error);
-					ex.Alert(false);
+					QException.Alert(ex, false);
 				}
 
 				// Reached on a failure and when there is no Bitmap, so callers get an empty array
@@ -139,7 +139,7 @@ namespace Cyvator.qdex.Play.Droid
 				catch (Exception ex)
 				{
 					QLog.LogException(this, ex, QLogLevel.Error);
-					ex.Alert(false);
+					QException.Alert(ex, false);
 				}
 
 				return new byte[0];

@@ -98,7 +98,7 @@ namespace Cyvator.qdex.Play.Droid
 			var fileMgr = QContext.Container.Resolve<IQFileManager>();
 			foreach (var filePath in attachmentFilePaths)
             {
-				var fullPath = fileMgr.GetFullPath(filePath, isImplicitResourcePath: out _);
+				var fullPath = fileMgr.GetFullPath(filePath, isRoot: out _);
                 if (File.Exists(fullPath) && !File.GetAttributes(fullPath).HasFlag(FileAttributes.Directory))
                 {
                     var file = new Java.IO.File(fullPath);

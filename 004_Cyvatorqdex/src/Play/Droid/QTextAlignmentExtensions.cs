@@ -31,7 +31,7 @@ namespace Cyvator.qdex.Play.Droid
 				case QTextAlignment.Right:
 					return TextAlignment.ViewEnd;
 
-				case QTextAlignment.Justified:
+				case QTextAlignment.Justify:
 					// Gravity defers to the gravity from ToGravity, which is Left for Justified.
 					return TextAlignment.Gravity;
 
@@ -56,7 +56,7 @@ namespace Cyvator.qdex.Play.Droid
 				case QTextAlignment.Right:
 					return GravityFlags.Right;
 
-				case QTextAlignment.Justified:
+				case QTextAlignment.Justify:
 					// Gravity has no justify option, so justified text is left-aligned.
 					return GravityFlags.Left;
 

@@ -117,13 +117,13 @@ namespace Cyvator.qdex.Play.Droid
                 {
                     switch (axisView.Dimension)
                     {
-                        case QAxisDimension.XAxis:
+                        case QAxisDimension.X:
                             this.xAxisLabelView = axisView.NativeAxis;
                             this.NativeView.AddView(this.xAxisLabelView);
                             this.xAxisTitleView = axisView.NativeTitle;
                             this.NativeView.AddView(this.xAxisTitleView);
                             break;
-                        case QAxisDimension.YAxis:
+                        case QAxisDimension.Y:
                             this.yAxisTitleView = axisView.NativeTitle;
                             this.NativeView.AddView(this.yAxisTitleView);
                             this.yAxisLabelView = axisView.NativeAxis;
@@ -139,7 +139,7 @@ namespace Cyvator.qdex.Play.Droid
             base.ApplyStyle();
         }
 
-        public override void Draw(object sender = null, Core.Bindings.QPlotEventArgs e = null)
+        public override void Draw(object sender = null, Cyvator.qdex.Core.Bindings.QPlotEventArgs e = null)
         {
             // This does not redraw the view directly; it signals the render thread to draw the
             // next frame.
@@ -509,11 +509,11 @@ namespace Cyvator.qdex.Play.Droid
                     // shares one start point. A pan is logged once per gesture, not once per move.
                     panStart = new QCoordinate(e2.GetX() / Width, (Height - e2.GetY()) / Height);
 					AnalyticsManager.Enqueue(
-						new Core.Analytics.QClientAnalyticsEvent
+						new Cyvator.qdex.Core.Analytics.QClientAnalyticsEvent
 						{
 							ModuleId = QContext.CurrentDocument?.LearningModuleId,
 							ViewName = Play.Droid.Activities.QDocumentReadingActivity.GetViewName(),
-							Action = Core.Analytics.QAnalyticsEventAction.Pan.ToString(),
+							Action = Cyvator.qdex.Core.Analytics.QAnalyticsEventAction.Pan.ToString(),
 							Entity = parent.ModelName
 						}
                     );
@@ -537,11 +537,11 @@ namespace Cyvator.qdex.Play.Droid
             public bool OnSingleTapUp(MotionEvent e)
             {
 				AnalyticsManager.Enqueue(
-					new Core.Analytics.QClientAnalyticsEvent
+					new Cyvator.qdex.Core.Analytics.QClientAnalyticsEvent
 					{
 						ModuleId = QContext.CurrentDocument?.LearningModuleId,
 						ViewName = Play.Droid.Activities.QDocumentReadingActivity.GetViewName(),
-						Action = Core.Analytics.QAnalyticsEventAction.Tap.ToString(),
+						Action = Cyvator.qdex.Core.Analytics.QAnalyticsEventAction.Tap.ToString(),
 						Entity = parent.ModelName
 					}
                 );
@@ -569,7 +569,7 @@ namespace Cyvator.qdex.Play.Droid
                     case Direction.Y:
                         parent.DoZoom(1f, scale);
                         break;
-                    case Direction.XY:
+                    case Direction.X | Direction.Y:
                         parent.DoZoom(scale, scale);
                         break;
                     default:
@@ -591,11 +591,11 @@ namespace Cyvator.qdex.Play.Droid
             public void OnScaleEnd(ScaleGestureDetector detector)
             {
 				AnalyticsManager.Enqueue(
-					new Core.Analytics.QClientAnalyticsEvent
+					new Cyvator.qdex.Core.Analytics.QClientAnalyticsEvent
 					{
 						ModuleId = QContext.CurrentDocument?.LearningModuleId,
 						ViewName = Play.Droid.Activities.QDocumentReadingActivity.GetViewName(),
-						Action = Core.Analytics.QAnalyticsEventAction.Zoom.ToString(),
+						Action = Cyvator.qdex.Core.Analytics.QAnalyticsEventAction.Zoom.ToString(),
 						Entity = parent.ModelName
 					}
 				);

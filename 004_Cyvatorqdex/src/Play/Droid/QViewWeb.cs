@@ -141,9 +141,9 @@ namespace Cyvator.qdex.Play.Droid
 		{
 			base.ApplyStyle();
 
-            // The aspect-ratio height is applied only when automatic sizing is off; with it on,
+            // The aspect-ratio height is applied only when native styles are off; with them on,
             // the layout keeps its own height.
-            if (!Style.GetStyle<bool>(QStyleKey.UseAutomaticSize, false))
+            if (!Style.GetStyle<bool>(QStyleKey.UseNativeStyles, false))
 			{
 				ApplyAspectRatio();
 			}

@@ -101,7 +101,7 @@ namespace Cyvator.qdex.Play.Droid
 					else
 					{
 						//No color, use transparent
-						shape.SetColor(QColors.Transparent.ToColor());
+						shape.SetColor(QColor.Transparent.ToColor());
 					}
 				}
 

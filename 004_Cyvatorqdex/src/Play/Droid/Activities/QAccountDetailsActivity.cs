@@ -19,7 +19,6 @@ using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using Unity.Resolution;
-using Xamarin.Android.Net;
 using Fragment = Android.Support.V4.App.Fragment;
 using FragmentManager = Android.Support.V4.App.FragmentManager;
 using Toolbar = Android.Support.V7.Widget.Toolbar;
@@ -218,7 +217,7 @@ namespace Cyvator.qdex.Play.Droid.Activities
             }
             catch (Exception e)
             {
-                QLog.LogException(this, e, QLogLevel.Normal);
+                QLog.LogException(this, e, QLogLevel.Information);
             }
             finally
             {

@@ -150,27 +150,27 @@ namespace Cyvator.qdex.Play.Droid.Activities
                             optionsSwitch.CheckedChange += SubscribeToEmail_CheckedChange;
                             break;
 
-                        case QOptionItemType.AnonymousUsageData:
+                        case QOptionItemType.SendAnonymousUsageData:
                             optionsSwitch.Checked = appState.SendAnonymousUsageData;
                             optionsSwitch.CheckedChange += SendAnonymousUsage_CheckedChange;
                             anonUsageDataSwitch = optionsSwitch;
                             break;
 
-                        case QOptionItemType.UploadUsageStatistics:
+                        case QOptionItemType.UploadUsageDataUsingMobileConnection:
                             optionsSwitch.Checked = appState.UploadAnalyticsOverMobileConnection;
                             optionsSwitch.CheckedChange += UploadUsageStatistics_CheckedChange;
                             uploadUsingMobileDataSwitch = optionsSwitch;
                             uploadUsingMobileDataText = optionsTitle;
                             break;
 
-                        case QOptionItemType.DisplayDebugMessages:
+                        case QOptionItemType.ShowDebugMessages:
                             optionsSwitch.Checked = appState.DisplayExceptionMessagesInAlerts;
                             optionsSwitch.CheckedChange += DisplayDebugMessages_CheckedChange;
                             break;
 
                         // This switch always starts off and stores no value. Any change, on or
                         // off, resets the feedback state.
-                        case QOptionItemType.ShareKitFeedbackLog:
+                        case QOptionItemType.ResetFeedbackWorkflowState:
                             optionsSwitch.Checked = false;
                             optionsSwitch.CheckedChange += (a, b) =>
                             {
@@ -178,7 +178,7 @@ namespace Cyvator.qdex.Play.Droid.Activities
                             };
                             break;
 
-                        case QOptionItemType.DisplayFeedbackWorkflowMessages:
+                        case QOptionItemType.ShowFeedbackDebugMessages:
                             optionsSwitch.Checked = QContext.StateManager.CurrentAppState.DisplayFeedbackWorkflowMessages;
                             optionsSwitch.CheckedChange += (a, b) =>
                             {
@@ -195,7 +195,7 @@ namespace Cyvator.qdex.Play.Droid.Activities
                 // The mobile-data row is refreshed after the last Sharing row is drawn. By then
                 // the anonymous-usage and mobile-data switches of that section have usually been
                 // inflated, so the dependency can be applied.
-                if (isLastChild && DataSource.Sections[groupPosition].Type == QOptionSectionType.Sharing)
+                if (isLastChild && DataSource.Sections[groupPosition].Type == QOptionSectionType.Privacy)
                 {
                     UpdateMobileDataRow();
                 }
@@ -236,7 +236,7 @@ namespace Cyvator.qdex.Play.Droid.Activities
             /// </summary>
             public override bool IsChildSelectable(int groupPosition, int childPosition)
             {
-                if (DataSource.Sections[groupPosition].Items[childPosition].Type == QOptionItemType.UploadUsageStatistics
+                if (DataSource.Sections[groupPosition].Items[childPosition].Type == QOptionItemType.UploadUsageDataUsingMobileConnection
                     && !QContext.StateManager.CurrentAppState.SendAnonymousUsageData)
                 {
                     return false;

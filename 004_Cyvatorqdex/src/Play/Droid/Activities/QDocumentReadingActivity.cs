@@ -472,7 +472,7 @@ namespace Cyvator.qdex.Play.Droid.Activities
             }
             else
             {
-                QLog.Write(this, $"No document has been specified for this QDocumentReadingActivity, through {DOCUMENT_RECORD_KEY} or {FILE_URL_KEY} bundle keys.", QLogLevel.Fatal);
+                QLog.Write(this, $"No document has been specified for this QDocumentReadingActivity, through {DOCUMENT_RECORD_KEY} or {FILE_URL_KEY} bundle keys.", QLogLevel.Error);
             }
 
             // The field is set only after loading, so it is null during the awaits.

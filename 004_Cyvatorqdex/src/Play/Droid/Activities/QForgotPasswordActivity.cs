@@ -10,7 +10,6 @@ using Android.Content;
 using Cyvator.qdex.Core.Style;
 using Android.Support.Design.Widget;
 using System;
-using Cyvator.qdex.Play.Droid.Utility.Extension.Callback;
 using Cyvator.qdex.Core.Analytics;
 using Cyvator.qdex.Core;
 

@@ -16,7 +16,6 @@ using Cyvator.qdex.Core.Library;
 using Unity;
 using Cyvator.qdex.Core.Account;
 using Android.Support.Design.Widget;
-using Cyvator.qdex.Play.Droid.Utility.Extension.Callback;
 using Cyvator.qdex.Core.Analytics;
 using Cyvator.qdex.Core;
 
@@ -127,7 +126,7 @@ namespace Cyvator.qdex.Play.Droid.Activities
 
             // The username is only restored for an expired token with a non-empty stored username.
             // In every other case the field keeps whatever the layout provides.
-            if (accountManager.LoginStatus == QAccountLoginStatus.TokenExpired && !string.IsNullOrEmpty(accountManager.TokenEndpointResponse.Username))
+            if (accountManager.LoginStatus == QAccountLoginStatus.ExpiredRefreshToken && !string.IsNullOrEmpty(accountManager.TokenEndpointResponse.Username))
             {
                 // When the token is expired, the previous username is set in the email text view
                 emailEditTextView.Text = accountManager.TokenEndpointResponse.Username;
@@ -271,7 +270,7 @@ namespace Cyvator.qdex.Play.Droid.Activities
                 await QContext.AccountManager.Login(accessTokenRequestModel);
                 // The status and terms flag are read after the await, so they reflect the result
                 // of this login attempt.
-                if (accountManager.LoginStatus == QAccountLoginStatus.Valid && accountManager.HasAgreedToGDPRTerms)
+                if (accountManager.LoginStatus == QAccountLoginStatus.LoggedIn && accountManager.HasAgreedToGDPRTerms)
                 {
                     AnalyticsManager.Enqueue(new QClientAnalyticsEvent()
                     {
@@ -286,7 +285,7 @@ namespace Cyvator.qdex.Play.Droid.Activities
 
                 // If the user is authenticated (with username and password), but does not agree to the terms of service, then we redirect them
                 // to this view that asks the user to agree to the terms of service
-                if (accountManager.LoginStatus == QAccountLoginStatus.Valid && !accountManager.HasAgreedToGDPRTerms)
+                if (accountManager.LoginStatus == QAccountLoginStatus.LoggedIn && !accountManager.HasAgreedToGDPRTerms)
                 {
                     var intent = new Intent(this, typeof(QTermsAndConditionsActivity));
                     // The terms activity is started before Finish, so the user lands on it instead

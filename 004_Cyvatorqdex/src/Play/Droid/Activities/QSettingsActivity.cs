@@ -136,7 +136,7 @@ namespace Cyvator.qdex.Play.Droid.Activities
 					// The developer section is identified by its header text. Child positions 0 to
 					// 3 map to the sales-login switch, the download button, the environment-change
 					// switch and the environment button.
-					if (optionsListHeader[groupPosition] == TopLevelSectionsExtension.GetDescription(QTopLevelSettingsOptionSection.AboutDetails) && childPosition == 0)
+					if (optionsListHeader[groupPosition] == TopLevelSectionsExtension.GetDescription(QTopLevelSettingsOptionSection.Hidden) && childPosition == 0)
 					{
 						view = inflater.Inflate(Resource.Layout.settings_list_switch_cell, null);
 
@@ -152,7 +152,7 @@ namespace Cyvator.qdex.Play.Droid.Activities
 						enableSalesLoginSwitch.Enabled = false;
 						enableSalesLoginSwitch.Alpha = 0.25f;
 					}
-					else if (optionsListHeader[groupPosition] == TopLevelSectionsExtension.GetDescription(QTopLevelSettingsOptionSection.AboutDetails) && childPosition == 1)
+					else if (optionsListHeader[groupPosition] == TopLevelSectionsExtension.GetDescription(QTopLevelSettingsOptionSection.Hidden) && childPosition == 1)
 					{
 						view = inflater.Inflate(Resource.Layout.settings_list_button_cell, null);
 
@@ -172,7 +172,7 @@ namespace Cyvator.qdex.Play.Droid.Activities
 						// Subscribed each time this cell is freshly inflated.
 						QContext.LibraryManager.OnModuleDownloadProgressChanged += LibraryManager_OnModuleDownloadProgressChanged;
 					}
-					else if (optionsListHeader[groupPosition] == TopLevelSectionsExtension.GetDescription(QTopLevelSettingsOptionSection.AboutDetails) && childPosition == 2)
+					else if (optionsListHeader[groupPosition] == TopLevelSectionsExtension.GetDescription(QTopLevelSettingsOptionSection.Hidden) && childPosition == 2)
 					{
 						view = inflater.Inflate(Resource.Layout.settings_list_switch_cell, null);
 
@@ -205,7 +205,7 @@ namespace Cyvator.qdex.Play.Droid.Activities
 								changeEnvironmentButton.Alpha = 1;
 						};
 					}
-					else if (optionsListHeader[groupPosition] == TopLevelSectionsExtension.GetDescription(QTopLevelSettingsOptionSection.AboutDetails) && childPosition == 3)
+					else if (optionsListHeader[groupPosition] == TopLevelSectionsExtension.GetDescription(QTopLevelSettingsOptionSection.Hidden) && childPosition == 3)
 					{
 						view = inflater.Inflate(Resource.Layout.settings_list_button_cell, null);
 						IQHttpEndpointManager endpointManager = QContext.Container.Resolve<IQHttpEndpointManager>();
@@ -357,7 +357,7 @@ namespace Cyvator.qdex.Play.Droid.Activities
 				if (!(sender is Switch enableSalesSwitch))
 					return;
 
-				await accountManager.Logout(QLogoutOption.This, true, false);
+				await accountManager.Logout(QLogoutOption.CurrentSession, true, false);
 
 				IQAppState appState = QContext.StateManager.CurrentAppState;
 
@@ -679,7 +679,7 @@ namespace Cyvator.qdex.Play.Droid.Activities
 			optionsListHeader = new List<string>();
 
 			if (ShouldShowAccount)
-				optionsListHeader.Add(TopLevelSectionsExtension.GetDescription(QTopLevelSettingsOptionSection.AccountOptions));
+				optionsListHeader.Add(TopLevelSectionsExtension.GetDescription(QTopLevelSettingsOptionSection.Account));
 			
 			if(ShouldShowAbout)
 			{
@@ -688,7 +688,7 @@ namespace Cyvator.qdex.Play.Droid.Activities
 			}
 
 			if (ShouldShowAbout && QContext.StateManager.CurrentAppState.DisplayAlternateAutoLoginSettings)
-				optionsListHeader.Add(TopLevelSectionsExtension.GetDescription(QTopLevelSettingsOptionSection.AboutDetails));
+				optionsListHeader.Add(TopLevelSectionsExtension.GetDescription(QTopLevelSettingsOptionSection.Hidden));
 		}
 
 		/// <summary>
@@ -727,11 +727,11 @@ namespace Cyvator.qdex.Play.Droid.Activities
                     Action = QAnalyticsEventAction.ActiveLogout.ToString()
 				});
 
-                notificationBar.SetDuration(QNotificationDuration.FiveSeconds);
+                notificationBar.SetDuration(QNotificationDuration.Short);
 
                 // Logging out of other sessions gets its own message. Every other logout type
                 // shows the generic success text.
-                if (e.Type == QLogoutOption.OtherSessions)
+                if (e.Type == QLogoutOption.AllOtherSessions)
                     notificationBar.SetMessage(CoreResources.LogoutOtherSessionsMessage);
                 else
                     notificationBar.SetMessage(CoreResources.LogoutSuccessful);
@@ -750,18 +750,18 @@ namespace Cyvator.qdex.Play.Droid.Activities
 			QAnalyticsEventAction analyticsAction = QAnalyticsEventAction.None;
 			QAnalyticsEventEntity analyticsEntity = QAnalyticsEventEntity.None;
 
-			if (optionsListHeader[e.GroupPosition] == TopLevelSectionsExtension.GetDescription(QTopLevelSettingsOptionSection.AccountOptions))
+			if (optionsListHeader[e.GroupPosition] == TopLevelSectionsExtension.GetDescription(QTopLevelSettingsOptionSection.Account))
 			{
                 // The logout item's title is the logout text followed by the user name, so it must
                 // be composed the same way here.
                 if (menuItemTitle == (CoreResources.LogoutVerbose + accountManager?.TokenEndpointResponse?.Username))
                 {
-                    if(accountManager.LoginStatus == QAccountLoginStatus.LoggedInOffline) {
+                    if(accountManager.LoginStatus == QAccountLoginStatus.LoggedIn) {
 
                         analyticsAction = QAnalyticsEventAction.BackgroundLogout;
 					    analyticsEntity = QAnalyticsEventEntity.BackgroundLogout;
 
-					    await accountManager.Logout(QLogoutOption.This, true, false);
+					    await accountManager.Logout(QLogoutOption.CurrentSession, true, false);
                     }
 				}
 				else if (menuItemTitle == CoreResources.Registration)
@@ -852,7 +852,7 @@ namespace Cyvator.qdex.Play.Droid.Activities
 				QTopLevelSettingsOptionItem optionItem = optionsSnapshot.OptionsList[e.GroupPosition].OptionItems[e.ChildPosition];
 
 				Intent intent = new Intent(this, typeof(QModalActivity));
-				intent.PutExtra(QModalActivity.INTENT_KEY_INT_MODAL_TYPE, (int)ModalActivityType.WebView);
+				intent.PutExtra(QModalActivity.INTENT_KEY_INT_MODAL_TYPE, (int)QModalActivity.ModalType.WEB);
 				intent.PutExtra(QModalActivity.INTENT_KEY_STRING_MODAL_DESCRIPTOR, optionItem.Destination.ToString());
 				QAndroidContext.CurrentContext.StartActivity(intent);
 			}

@@ -242,7 +242,7 @@ namespace Cyvator.qdex.Play.Droid.Activities
     {
       // Dismissing the cancel alert logs out; the dialog then closes only when OnUserLoggedOut
       // reports success.
-      accountManager.Logout(QLogoutOption.Standard, true, false);
+      accountManager.Logout(QLogoutOption.CurrentSession, true, false);
     }
 
     private void AccountManager_OnUserLoggedOut(object sender, QUserLogoutEventArgs e)

@@ -12,13 +12,8 @@ using Android.Util;
 using Java.Lang;
 
 // qdex
-using Cyvator.qdex.Core.Common.Interfaces;
-using Cyvator.qdex.Core.Common.Attributes;
 using Cyvator.qdex.Core.Common.Types;
-using Cyvator.qdex.Core.Common.Constants.Keys;
-using Cyvator.qdex.Core.Common.Definitions;
 using Cyvator.qdex.Core.Common.Classes;
-using Cyvator.qdex.Core.Common.Constants;
 
 namespace Cyvator.qdex.Play.Droid.Common
 {

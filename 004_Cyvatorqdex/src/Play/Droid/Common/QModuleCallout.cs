@@ -14,7 +14,6 @@ using Unity;
 
 using Cyvator.qdex.Core;
 using Cyvator.qdex.Core.Common.Classes;
-using Cyvator.qdex.Core.Common.Interfaces;
 using Cyvator.qdex.Core.Common.Types;
 using Cyvator.qdex.Core.Parser;
 using Cyvator.qdex.Core.Style;
@@ -136,6 +135,11 @@ namespace Cyvator.qdex.Play.Droid.Common
             // This is captured after StartActivity, but the activity only starts later, so the
             // value is still the reading screen's document.
             parentDocument = QContext.CurrentDocument;
+        }
+
+        public override void Configure(IDisposable anchor, QCalloutTarget calloutTarget, string content)
+        {
+            Configure(anchor, calloutTarget, content, default(QCalloutTextRange));
         }
 
         public override void Configure(IDisposable anchor, QCalloutTarget calloutTarget, string content, QCalloutTextRange range)
@@ -283,7 +287,7 @@ namespace Cyvator.qdex.Play.Droid.Common
             }
             catch (Exception e)
             {
-                QLog.LogException(this, e, QLogLevel.error);
+                QLog.LogException(this, e, QLogLevel.Error);
             }
         }
 
@@ -316,7 +320,7 @@ namespace Cyvator.qdex.Play.Droid.Common
             }
             catch (Exception e)
             {
-                QLog.LogException(this, e, QLogLevel.error);
+                QLog.LogException(this, e, QLogLevel.Error);
             }
         }
 

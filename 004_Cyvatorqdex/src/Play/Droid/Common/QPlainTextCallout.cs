@@ -17,7 +17,6 @@ using Unity;
 
 using Cyvator.qdex.Core;
 using Cyvator.qdex.Core.Common.Classes;
-using Cyvator.qdex.Core.Common.Interfaces;
 using Cyvator.qdex.Core.Common.Types;
 using Cyvator.qdex.Core.Style;
 using Cyvator.qdex.Play.Droid.Activities;
@@ -218,7 +217,7 @@ namespace Cyvator.qdex.Play.Droid.Common
             }
             catch (Exception e)
             {
-                QLog.LogException(this, e, QLogLevel.error);
+                QLog.LogException(this, e, QLogLevel.Error);
             }
         }
 
@@ -253,7 +252,7 @@ namespace Cyvator.qdex.Play.Droid.Common
             }
             catch (Exception e)
             {
-                QLog.LogException(this, e, QLogLevel.error);
+                QLog.LogException(this, e, QLogLevel.Error);
             }
         }
 

@@ -450,7 +450,7 @@ namespace Cyvator.qdex.Play.Droid.Library
 				{
 					ReferenceId = module.ID.ToString(),
 					UseErrorPlaceholder = true,
-					RoundedCornerRadius = 10F * QContext.Device.ScreenDensity,
+					RoundedCornerRadius = 10F * (float)QContext.Device.ScreenDensity,
 					RoundTopLeftCorner = true,
 					RoundTopRightCorner = true
 				};
@@ -465,7 +465,7 @@ namespace Cyvator.qdex.Play.Droid.Library
 				// Dimmed to 25% when the module cannot be used now: offline and not downloaded,
 				// local-only user with a non-public module not yet downloaded, or restricted. This
 				// reads Module, so it needs a module set first.
-				if ((!isNetworkAvailable && !documentIsDownloaded) || (!documentIsDownloaded && loginStatus == QAccountLoginStatus.LOCAL_USER_LOGGED_IN && Module.AccessLevel != QDocumentAccessLevel.Public) || libraryState == QLibraryState.RESTRICTED)
+				if ((!isNetworkAvailable && !documentIsDownloaded) || (!documentIsDownloaded && loginStatus == QAccountLoginStatus.NotLoggedIn && Module.AccessLevel != QDocumentAccessLevel.Public) || libraryState == QLibraryState.DemoUndownloadable)
 				{
 					coverImageView.Alpha = 0.25f;
 					menuImageView.Alpha = 0.25f;
@@ -596,7 +596,7 @@ namespace Cyvator.qdex.Play.Droid.Library
 
 					switch (LibraryState)
 					{
-						case QLibraryState.READY:
+						case QLibraryState.Downloaded:
 							// FindItem returns a Java wrapper; the using releases the managed
 							// peer, not the menu item itself.
 							using (var deleteMenuItem = menu.FindItem(Resource.Id.library_delete_id))
@@ -606,7 +606,7 @@ namespace Cyvator.qdex.Play.Droid.Library
 							}
 							break;
 
-						case QLibraryState.DOWNLOADING:
+						case QLibraryState.Processing:
 							using (var stopMenuItem = menu.FindItem(Resource.Id.library_stop_id))
 							{
 								stopMenuItem.SetTitle(CoreResources.LibraryContextMenuActionStop);
@@ -614,7 +614,7 @@ namespace Cyvator.qdex.Play.Droid.Library
 							}
 							break;
 
-						case QLibraryState.READY_TO_UPDATE:
+						case QLibraryState.Updateable:
 							using (var updateMenuItem = menu.FindItem(Resource.Id.library_delete_id))
 							{
 								updateMenuItem.SetTitle(CoreResources.LibraryContextMenuActionDelete);
@@ -640,30 +640,30 @@ namespace Cyvator.qdex.Play.Droid.Library
 
 					switch (module.LibraryState)
 					{
-						case QLibraryState.READY_TO_DOWNLOAD:
+						case QLibraryState.Downloadable:
 							DownloadAndOpenModule(module);
 							// Returns early because DownloadAndOpenModule logs its own event.
 							return;
 
-						case QLibraryState.READY_TO_UPDATE:
+						case QLibraryState.Updateable:
 							analyticsAction = QAnalyticsEventAction.READY_TO_UPDATE_BUTTON;
 							analyticsEntity = QAnalyticsEventEntity.READY_TO_UPDATE_BUTTON;
 
 							AddUpdateModuleTask(module);
 							break;
 
-						case QLibraryState.DOWNLOADING:
+						case QLibraryState.Processing:
 							analyticsAction = QAnalyticsEventAction.DOWNLOADING_BUTTON;
 							analyticsEntity = QAnalyticsEventEntity.DOWNLOADING_BUTTON;
 
 							// The state is set to cancelled before the task is cancelled, so the
 							// UI shows the change at once.
-							module.LibraryState = QLibraryState.DOWNLOAD_CANCELLED;
+							module.LibraryState = QLibraryState.Stopping;
 							taskService.CancelTask(module.ID.ToString());
 							notificationBar.Dismiss();
 							break;
 
-						case QLibraryState.READY:
+						case QLibraryState.Downloaded:
 							analyticsAction = QAnalyticsEventAction.READY_BUTTON;
 							analyticsEntity = QAnalyticsEventEntity.READY_BUTTON;
 
@@ -683,23 +683,23 @@ namespace Cyvator.qdex.Play.Droid.Library
 				{
 					switch (module.LibraryState)
 					{
-						case QLibraryState.RESTRICTED:
+						case QLibraryState.DemoUndownloadable:
 							StartModuleDetailsActivity(module, QAnalyticsEventEntity.MODULE_CELL);
 							break;
 
-						case QLibraryState.READY_TO_DOWNLOAD:
+						case QLibraryState.Downloadable:
 							DownloadAndOpenModule(module);
 							break;
 
-						case QLibraryState.DOWNLOADING:
-						case QLibraryState.DOWNLOAD_CANCELLED:
+						case QLibraryState.Processing:
+						case QLibraryState.Stopping:
 							StartModuleDetailsActivity(module, QAnalyticsEventEntity.MODULE_CELL);
 							break;
 
-						case QLibraryState.READY:
-						case QLibraryState.READY_TO_UPDATE:
-						case QLibraryState.OBSOLETE:
-							if (module.LibraryState == QLibraryState.READY_TO_UPDATE)
+						case QLibraryState.Downloaded:
+						case QLibraryState.Updateable:
+						case QLibraryState.DemoEmbedded:
+							if (module.LibraryState == QLibraryState.Updateable)
 							{
 								analyticsManager.Enqueue(new QClientAnalyticsEvent
 								{
@@ -751,7 +751,7 @@ namespace Cyvator.qdex.Play.Droid.Library
 					analyticsAction = QAnalyticsEventAction.DOWNLOADING_BUTTON;
 					analyticsEntity = QAnalyticsEventEntity.DOWNLOADING_CONTEXT_MENU;
 
-					module.LibraryState = QLibraryState.DOWNLOAD_CANCELLED;
+					module.LibraryState = QLibraryState.Stopping;
 					taskService.CancelTask(module.ID.ToString());
 					notificationBar.Dismiss();
 
@@ -818,10 +818,10 @@ namespace Cyvator.qdex.Play.Droid.Library
 					// with this module id already exists; the state is then reset to the cached
 					// one so the cell does not stay in a pending state.
 					if (taskService.AddTask(learningModule.ID.ToString(),
-						concurrentTask: () =>
+						action: () =>
 						{
 							DownloadModule(learningModule);
-						}, cancellableTask: null) == false)
+						}, cancellationAction: null) == false)
 					{
 						learningModule.LibraryState = learningModule.GetCachedLibraryState();
 					}
@@ -833,10 +833,10 @@ namespace Cyvator.qdex.Play.Droid.Library
 				if (learningModule != null)
 				{
 					if (taskService.AddTask(learningModule.ID.ToString(),
-						concurrentTask: () =>
+						action: () =>
 						{
 							UpdateModule(learningModule);
-						}, cancellableTask: null) == false)
+						}, cancellationAction: null) == false)
 					{
 						learningModule.LibraryState = learningModule.GetCachedLibraryState();
 					}

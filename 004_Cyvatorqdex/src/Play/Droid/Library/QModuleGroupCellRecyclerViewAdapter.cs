@@ -7,7 +7,6 @@ using Cyvator.qdex.Play.Core.Library;
 using Unity;
 using FFImageLoading.Transformations;
 using Android.Support.V4.Content;
-using Android.Support.V4.Graphics.Drawable;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using Cyvator.qdex.Core;

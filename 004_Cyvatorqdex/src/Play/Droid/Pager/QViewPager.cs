@@ -6,7 +6,6 @@ using Cyvator.qdex.Core;
 using Cyvator.qdex.Core.Analytics;
 using Cyvator.qdex.Core.Bindings;
 using Cyvator.qdex.Core.Pager;
-using Cyvator.qdex.Core.Progress;
 using Cyvator.qdex.Core.Utilities;
 using Cyvator.qdex.Play.Droid.Library;
 using Unity;
@@ -91,13 +90,13 @@ namespace Cyvator.qdex.Play.Droid.Pager
             switch (e.State)
             {
                 case ScrollStateDragging:
-                    PagingState = QPagerState.Dragging;
+                    PagingState = QPagerState.MOVING;
                     break;
                 case ScrollStateSettling:
-                    PagingState = QPagerState.Settling;
+                    PagingState = QPagerState.SETTLING;
                     break;
                 case ScrollStateIdle:
-                    PagingState = QPagerState.Idle;
+                    PagingState = QPagerState.IDLE;
                     // A collection runs each time scrolling settles, to reclaim views released
                     // while paging.
                     GC.Collect();

@@ -247,7 +247,7 @@ namespace Cyvator.qdex.Play.Droid.Pager
                     // document, not the visible list.
                     var page = QContext.CurrentDocument.Pages[pageNumber - 1];
                     bool changed;
-                    if (page.Style.GetStyle(QStyleKey.Visibility, QVisibility.Default) == QVisibility.Default)
+                    if (page.Style.GetStyle(QStyleKey.Visibility, QVisibility.Visible) == QVisibility.Visible)
                         changed = pages.InsertPage(page);
                     else
                         changed = pages.RemovePage(page);
@@ -271,7 +271,7 @@ namespace Cyvator.qdex.Play.Droid.Pager
             this.pages = new QPageList();
             foreach (var page in pages)
             {
-                if (page.Style.GetStyle(QStyleKey.Visibility, QVisibility.Default) == QVisibility.Default)
+                if (page.Style.GetStyle(QStyleKey.Visibility, QVisibility.Visible) == QVisibility.Visible)
                     this.pages.Add(page);
                 // Copied into a local so each closure keeps its own page number.
                 var pageNumber = page.PageNumber;
@@ -611,7 +611,7 @@ namespace Cyvator.qdex.Play.Droid.Pager
 
         private void HandlePagerStateChanged(QPagerState state)
         {
-            if (state == QPagerState.Idle)
+            if (state == QPagerState.IDLE)
                 loadDelayTimer.Start(); 
             else loadDelayTimer.Stop(); 
         }

@@ -17,13 +17,17 @@ namespace Cyvator.qdex.Play.Droid.Services
 
         private SoundPool soundPool;
         private QAudioClip nativeAudioClip;
+        /// <summary>
+        /// SoundPool cannot be asked whether a stream plays, so this follows the calls made on it.
+        /// </summary>
+        private bool isPlaying;
 
         /// <summary>
         /// Initialises a new instance of the QAudioStream class.
         /// </summary>
         /// <param name="audioClip">The audio clip.</param>
         /// <param name="settings">The stream settings.</param>
-        public QAudioStream(IQAudioClip audioClip, Core.QAudioStreamSettings settings = null) : base(audioClip)
+        public QAudioStream(IQAudioClip audioClip, Cyvator.qdex.Core.QAudioStreamSettings settings = null) : base(audioClip)
         {
             // Settings are taken as given here; the clamping in the property setters is skipped.
             if (settings != null)
@@ -48,7 +52,7 @@ namespace Cyvator.qdex.Play.Droid.Services
 
             if (nativeAudioClip != null)
             {
-                var audioService = Core.QContext.Container.Resolve<IQAudioService>() as QAudioService;
+                var audioService = Cyvator.qdex.Core.QContext.Container.Resolve<IQAudioService>() as QAudioService;
                 soundPool = audioService.SoundPool;
             }
         }
@@ -104,6 +108,7 @@ namespace Cyvator.qdex.Play.Droid.Services
                     loop: NumLoops,
                     rate: PlaybackRate / 100
                 );
+                isPlaying = true;
             }
         }
 
@@ -113,6 +118,7 @@ namespace Cyvator.qdex.Play.Droid.Services
         public override void Pause()
         {
             soundPool.Pause(NativeStreamId);
+            isPlaying = false;
         }
 
         /// <summary>
@@ -121,6 +127,7 @@ namespace Cyvator.qdex.Play.Droid.Services
         public override void Resume()
         {
             soundPool.Resume(NativeStreamId);
+            isPlaying = true;
         }
 
         /// <summary>
@@ -129,7 +136,10 @@ namespace Cyvator.qdex.Play.Droid.Services
         public override void Stop()
         {
             soundPool.Stop(NativeStreamId);
+            isPlaying = false;
         }
+
+        public override bool IsPlaying => isPlaying;
 
         /// <summary>
         /// Gets or sets the number of loops.

@@ -9,7 +9,6 @@ using Android.Graphics.Drawables;
 using Android.OS;
 using Android.Util;
 using Android.Views;
-using Android.Views.Animations;
 using Android.Views.InputMethods;
 using Android.Widget;
 
@@ -19,9 +18,7 @@ using Cyvator.qdex.Core.Files;
 using Cyvator.qdex.Core.Services;
 using Cyvator.qdex.Core.Utilities;
 using Cyvator.qdex.Core.Views;
-using Cyvator.qdex.Play.Utilities;
-using Cyvator.qdex.Play.Services;
-using Cyvator.qdex.Play.Core.Droid;
+using Unity;
 
 namespace Cyvator.qdex.Play.Droid.Views
 {
@@ -215,7 +212,7 @@ namespace Cyvator.qdex.Play.Droid.Views
                 QLog.Write(this, @"Can not invoke SetImage() with non-zero Bounds as it will load the 
                     image using its intrinsic content size, causing potential crash for arbitrary large
                     images. Please specify an appropriate Bounds value containing non-zero width and 
-                    height before invoking this function.", QLogLevel.Warn);
+                    height before invoking this function.", QLogLevel.Warning);
                 return;
             }
 
@@ -564,7 +561,7 @@ namespace Cyvator.qdex.Play.Droid.Views
             // On a cache hit the cached local copy is read as a file. On a miss a placeholder is
             // shown and the download is started. Its completion raises OnImageSourceDetermined,
             // which reloads through HandleImageSourceDetermined.
-            if (imageClient.TryGetCache(imgSrc, ref localPath))
+            if (imageClient.TryGetCache(imgSrc, out localPath))
             {
                 imageDataDescriptor = GetFileImageDataDescriptor(localPath, decode, out artifacts);
             }
@@ -719,7 +716,7 @@ namespace Cyvator.qdex.Play.Droid.Views
         {
             // The drawable name is the lowercased file name without its extension. A null or empty
             // source yields no id.
-            resourceId = QAndroidContext.CurrentContext.Resources.GetIdentifier(Path.GetFileNameWithoutExtension(imgSrc).ToLower(), RESOURCE_TYPE_NAME_FOR_DRAWABLE, QAndroidContext.CurrentContext.PackageName);
+            resourceId = QAndroidContext.CurrentContext.Resources.GetIdentifier(System.IO.Path.GetFileNameWithoutExtension(imgSrc).ToLower(), RESOURCE_TYPE_NAME_FOR_DRAWABLE, QAndroidContext.CurrentContext.PackageName);
 
             if (resourceId != 0)
             {
@@ -734,7 +731,7 @@ namespace Cyvator.qdex.Play.Droid.Views
                     // and resets the id to 0.
                     if (imgSrc.Substring(imgSrc.LastIndexOf(".", StringComparison.Ordinal)) != embeddedResourceIdPath.Substring(embeddedResourceIdPath.LastIndexOf(".")))
                     {
-                        QLog.Write(this, "The embedded resource for image source '" + imgSrc + "' is conflicting with another embedded resource of the same name but different extension '" + embeddedResourceIdPath + "' in the application package. Android OS does not guarantee to return the correct resource id. Resource id is reset to 0.", QLogLevel.Err);
+                        QLog.Write(this, "The embedded resource for image source '" + imgSrc + "' is conflicting with another embedded resource of the same name but different extension '" + embeddedResourceIdPath + "' in the application package. Android OS does not guarantee to return the correct resource id. Resource id is reset to 0.", QLogLevel.Error);
                         resourceId = 0;
                     }
                 }

@@ -30,7 +30,7 @@ namespace Cyvator.qdex.Play.Droid.Views
         private ViewStates visibility;
 
         [Unity.InjectionConstructor]
-        public QViewAxis(Bindings.IQAxis model)
+        public QViewAxis(Cyvator.qdex.Core.Bindings.IQAxis model)
             : base(model)
         {
             Initialize();
@@ -44,20 +44,20 @@ namespace Cyvator.qdex.Play.Droid.Views
             NativeView = nativeAxis;
             switch (model.Dimension)
             {
-                case QAxisDimension.Horizontal:
+                case QAxisDimension.X:
                     nativeTitle = new QNativeTitle(QAndroidContext.CurrentContext)
                     {
-                        Text = ((Bindings.IQTitle)model).Title,
+                        Text = ((Cyvator.qdex.Core.Bindings.IQTitle)model).Title,
                     };
                     NativeTitle.TextAlignment = TextAlignment.Center;
                     NativeTitle.Gravity = GravityFlags.CenterHorizontal;
                     break;
-                case QAxisDimension.Vertical:
+                case QAxisDimension.Y:
                     // A vertical axis gets a title drawn rotated -90 degrees, so its text runs
                     // bottom-to-top along the axis height.
                     nativeTitle = new QNativeRotatedTitle(QAndroidContext.CurrentContext)
                     {
-                        Text = ((Bindings.IQTitle)model).Title,
+                        Text = ((Cyvator.qdex.Core.Bindings.IQTitle)model).Title,
                     };
                     NativeTitle.TextAlignment = TextAlignment.Center;
                     NativeTitle.Gravity = GravityFlags.CenterVertical;
@@ -113,7 +113,7 @@ namespace Cyvator.qdex.Play.Droid.Views
             if (nativeTitle != null)
             {
                 // An empty or null title is collapsed rather than left as a blank line of space.
-                nativeTitle.Text = ((Bindings.IQTitle)model).Title;
+                nativeTitle.Text = ((Cyvator.qdex.Core.Bindings.IQTitle)model).Title;
                 ((View)NativeTitle).Visibility = String.IsNullOrEmpty(NativeTitle.Text) ? ViewStates.Gone : visibility;
             }
         }
@@ -320,7 +320,7 @@ namespace Cyvator.qdex.Play.Droid.Views
 
             public Int32 LineHeight => paint.LineHeight;
 
-            private Models.IQModelAxis model;
+            private Cyvator.qdex.Core.Models.IQModelAxis model;
             private QTextPaint paint;
             private QTextPaint superscriptPaint;
             private Single superscriptOffset;
@@ -330,10 +330,10 @@ namespace Cyvator.qdex.Play.Droid.Views
             private Int32 numMinorGridPositions;
             private Rect bounds;
 
-            public QNativeGridLabels(Context context, Bindings.IQAxis model)
+            public QNativeGridLabels(Context context, Cyvator.qdex.Core.Bindings.IQAxis model)
                 : base(context)
             {
-                this.model = model as Models.IQModelAxis;
+                this.model = model as Cyvator.qdex.Core.Models.IQModelAxis;
                 // These are fixed buffers that CopyMajor fills, reporting the count through
                 // numMajorGridPositions.
                 majorGridPositions = new Single[16];
@@ -357,11 +357,11 @@ namespace Cyvator.qdex.Play.Droid.Views
                 superscriptOffset = 0.4f * superscriptPaint.TextSize;
                 switch (model.Dimension)
                 {
-                    case QAxisDimension.Horizontal:
+                    case QAxisDimension.X:
                         paint.TextAlign = Paint.Align.Center;
                         break;
 
-                    case QAxisDimension.Vertical:
+                    case QAxisDimension.Y:
                         paint.TextAlign = Paint.Align.Right;
                         break;
                 }
@@ -383,7 +383,7 @@ namespace Cyvator.qdex.Play.Droid.Views
                 var maxExponent = Math.Ceiling(Math.Log10(maxValue));
 
                 var dimension = model.Dimension;
-                model.Gridlines.CopyMajor(majorGridPositions, out numMajorGridPositions);
+                model.Gridlines.CopyMajor(majorGridPositions, ref numMajorGridPositions);
 
                 var range = maxValue - minValue;
                 var engExp = QViewAxisBase.GetCommonEngineeringExponent(minValue, maxValue);
@@ -393,7 +393,7 @@ namespace Cyvator.qdex.Play.Droid.Views
 
                 switch (dimension)
                 {
-                    case QAxisDimension.Horizontal:
+                    case QAxisDimension.X:
                         y = paint.OffsetVerticalCenterLine(canvas.Height / 2.0f);
                         nextMinPosition__ = Single.MinValue;
                         nextMaxPosition__ = canvas.Width;
@@ -460,7 +460,7 @@ namespace Cyvator.qdex.Play.Droid.Views
                         }
                         break;
 
-                    case QAxisDimension.Vertical:
+                    case QAxisDimension.Y:
                         // The right edge is inset by a "." width so right-aligned numbers leave
                         // room.
                         x = canvas.Width - paint.MeasureText(".");
@@ -527,11 +527,11 @@ namespace Cyvator.qdex.Play.Droid.Views
                 var height = MeasureSpec.GetSize(heightMeasureSpec);
                 switch (model.Dimension)
                 {
-                    case QAxisDimension.Horizontal:
+                    case QAxisDimension.X:
                         height = paint.LineHeight;
                         break;
 
-                    case QAxisDimension.Vertical:
+                    case QAxisDimension.Y:
                         // Width fits the widest expected label, such as "-0.000", plus room for
                         // the inset "." used for x.
                         width = (Int32)Math.Ceiling(paint.MeasureText("-0.000."));   //Widest string (monospace font)

@@ -91,7 +91,7 @@ namespace Cyvator.qdex.Play.Droid.Views
 
     public override void ApplyStyle()
     {
-      if (!this.Style.GetStyle(QStyleKey.Hidden, false) && this.button != null)
+      if (!this.Style.GetStyle(QStyleKey.UseNativeStyles, false) && this.button != null)
       {
         QAndroidContext.CurrentContext.RunOnUiThread(() =>
         {
@@ -111,11 +111,11 @@ namespace Cyvator.qdex.Play.Droid.Views
           // border color
           QColor borderColor;
           float borderSize;
-          if (this.Style.TryGetStyle(QStyleKey.BorderColor, out borderColor) && this.Style.TryGetStyle(QStyleKey.BorderSize, out borderSize))
+          if (this.Style.TryGetStyle(QStyleKey.BorderColor, out borderColor) && this.Style.TryGetStyle(QStyleKey.BorderThickness, out borderSize))
           {
             bool cornerRadius;
-            // When ButtonType is missing, cornerRadius stays false and square corners are used.
-            this.Style.TryGetStyle(QStyleKey.ButtonType, out cornerRadius);
+            // When SquareBorder is missing, cornerRadius stays false and square corners are used.
+            cornerRadius = !this.Style.GetStyle(QStyleKey.SquareBorder, true);
             this.button.ApplyBorder(borderColor, borderSize, cornerRadius ? QViewButton.DefaultCornerRadius : 0);
           }
 

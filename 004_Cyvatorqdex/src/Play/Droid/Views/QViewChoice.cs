@@ -22,7 +22,7 @@ namespace Cyvator.qdex.Play.Droid.Views
         private RadioButton radioButton;
 
         [Unity.InjectionConstructor]
-        public QViewChoice(Bindings.IQChoice model)
+        public QViewChoice(Cyvator.qdex.Core.Bindings.IQChoice model)
             : base(model)
         {
             Initialize();
@@ -86,7 +86,7 @@ namespace Cyvator.qdex.Play.Droid.Views
             // parent.
             radioButton.LayoutParameters.Width = -1; // Android enumeration to match parent
 
-            if (!Style.GetStyle(QStyleKey.Hide, false))
+            if (!Style.GetStyle(QStyleKey.UseNativeStyles, false))
             {
                 // Style changes touch the view, so they run on the UI thread.
                 QAndroidContext.CurrentContext.RunOnUiThread(() =>
@@ -101,12 +101,12 @@ namespace Cyvator.qdex.Play.Droid.Views
                     // Text Color.
                     // Clickable Area around the text is now set to background color
                     var textColor = QColor.Black;
-                    if (Style.TryGetStyle(QStyleKey.TextColor, out textColor))
+                    if (Style.TryGetStyle(QStyleKey.ForegroundColor, out textColor))
                     {
                         radioButton.SetTextColor(textColor.ToColor());
                     }
 
-                    radioButton.SetBackgroundColor(Style.GetStyle(QStyleKey.Background, QColor.Transparent).ToColor());
+                    radioButton.SetBackgroundColor(Style.GetStyle(QStyleKey.BackgroundColor, QColor.Transparent).ToColor());
 
                     // Text Size.
                     var formatting = base.SetFontSize(new QFormatting());

@@ -19,7 +19,7 @@ namespace Cyvator.qdex.Play.Droid.Views
         private RadioGroup radioGroup;
 
         [Unity.InjectionConstructor]
-        public QViewChoiceList(Bindings.IQChoiceList model) : base(model)
+        public QViewChoiceList(Cyvator.qdex.Core.Bindings.IQChoiceList model) : base(model)
         {
             Initialize();
         }
@@ -84,11 +84,11 @@ namespace Cyvator.qdex.Play.Droid.Views
 
         public override void ApplyStyle()
         {
-            if (!Style.GetStyle(QStyleKey.Hide, false))
+            if (!Style.GetStyle(QStyleKey.UseNativeStyles, false))
             {
                 QAndroidContext.CurrentContext.RunOnUiThread(() =>
                 {
-                    radioGroup.SetBackgroundColor(Style.GetStyle(QStyleKey.Background, QColor.Transparent).ToColor());
+                    radioGroup.SetBackgroundColor(Style.GetStyle(QStyleKey.BackgroundColor, QColor.Transparent).ToColor());
                 });
             }
         }
@@ -126,7 +126,7 @@ namespace Cyvator.qdex.Play.Droid.Views
                         } 
                         catch (ObjectDisposedException e)
                         {
-                            QLog.LogException(this, e, QLogLevel.Warn);
+                            QLog.LogException(this, e, QLogLevel.Warning);
                         }
                     }), 250L);
                 }

@@ -138,7 +138,7 @@ namespace Cyvator.qdex.Play.Droid.Views {
 		/// Apply this QView's style to itself
 		/// </summary>
 		public override void ApplyStyle() {
-			bool renderAsPlatformElements = Style.GetStyle(QStyleKey.RenderAsNativeElements, false);
+			bool renderAsPlatformElements = Style.GetStyle(QStyleKey.UseNativeStyles, false);
 			if(!renderAsPlatformElements) {
 				// The background is set on the UI thread; when native rendering is requested the
 				// platform look is kept and no background is applied.

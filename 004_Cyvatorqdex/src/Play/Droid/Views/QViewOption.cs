@@ -28,7 +28,7 @@ namespace Cyvator.qdex.Play.Droid.Views
         private CheckBox checkBox;
 
         [Unity.InjectionConstructor]
-        public QViewOption(Bindings.IQOption model)
+        public QViewOption(Cyvator.qdex.Core.Bindings.IQOption model)
             : base(model)
         {
             Initialize();
@@ -92,7 +92,7 @@ namespace Cyvator.qdex.Play.Droid.Views
             // parent.
             checkBox.LayoutParameters.Width = -1; // Android enumeration to match parent
 
-            if (!Style.GetStyle(QStyleKey.Hide, false))
+            if (!Style.GetStyle(QStyleKey.UseNativeStyles, false))
             {
                 QAndroidContext.CurrentContext.RunOnUiThread(() =>
                 {
@@ -106,12 +106,12 @@ namespace Cyvator.qdex.Play.Droid.Views
                     // Text Color.
                     // Clickable Area around the text is now set to background color
                     var textColor = QColor.Black;
-                    if (Style.TryGetStyle(QStyleKey.TextColor, out textColor))
+                    if (Style.TryGetStyle(QStyleKey.ForegroundColor, out textColor))
                     {
                         checkBox.SetTextColor(textColor.ToColor());
                     }
 
-                    checkBox.SetBackgroundColor(Style.GetStyle(QStyleKey.Background, QColor.Transparent).ToColor());
+                    checkBox.SetBackgroundColor(Style.GetStyle(QStyleKey.BackgroundColor, QColor.Transparent).ToColor());
 
                     // Text Size.
                     var formatting = base.SetFontSize(new QFormatting());

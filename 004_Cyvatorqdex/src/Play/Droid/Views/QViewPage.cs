@@ -6,7 +6,6 @@ using Cyvator.qdex.Core;
 using Cyvator.qdex.Core.Bindings;
 using Cyvator.qdex.Core.Style;
 using Cyvator.qdex.Core.Views;
-using Cyvator.qdex.Play.Droid.Extensions;
 using Point = Android.Graphics.Point;
 using Cyvator.qdex.Play.Droid.Activities;
 using System.Threading.Tasks;
@@ -20,6 +19,8 @@ namespace Cyvator.qdex.Play.Droid.Views
     /// </summary>
     public class QViewPage : QViewPageBase, IQViewGroupAndroid
     {
+        public override string EntityName => "Page";
+
         private ScrollView scroll;
         private RelativeLayout relativeContainer;
         private QImageView splashLoadingAnimation;
@@ -136,7 +137,7 @@ namespace Cyvator.qdex.Play.Droid.Views
         /// </summary>
         public override void ApplyStyle()
         {
-            NativeView.SetPaddingRelative(0, 0, 0, 0);
+            ((View)NativeView).SetPaddingRelative(0, 0, 0, 0);
 
             if (relativeContainer != null)
             {
@@ -192,7 +193,7 @@ namespace Cyvator.qdex.Play.Droid.Views
                 {
                     if (child.NativeView != null)
                     {
-                        child.NativeView.Id = -1;
+                        ((View)child.NativeView).Id = -1;
                     }
                 }
             }
@@ -253,7 +254,7 @@ namespace Cyvator.qdex.Play.Droid.Views
                         childView.Id = View.GenerateViewId();
                     }
 
-                    float width = child.Style.GetStyle<float>(QStyleKey.Width, 0.0f);
+                    float width = child.Style.GetStyle<float>(QStyleKey.WidthPercentage, 0.0f);
                     RelativeLayout.LayoutParams layoutParams;
 
                     // Existing params are copied so that any size the child already set is kept.
@@ -269,10 +270,10 @@ namespace Cyvator.qdex.Play.Droid.Views
 
                     childView.LayoutParameters = layoutParams;
 
-                    int marginLeft = (int)this.MarginDipToPx(child.Style.GetStyle<float>(QStyleKey.LeftMargin, 0.0f));
-                    int marginRight = (int)this.MarginDipToPx(child.Style.GetStyle<float>(QStyleKey.RightMargin, 0.0f));
-                    int marginTop = (int)this.MarginDipToPx(child.Style.GetStyle<float>(QStyleKey.TopMargin, 0.0f));
-                    int marginBottom = (int)this.MarginDipToPx(child.Style.GetStyle<float>(QStyleKey.BottomMargin, 0.0f));
+                    int marginLeft = (int)this.MarginDipToPx(child.Style.GetStyle<float>(QStyleKey.MarginLeft, 0.0f));
+                    int marginRight = (int)this.MarginDipToPx(child.Style.GetStyle<float>(QStyleKey.MarginRight, 0.0f));
+                    int marginTop = (int)this.MarginDipToPx(child.Style.GetStyle<float>(QStyleKey.MarginTop, 0.0f));
+                    int marginBottom = (int)this.MarginDipToPx(child.Style.GetStyle<float>(QStyleKey.MarginBottom, 0.0f));
 
                     // Positioning
                     switch (child.Style.GetStyle<QHorizontalAlignment>(QStyleKey.HorizontalAlignment, QHorizontalAlignment.Left))
@@ -327,7 +328,7 @@ namespace Cyvator.qdex.Play.Droid.Views
                         {
                             // The previous child's native view must be non-null here. A child
                             // skipped above because its view was null would make this throw.
-                            footerContainerLayout.AddRule(LayoutRules.Below, Children[i - 1].NativeView.Id);
+                            footerContainerLayout.AddRule(LayoutRules.Below, ((View)Children[i - 1].NativeView).Id);
                         }
 
                         LinearLayout.LayoutParams childLayoutParams = new LinearLayout.LayoutParams(layoutParams);
@@ -343,7 +344,7 @@ namespace Cyvator.qdex.Play.Droid.Views
                     }
                     else
                     {
-                        layoutParams.AddRule(LayoutRules.Below, Children[i - 1].NativeView.Id);
+                        layoutParams.AddRule(LayoutRules.Below, ((View)Children[i - 1].NativeView).Id);
                     }
                 }
             }
@@ -417,16 +418,16 @@ namespace Cyvator.qdex.Play.Droid.Views
             {
                 foreach (IQView view in Children)
                 {
-                    float width = view.Style.GetStyle<float>(QStyleKey.Width, 0.0f);
+                    float width = view.Style.GetStyle<float>(QStyleKey.WidthPercentage, 0.0f);
 
                     // If we have a constrained width, override the layout to conform to that width.
                     if (view.NativeView != null && width > 0)
                     {
                         // The result is clamped at 0 so that margins wider than the fractional
                         // width cannot produce a negative layout width.
-                        int pixelWidth = Math.Max(0, (int)(width * QContext.Device.ScreenSize.Width * QContext.Device.ScreenDensity - view.MarginDipToPx(view.Style.GetStyle<float>(QStyleKey.LeftMargin, 0.0f)) - view.MarginDipToPx(view.Style.GetStyle<float>(QStyleKey.RightMargin, 0.0f))));
+                        int pixelWidth = Math.Max(0, (int)(width * QContext.Device.ScreenSize.Width * QContext.Device.ScreenDensity - view.MarginDipToPx(view.Style.GetStyle<float>(QStyleKey.MarginLeft, 0.0f)) - view.MarginDipToPx(view.Style.GetStyle<float>(QStyleKey.MarginRight, 0.0f))));
 
-                        view.NativeView.LayoutParameters.Width = pixelWidth;
+                        ((View)view.NativeView).LayoutParameters.Width = pixelWidth;
 
                         // Blab through the children of that child to update the children of it.
                         if (view is IQViewGroupAndroid childGroupSelf)

@@ -1,5 +1,6 @@
 using Cyvator.qdex.Core.Bindings;
 using Cyvator.qdex.Core.Style;
+using Cyvator.qdex.Core.Views;
 
 namespace Cyvator.qdex.Play.Droid.Views
 {

@@ -7,6 +7,7 @@ using Cyvator.qdex.Core.Bindings;
 using Cyvator.qdex.Core.Views;
 using Cyvator.qdex.Play.Droid.Activities;
 using Cyvator.qdex.Play.Droid.Pager;
+using Unity;
 
 namespace Cyvator.qdex.Play.Droid.Views
 {

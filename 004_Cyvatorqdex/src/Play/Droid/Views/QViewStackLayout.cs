@@ -149,10 +149,10 @@ namespace Cyvator.qdex.Play.Droid.Views
                             ViewGroup.LayoutParams.WrapContent);
                     }
 
-                    int marginLeft = (int) this.MarginDipToPx(child.Style.GetStyle(StyleKeys.Pattern.ViewMarginLeft, 0f));
-                    int marginRight = (int) this.MarginDipToPx(child.Style.GetStyle(StyleKeys.Pattern.ViewMarginRight, 0f));
-                    int marginTop = (int) this.MarginDipToPx(child.Style.GetStyle(StyleKeys.Pattern.ViewMarginTop, 0f));
-                    int marginBottom = (int) this.MarginDipToPx(child.Style.GetStyle(StyleKeys.Pattern.ViewMarginBottom, 0f));
+                    int marginLeft = (int) this.MarginDipToPx(child.Style.GetStyle(QStyleKey.MarginLeft, 0f));
+                    int marginRight = (int) this.MarginDipToPx(child.Style.GetStyle(QStyleKey.MarginRight, 0f));
+                    int marginTop = (int) this.MarginDipToPx(child.Style.GetStyle(QStyleKey.MarginTop, 0f));
+                    int marginBottom = (int) this.MarginDipToPx(child.Style.GetStyle(QStyleKey.MarginBottom, 0f));
                     rlp.SetMargins(marginLeft, marginTop, marginRight, marginBottom);
                     // The params are assigned on the UI thread while rules are still being added
                     // below. The rules reach the view only because the same object is mutated
@@ -193,7 +193,7 @@ namespace Cyvator.qdex.Play.Droid.Views
                     if (orientation != QLayout.Orientation.Horizontal)
                     {
                         // Set the horizontal alignment of the child
-                        switch (child.Style.GetStyle(StyleKeys.Pattern.HorizontalAlignment,
+                        switch (child.Style.GetStyle(QStyleKey.HorizontalAlignment,
                             QHorizontalAlignment.Left))
                         {
                             case QHorizontalAlignment.Center:
@@ -248,7 +248,7 @@ namespace Cyvator.qdex.Play.Droid.Views
                     sizeRatios = 0;
                     foreach (var child in Children)
                     {
-                        var ratio = child.Style.GetStyle<float>(StyleKeys.Pattern.ViewRatioWidth, -1f);
+                        var ratio = child.Style.GetStyle<float>(QStyleKey.WidthPercentage, -1f);
                         // If child does not specify this style don't assign 0 space to it
                         if (ratio >= 0)
                         {
@@ -271,7 +271,7 @@ namespace Cyvator.qdex.Play.Droid.Views
 
                 foreach (var child in Children)
                 {
-                    float portion = child.Style.GetStyle<float>(StyleKeys.Pattern.ViewRatioWidth, -1f);
+                    float portion = child.Style.GetStyle<float>(QStyleKey.WidthPercentage, -1f);
                     
                     // If child does not specify this style and layout orientation is ok with it
                     if (GetOrientation() == QLayout.Orientation.Horizontal && portion == -1) 
@@ -301,8 +301,8 @@ namespace Cyvator.qdex.Play.Droid.Views
                     // A zero ratio leaves the child's width untouched.
                     if (portion > 0.0f)
                     {
-                        float leftMargin = this.MarginDipToPx(child.Style.GetStyle(StyleKeys.Pattern.ViewMarginLeft, 0f));
-                        float rightMargin = this.MarginDipToPx(child.Style.GetStyle(StyleKeys.Pattern.ViewMarginRight, 0f));
+                        float leftMargin = this.MarginDipToPx(child.Style.GetStyle(QStyleKey.MarginLeft, 0f));
+                        float rightMargin = this.MarginDipToPx(child.Style.GetStyle(QStyleKey.MarginRight, 0f));
 
                         rlp.Width =
                             (int) ((portion / sizeRatios) * relativeContainer.LayoutParameters.Width -

@@ -94,9 +94,9 @@ namespace Cyvator.qdex.Play.Droid.Views
         /// </summary>
         public override void ApplyStyle()
         {
-            // A transparent-background style leaves the switch's default background untouched. The
+            // A UseNativeStyles style leaves the switch's default background untouched. The
             // colour is posted to the UI thread because styles may be applied from other threads.
-            if (!this.Style.GetStyle(QStyleKey.TransparentBackground, false) && this.uiSwitch != null)
+            if (!this.Style.GetStyle(QStyleKey.UseNativeStyles, false) && this.uiSwitch != null)
                 QAndroidContext.CurrentContext.RunOnUiThread(() =>
                 {
                     this.uiSwitch.SetBackgroundColor(

@@ -32,7 +32,7 @@ namespace Cyvator.qdex.Play.Droid.Views
             tableContainer.LayoutParameters =
                 new RelativeLayout.LayoutParams(ViewGroup.LayoutParams.MatchParent,
                     ViewGroup.LayoutParams.WrapContent);
-            tableContainer.Orientation = Orientation.Vertical;
+            tableContainer.Orientation = Android.Widget.Orientation.Vertical;
             // Stretching and shrinking all columns makes the columns fill the table width exactly.
             tableContainer.StretchAllColumns = true;
             tableContainer.ShrinkAllColumns = true;
@@ -95,7 +95,7 @@ namespace Cyvator.qdex.Play.Droid.Views
                 QAndroidContext.CurrentContext.RunOnUiThread(() =>
                 {
                     var dr = new GradientDrawable();
-                    dr.SetColor((int) Style.GetStyle(StyleKeys.Pattern.BackgroundColor, QColor.Transparent).ToColor());
+                    dr.SetColor((int) Style.GetStyle(QStyleKey.BackgroundColor, QColor.Transparent).ToColor());
                     dr.SetCornerRadius(0f);
                     // The 1-pixel padding leaves room for the 1-pixel outer stroke so cells do not
                     // cover it.

@@ -25,6 +25,8 @@ namespace Cyvator.qdex.Play.Droid.Views
     /// </summary>
     public class QViewTableData : QViewTableDataBase, IQViewGroupAndroid
     {
+        public override string EntityName => "TableData";
+
         #region Member Fields
 
         private RelativeLayout cellContainer;
@@ -72,7 +74,7 @@ namespace Cyvator.qdex.Play.Droid.Views
             void Update()
             {
                 GradientDrawable shape = new GradientDrawable();
-                shape.SetColor((int)Style.GetStyle(QStyleKey.BackColor, default(QColor)).ToColor());
+                shape.SetColor((int)Style.GetStyle(QStyleKey.BackgroundColor, default(QColor)).ToColor());
                 shape.SetCornerRadius(0);
                 // The 1 px padding keeps content clear of the border stroke.
                 cellContainer.SetPadding(1, 1, 1, 1);
@@ -162,7 +164,7 @@ namespace Cyvator.qdex.Play.Droid.Views
 
                 // Width is a fraction of the cell width. A negative value means wrap content,
                 // since -2 is WrapContent.
-                var childRelativeWidth = child.Style.GetStyle(QStyleKey.Width, 0f);
+                var childRelativeWidth = child.Style.GetStyle(QStyleKey.WidthPercentage, 0f);
                 float width;
                 int marginLeft0, marginTop0;
                 if (childRelativeWidth < 0)

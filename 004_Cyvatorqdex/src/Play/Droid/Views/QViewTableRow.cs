@@ -20,6 +20,8 @@ namespace Cyvator.qdex.Play.Droid.Views
     /// </summary>
     public class QViewTableRow : QViewTableRowBase, IQViewGroupAndroid
     {
+        public override string EntityName => "TableRow";
+
         #region Member Fields
 
         private TableRow rowContainer;
@@ -147,7 +149,7 @@ namespace Cyvator.qdex.Play.Droid.Views
             QAndroidContext.CurrentContext.RunOnUiThread(Update);
             void Update()
             {
-                rowContainer.SetBackgroundColor(Style.GetStyle(QStyleKey.BackColor, default(QColor)).ToColor());
+                rowContainer.SetBackgroundColor(Style.GetStyle(QStyleKey.BackgroundColor, default(QColor)).ToColor());
             }
         }
 

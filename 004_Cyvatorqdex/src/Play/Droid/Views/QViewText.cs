@@ -58,7 +58,7 @@ namespace Cyvator.qdex.Play.Droid.Views
                 });
 
                 Intent intent = new Intent(QAndroidContext.CurrentContext, typeof(QModalActivity));
-                intent.PutExtra(QModalActivity.INTENT_KEY_INT_MODAL_TYPE, (int)QModalType.Image);
+                intent.PutExtra(QModalActivity.INTENT_KEY_INT_MODAL_TYPE, (int)QModalActivity.ModalType.IMAGE);
                 intent.PutExtra(QModalActivity.INTENT_KEY_STRING_MODAL_DESCRIPTOR, imageSource);
                 QAndroidContext.CurrentContext.StartActivity(intent);
             }
@@ -311,7 +311,7 @@ namespace Cyvator.qdex.Play.Droid.Views
                 QAndroidContext.CurrentModuleCallout.OnCalloutFinishedRotating += CurrentModuleCallout_OnCalloutFinishedRotating;
             }
 
-            textView.ContentDescription = ((IQModel)(model as IQModelText))?.Name; //sets the accessibility label
+            textView.ContentDescription = ((IQModel)(qv as IQModelText))?.Name; //sets the accessibility label
         }
 
         private void CurrentModuleCallout_OnCalloutFinishedRotating(object sender, EventArgs e)
@@ -329,8 +329,8 @@ namespace Cyvator.qdex.Play.Droid.Views
                
                 textView.CommitSpans();
 
-                // The other style keys are applied only when the Visible style is false or absent.
-                if (!Style.GetStyle<bool>(QStyleKey.Visible, false))
+                // The other style keys are applied only when the UseNativeStyles style is false or absent.
+                if (!Style.GetStyle<bool>(QStyleKey.UseNativeStyles, false))
                 {
                     // check for text alignment
                     if (Style.TryGetStyle<QTextAlignment>(QStyleKey.TextAlignment, out QTextAlignment align))
@@ -339,7 +339,7 @@ namespace Cyvator.qdex.Play.Droid.Views
                     }
 
                     // check for font color
-                    if (Style.TryGetStyle<QColor>(QStyleKey.FontColor, out QColor color))
+                    if (Style.TryGetStyle<QColor>(QStyleKey.ForegroundColor, out QColor color))
                     {
                         textView.SetTextColor(color.ToColor());
                     }
@@ -449,7 +449,7 @@ namespace Cyvator.qdex.Play.Droid.Views
                     }
                     catch (System.Exception e)
                     {
-                        QLog.DebugException(this, new QException(this, string.Format(CoreResources.FontNotFound, formatting.Font), e), QLogLevel.Warn);
+                        QLog.DebugException(this, new QException(this, string.Format(CoreResources.FontNotFound, formatting.Font), e), QLogLevel.Warning);
                     }
                 }
 
@@ -510,7 +510,7 @@ namespace Cyvator.qdex.Play.Droid.Views
 
         private void ProcessForegroundColorSpan(QFormatting formatting, int start, int end)
         {
-            if (formatting.Styles.HasFlag(QFormattingStyle.ForegroundColor))
+            if (formatting.Styles.HasFlag(QFormattingStyle.Foreground))
             {
                 textView.SetSpan(new ForegroundColorSpan(formatting.ForegroundColor.ToColor()), start, end, 0);
             }
@@ -518,7 +518,7 @@ namespace Cyvator.qdex.Play.Droid.Views
 
         private void ProcessBackgroundColorSpan(QFormatting formatting, int start, int end)
         {
-            if (formatting.Styles.HasFlag(QFormattingStyle.BackgroundColor))
+            if (formatting.Styles.HasFlag(QFormattingStyle.Background))
             {
                 textView.SetSpan(new BackgroundColorSpan(formatting.BackgroundColor.ToColor()), start, end, 0);
             }
@@ -528,7 +528,7 @@ namespace Cyvator.qdex.Play.Droid.Views
         {
             if (formatting.Styles.HasFlag(QFormattingStyle.Link))
             {
-                var linkSpan = new QClickableSpan(model, formatting.Url, ModelName);
+                var linkSpan = new QClickableSpan(qv, formatting.Url, ModelName);
                 textView.SetSpan(linkSpan, start, end, 0);
 
                 // Links with this prefix open an inline callout, so the callout text is attached

@@ -5,13 +5,11 @@ using System.Linq;
 using System.Threading;
 using Android.Content.Res;
 using Android.Graphics;
-using Android.Support.Animation;
 using Android.Text;
 using Android.Util;
 using Android.Views;
 using Android.Widget;
 using FFImageLoading;
-using FFImageLoading.Views;
 using Cyvator.qdex.Core;
 using Cyvator.qdex.Core.Analytics;
 using Cyvator.qdex.Core.Bindings;
@@ -342,16 +340,16 @@ namespace Cyvator.qdex.Play.Droid.Views
         {
             // When default text styles are set, every font, color and border step is skipped and
             // only the padding is applied.
-            var textDefaultsInPlace = Style.GetStyle(Style.DefaultTextStyles, false);
+            var textDefaultsInPlace = Style.GetStyle(QStyleKey.UseNativeStyles, false);
 
             if (!textDefaultsInPlace)
             {
                 // Set the default font
-                var fontFile = Style.TryGetStyle<string>(StyleKeys.Pattern.TextFontFile, out var defaultFontPath);
-                var fontName = Path.GetFileNameWithoutExtension(defaultFontPath);
+                var fontFile = Style.TryGetStyle<string>(QStyleKey.FontName, out var defaultFontPath);
+                var fontName = System.IO.Path.GetFileNameWithoutExtension(defaultFontPath);
                 if (fontFile && !string.IsNullOrEmpty(defaultFontPath) && !string.IsNullOrEmpty(fontName))
                 {
-                    var typeface = defaultFontPath.GetFontEquivalent();
+                    var typeface = QFontMapper.GetFontEquivalent(defaultFontPath);
                     if (typeface == null)
                     {
                         try
@@ -376,7 +374,7 @@ namespace Cyvator.qdex.Play.Droid.Views
                 }
 
                 var fontSizes = new List<float>();
-                if (Style.TryGetAllStyles(StyleKeys.Pattern.FontSize, ref fontSizes) && fontSizes.Any())
+                if (Style.TryGetAllStyles(QStyleKey.FontSize, out fontSizes) && fontSizes.Any())
                 {
                     // The sizes are multiplied in order up to and including the first negative
                     // one. For example, 1.5, 2 and -12 give -36, so the text size becomes 36 dip.
@@ -395,8 +393,8 @@ namespace Cyvator.qdex.Play.Droid.Views
                     textView.SetTextSize(ComplexUnitType.Dip, -viewportFontMultiplier);
                 }
 
-                var bold = Style.GetStyle(StyleKeys.Pattern.TextFontBold, false);
-                var italic = Style.GetStyle(StyleKeys.Pattern.TextFontItalics, false);
+                var bold = Style.GetStyle(QStyleKey.Bold, false);
+                var italic = Style.GetStyle(QStyleKey.Italic, false);
                 if (bold && italic)
                 {
                     // Built from the current typeface so the custom font chosen above keeps its
@@ -412,26 +410,25 @@ namespace Cyvator.qdex.Play.Droid.Views
                     textView.Typeface = Typeface.Create(textView.Typeface, TypefaceStyle.Italic);
                 }
 
-                var underline = Style.GetStyle(StyleKeys.Pattern.TextFontUnderline, false);
+                var underline = Style.GetStyle(QStyleKey.Underline, false);
                 if (underline)
                 {
                     textView.Paint.Flags |= PaintFlags.UnderlineText;
                 }
 
-                if (Style.TryGetStyle(StyleKeys.Pattern.TextAlignment, out QTextAlignment alignment))
+                if (Style.TryGetStyle(QStyleKey.TextAlignment, out QTextAlignment alignment))
                 {
                     switch (alignment)
                     {
                         case QTextAlignment.Center:
                             textView.Gravity = GravityFlags.Center;
                             break;
-                        case QTextAlignment.Justified:
+                        case QTextAlignment.Justify:
                             // Justified has no gravity equivalent here and falls back to left
                             // alignment.
                             textView.Gravity = GravityFlags.Left;
                             break;
                         case QTextAlignment.Left:
-                        case QTextAlignment.Notset:
                             textView.Gravity = GravityFlags.Left;
                             break;
                         case QTextAlignment.Right:
@@ -444,7 +441,7 @@ namespace Cyvator.qdex.Play.Droid.Views
                 }
 
                 var color = QColor.Black;
-                if (Style.TryGetStyle(StyleKeys.Pattern.TextColor, out color))
+                if (Style.TryGetStyle(QStyleKey.ForegroundColor, out color))
                 {
                     textView.SetTextColor(color.ToColor());
                 }
@@ -452,7 +449,7 @@ namespace Cyvator.qdex.Play.Droid.Views
                 // Background
 
                 var backgroundColor = QColor.Transparent;
-                if (Style.TryGetStyle(StyleKeys.Pattern.BackgroundColor, out backgroundColor))
+                if (Style.TryGetStyle(QStyleKey.BackgroundColor, out backgroundColor))
                 {
                     textView.SetBackgroundColor(backgroundColor.ToColor());
                 }
@@ -461,12 +458,12 @@ namespace Cyvator.qdex.Play.Droid.Views
                 var borderColor = DefaultBorderColor;
                 var borderSize = DefaultBorderThickness;
 
-                if (Style.TryGetStyle(StyleKeys.Pattern.BorderSize, out float size))
+                if (Style.TryGetStyle(QStyleKey.BorderThickness, out float size))
                 {
                     borderSize = size;
                 }
 
-                if (Style.TryGetStyle(StyleKeys.Pattern.BorderColor, out QColor borderColorStyle))
+                if (Style.TryGetStyle(QStyleKey.BorderColor, out QColor borderColorStyle))
                 {
                     borderColor = borderColorStyle;
                 }

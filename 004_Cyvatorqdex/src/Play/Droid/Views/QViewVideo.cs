@@ -262,7 +262,7 @@ namespace Cyvator.qdex.Play.Droid.Views
                 this.seeker.Progress = this.videoPlayer.CurrentPosition;
                 this.UpdateTimeLabel();
                 this.UpdateControlsVisibility();
-                this.State = QControlState.Pause;
+                this.State = QControlState.Paused;
             }
         }
 
@@ -284,7 +284,7 @@ namespace Cyvator.qdex.Play.Droid.Views
                 });
                 this.videoPlayer.Start();
                 this.UpdateControlsVisibility();
-                this.State = QControlState.Play;
+                this.State = QControlState.Running;
             }
         }
 
@@ -313,7 +313,7 @@ namespace Cyvator.qdex.Play.Droid.Views
                 this.seeker.Progress = this.videoPlayer.CurrentPosition;
                 this.UpdateTimeLabel();
                 this.UpdateControlsVisibility();
-                this.State = QControlState.Stop;
+                this.State = QControlState.Stopped;
             }
         }
 
@@ -435,35 +435,35 @@ namespace Cyvator.qdex.Play.Droid.Views
         {
             // A pending seek is applied once and then cleared. A seek out of Stop becomes Pause,
             // so the following switch does not reset the position to zero.
-            if (this.seekState == SeekingType.Percent)
+            if (this.seekState == SeekingType.ByPercent)
             {
                 // The percent is used as a fraction of the duration. For example, 0.25 of 60,000
                 // ms seeks to 15,000 ms.
                 this.videoPlayer.SeekTo((int)(this.videoPlayer.Duration * this.GetSeekPercent()));
-                if (this.State == QControlState.Stop)
+                if (this.State == QControlState.Stopped)
                 {
-                    this.State = QControlState.Pause;
+                    this.State = QControlState.Paused;
                 }
             }
-            else if (this.seekState == SeekingType.Seconds)
+            else if (this.seekState == SeekingType.ByTime)
             {
                 // Seek time is in seconds; the player takes milliseconds.
                 this.videoPlayer.SeekTo((int)(this.GetSeekTime() * 1000));
-                if (this.State == QControlState.Stop)
+                if (this.State == QControlState.Stopped)
                 {
-                    this.State = QControlState.Pause;
+                    this.State = QControlState.Paused;
                 }
             }
             this.seekState = SeekingType.None;
             switch (this.State)
             {
-                case QControlState.Play:
+                case QControlState.Running:
                     this.PlayVideo();
                     break;
-                case QControlState.Pause:
+                case QControlState.Paused:
                     this.PauseVideo();
                     break;
-                case QControlState.Stop:
+                case QControlState.Stopped:
                     this.StopVideo();
                     break;
             }

@@ -1,8 +1,8 @@
-// Stands in for Android.App.DialogClickEventArgs of Xamarin's Mono.Android: which button of an alert
+// Stands in for Android.Content.DialogClickEventArgs of Xamarin's Mono.Android: which button of an alert
 // dialog was pressed (a DialogButtonType value).
 using System;
 
-namespace Android.App
+namespace Android.Content
 {
     public class DialogClickEventArgs : EventArgs
     {
