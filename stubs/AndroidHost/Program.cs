@@ -41,7 +41,7 @@ namespace Cyvator.qdex.Stubs.AndroidHost
         static readonly TimeSpan MostWaiting = TimeSpan.FromSeconds(30);
 
         public const string Usage =
-            "NAME is a view's id name or the text it shows (a word, or \"words in quotes\"); NAME#2 is the second such view.\n" +
+            "NAME is a view's id name, the text it shows or its class (a word, or \"words in quotes\"); NAME#2 is the second such view.\n" +
             "  tap NAME                  tap a view, or a link in a text by its words\n" +
             "  type NAME TEXT            type TEXT into a text field (it replaces what the field holds)\n" +
             "  done NAME                 press the keyboard's Done key in a text field\n" +
@@ -56,7 +56,7 @@ namespace Cyvator.qdex.Stubs.AndroidHost
             "  help                      print this list\n" +
             "  quit                      end";
 
-        static int Main(string[] args)
+        static int Main()
         {
             Assembly app = Assembly.Load(new AssemblyName(AppAssemblyName));
             // The screen goes to the standard output; what the app writes to the console goes to the
@@ -77,16 +77,17 @@ namespace Cyvator.qdex.Stubs.AndroidHost
         /// </summary>
         public static int Run(Assembly app, TextReader input, TextWriter output, bool echo)
         {
-            string manifest = Path.Combine(AppContext.BaseDirectory, "AndroidManifest.xml");
+            string manifest = Path.Combine(AppContext.BaseDirectory, "Properties", "AndroidManifest.xml");
             if (File.Exists(manifest))
             {
                 Device.PackageName = (string) XDocument.Load(manifest).Root.Attribute("package");
             }
-            // As on the phone, the app's folders are in its data folder: its home, so that its
-            // documents (SpecialFolder.Personal) are there too, and its temporary folder, which is its
-            // cache folder.
+            // As on the phone, the app's folders are in its data folder: its home, its documents
+            // (SpecialFolder.Personal, which .NET reads from XDG_DOCUMENTS_DIR), which are its files
+            // folder, and its temporary folder, which is its cache folder.
             string cache = Directory.CreateDirectory(Path.Combine(Device.DataDirectory, "cache")).FullName;
             System.Environment.SetEnvironmentVariable("HOME", Directory.CreateDirectory(Device.DataDirectory).FullName);
+            System.Environment.SetEnvironmentVariable("XDG_DOCUMENTS_DIR", Path.Combine(Device.DataDirectory, "files"));
             System.Environment.SetEnvironmentVariable("TMPDIR", cache + Path.DirectorySeparatorChar);
             BlockingCollection<string> lines = new BlockingCollection<string>();
             Thread reader = new Thread(() =>

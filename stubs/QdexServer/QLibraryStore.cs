@@ -216,7 +216,7 @@ namespace Cyvator.qdex.Stubs.QdexServer
                 ["publication_date"] = record["publication_date"],
                 ["modified_date"] = module.DateModified,
                 ["is_demo_embedded"] = false,
-                ["is_demo_undownloadable"] = false,
+                ["is_demo_undownloadable"] = (bool?)record["is_demo_undownloadable"] ?? false,
             };
         }
 
@@ -272,13 +272,21 @@ namespace Cyvator.qdex.Stubs.QdexServer
             }
             using (var reader = XmlReader.Create(document, new XmlReaderSettings { DtdProcessing = DtdProcessing.Ignore, XmlResolver = null }))
             {
-                while (reader.Read())
+                try
                 {
-                    if (reader.NodeType == XmlNodeType.Element && reader.LocalName == "coverImage")
+                    while (reader.Read())
                     {
-                        var src = reader.GetAttribute("src");
-                        return string.IsNullOrWhiteSpace(src) ? null : Path.Combine(folder, src);
+                        if (reader.NodeType == XmlNodeType.Element && reader.LocalName == "coverImage")
+                        {
+                            var src = reader.GetAttribute("src");
+                            return string.IsNullOrWhiteSpace(src) ? null : Path.Combine(folder, src);
+                        }
                     }
+                }
+                catch (XmlException)
+                {
+                    // A document with a mistake before any cover has none; it is still served, and
+                    // the app finds the mistake.
                 }
             }
             return null;

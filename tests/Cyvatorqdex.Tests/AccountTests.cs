@@ -15,7 +15,7 @@ namespace Cyvatorqdex.Tests
     {
         private const string TokenStorageKey = "accessTokenResponseKey";
 
-        [Fact(Skip = QTestApp.NeedsAndroidPart)]
+        [Fact]
         public async Task AnAccountIsRegisteredChangedSignedOutAndDeleted()
         {
             using (var server = QdexServerProcess.Start())
@@ -52,10 +52,11 @@ namespace Cyvatorqdex.Tests
                 Assert.True(await accounts.DeleteAccount());
                 Assert.Equal(QAccountLoginStatus.NotLoggedIn, accounts.LoginStatus);
                 Assert.False(await accounts.Login(PasswordLogin(email, "second-pass")));
+                Assert.Equal("The user name or password is incorrect.", QTestApp.TakeAlert());
             }
         }
 
-        [Fact(Skip = QTestApp.NeedsAndroidPart)]
+        [Fact]
         public async Task AnExpiredAccessTokenIsRefreshedUntilTheRefreshTokenExpires()
         {
             using (var server = QdexServerProcess.Start("--token-lifetime", "1", "--refresh-token-lifetime", "3"))
@@ -79,10 +80,13 @@ namespace Cyvatorqdex.Tests
                 await accounts.RefreshCurrentAccessToken();
                 Assert.Equal(QAccountRefreshTokenStatusCode.LoginRequired, status);
                 Assert.Equal(QAccountLoginStatus.ExpiredRefreshToken, accounts.LoginStatus);
+
+                // The server no longer knows the token: signing out here is forced, for the tests after.
+                await accounts.Logout(QLogoutOption.CurrentSession, false, true);
             }
         }
 
-        private static QAccessTokenRequestModel PasswordLogin(string email, string password)
+        internal static QAccessTokenRequestModel PasswordLogin(string email, string password)
         {
             var model = new QAccessTokenRequestModel();
             model.UserName = email;

@@ -1,40 +1,137 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Runtime.CompilerServices;
 using Android.App;
 using Android.Content;
+using Android.OS;
 using Android.Widget;
 using Cyvator.qdex.Core;
 using Cyvator.qdex.Core.Communications;
+using Cyvator.qdex.Core.Library;
+using Cyvator.qdex.Play.Droid;
 using Unity;
 
 namespace Cyvatorqdex.Tests
 {
     /// <summary>
-    /// The app as the program starts it on the Android stand-in, pointed at a QdexServer.
+    /// The app as the program starts it on the Android stand-in: the launcher activity, pointed at a
+    /// QdexServer or at an address where no server answers.
     /// </summary>
     internal static class QTestApp
     {
         public const string NeedsAndroidPart = "needs the Android part";
 
-        private static readonly string AppDataDirectory = Path.Combine(Path.GetTempPath(), "qdex-app-" + Guid.NewGuid().ToString("N"));
+        private static readonly TimeSpan StartTimeout = TimeSpan.FromSeconds(30);
+        private static readonly string AppDirectory = Path.Combine(Path.GetTempPath(), "qdex-app-" + Guid.NewGuid().ToString("N"));
 
         /// <summary>
-        /// Runs QAndroidContext.Initialize, which registers the platform's and the Android part's
-        /// services, and sends the app's requests to the server.
+        /// Before any test runs: the app's files go to a folder of the test run's own, laid out as
+        /// the phone lays out an app's data folder (files, cache, shared_prefs), never into the home
+        /// folder. The app keeps its documents under SpecialFolder.Personal (the files folder on the
+        /// phone), which .NET reads from XDG_DOCUMENTS_DIR, and its logs in the cache folder beside
+        /// it, which the phone makes when it installs the app.
         /// </summary>
-        public static void Start(QdexServerProcess server)
+        [ModuleInitializer]
+        internal static void UseTemporaryFolders()
         {
-            // The stand-in keeps the app's files and preferences in this folder.
-            Android.Host.Device.DataDirectory = AppDataDirectory;
-            // Called by name while the Android part is outside the build.
-            Type.GetType("Cyvator.qdex.Play.Droid.QAndroidContext, qdex.Play.Droid", true).GetMethod("Initialize").Invoke(null, null);
+            Android.Host.Device.DataDirectory = AppDirectory;
+            System.Environment.SetEnvironmentVariable("XDG_DOCUMENTS_DIR", Path.Combine(AppDirectory, "files"));
+            Directory.CreateDirectory(Path.Combine(AppDirectory, "cache"));
+            AppDomain.CurrentDomain.ProcessExit += (sender, e) =>
+            {
+                try
+                {
+                    Directory.Delete(AppDirectory, true);
+                }
+                catch (IOException)
+                {
+                }
+            };
+        }
+
+        /// <summary>
+        /// Starts the app against the server: its requests go to the server's address.
+        /// </summary>
+        public static QLibraryActivity Start(QdexServerProcess server)
+        {
+            return Start(server.Url);
+        }
+
+        /// <summary>
+        /// Starts the app with no server reachable: its requests go to a loopback port that nobody
+        /// listens on.
+        /// </summary>
+        public static QLibraryActivity StartWithoutServer()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return Start("http://127.0.0.1:" + port + "/");
+        }
+
+        /// <summary>
+        /// Does what Android does when the app is launched: closes what is left of an earlier start,
+        /// creates the launcher activity and runs its lifecycle, and runs the UI loop until the
+        /// library's first update has ended. QAndroidContext.Initialize registers the app's services
+        /// as the launcher's first use of QAndroidContext does (its static constructor calls it); it
+        /// is called here for a process whose container other tests built first.
+        /// </summary>
+        private static QLibraryActivity Start(string repoUrl)
+        {
+            QAndroidContext.Initialize();
             // A container that other tests built before lacks the Android part's services.
             if (!QContext.Container.IsRegistered<IQTokenStorage>())
             {
                 QContext.PostInitialize();
             }
-            QHttpEndpoints.RepoUrl = server.Url;
+            QHttpEndpoints.RepoUrl = repoUrl;
+
+            // The user closes the alerts left on screen (each shows the next one queued), then the
+            // screens.
+            for (var i = 0; i < 10 && TakeAlert() != null; i++)
+            {
+            }
+            foreach (var activity in Android.Host.Device.Activities.Reverse())
+            {
+                activity.Finish();
+                Android.Host.Device.RunUiLoop();
+            }
+
+            var updated = false;
+            EventHandler<QLibraryEventArgs> onUpdated = (sender, e) => updated = true;
+            // The library manager exists once the launcher's OnCreate has run (it needs the running
+            // activity), and that OnCreate's update ends later on the UI loop. Posted before the
+            // launch, this posts the subscription to run right behind it.
+            var uiLoop = new Handler(Looper.MainLooper);
+            uiLoop.Post(() => uiLoop.Post(() => QContext.LibraryManager.OnRepositoryDocumentsUpdateActionCompleted += onUpdated));
+            var launcher = (QLibraryActivity)Android.Host.Device.StartLauncher(typeof(QLibraryActivity).Assembly);
+            RunUiLoopUntil(() => updated);
+            QContext.LibraryManager.OnRepositoryDocumentsUpdateActionCompleted -= onUpdated;
+            return launcher;
+        }
+
+        /// <summary>
+        /// Runs the UI loop until the condition holds, as the phone keeps running it; false when the
+        /// time runs out first.
+        /// </summary>
+        public static bool RunUiLoopUntil(Func<bool> condition)
+        {
+            var deadline = DateTime.UtcNow + StartTimeout;
+            Android.Host.Device.RunUiLoop();
+            while (!condition())
+            {
+                if (DateTime.UtcNow > deadline)
+                {
+                    return false;
+                }
+                Android.Host.Device.WaitForUiWork(TimeSpan.FromMilliseconds(50));
+                Android.Host.Device.RunUiLoop();
+            }
+            return true;
         }
 
         /// <summary>

@@ -352,7 +352,7 @@ namespace Cyvator.qdex.Core.Account
             catch (Exception e)
             {
                 QLog.Write(this, CoreResources.LogoutFailureMessage + e, QLogLevel.Information);
-                QAlertService.Show(string.IsNullOrWhiteSpace(e.Message) ? CoreResources.LogoutFailureMessage : e.Message);
+                QAlertService.Show(string.IsNullOrWhiteSpace(e.Message) ? CoreResources.LogoutFailureMessage : e.Message, null, true);
                 NotifyUserLoggedOut(false, type);
             }       
         }
@@ -420,7 +420,7 @@ namespace Cyvator.qdex.Core.Account
             catch (Exception e)
             {
                 QLog.Write(this, CoreResources.LoginFailureMessage + e, QLogLevel.Information);
-                QAlertService.Show(string.IsNullOrWhiteSpace(e.Message) ? CoreResources.LoginFailureMessage : e.Message);
+                QAlertService.Show(string.IsNullOrWhiteSpace(e.Message) ? CoreResources.LoginFailureMessage : e.Message, null, true);
             }
             return false;
 
@@ -444,7 +444,7 @@ namespace Cyvator.qdex.Core.Account
                 if (response.StatusCode == HttpStatusCode.OK)
                 {
                     NotifyAccountPasswordChanged(true);
-                    QAlertService.Show(CoreResources.ResetPasswordLinkMessage, dismissedAction: dismissedAction);
+                    QAlertService.Show(CoreResources.ResetPasswordLinkMessage, forceShow: true, dismissedAction: dismissedAction);
                     return true;
                 }
                 else
@@ -466,7 +466,7 @@ namespace Cyvator.qdex.Core.Account
                 QAlertService.Show(
                     string.IsNullOrWhiteSpace(e.Message) ?
                         CoreResources.ResetPasswordFailureMessage :
-                        e.Message);
+                        e.Message, null, true);
             }
             return false;
         }
@@ -510,7 +510,7 @@ namespace Cyvator.qdex.Core.Account
                 QAlertService.Show(
                     string.IsNullOrWhiteSpace(e.Message) ?
                         CoreResources.AccountCreationFailureMessage :
-                        e.Message);
+                        e.Message, null, true);
             }
             return false;
         }
@@ -537,7 +537,7 @@ namespace Cyvator.qdex.Core.Account
                 QAlertService.Show(
                     string.IsNullOrWhiteSpace(e.Message) ?
                         CoreResources.AccountDetailsViewFailureMessage :
-                        e.Message);
+                        e.Message, null, true);
             }
             return null;
         }
@@ -560,7 +560,7 @@ namespace Cyvator.qdex.Core.Account
                     NotifyAccountDetailsChanged(true);
                     // On success the body is a JSON string, so the surrounding quotes are trimmed
                     // before it is shown.
-                    QAlertService.Show(responseContent.Trim('"'), dismissedAction: dismissedAction);
+                    QAlertService.Show(responseContent.Trim('"'), forceShow: true, dismissedAction: dismissedAction);
                     return true;
                 }
                 else
@@ -586,7 +586,7 @@ namespace Cyvator.qdex.Core.Account
                 QAlertService.Show(
                     string.IsNullOrWhiteSpace(e.Message) ?
                         CoreResources.AccountDetailsUpdateFailureMessage :
-                        e.Message);
+                        e.Message, null, true);
             }
             return false;
         }
@@ -607,7 +607,7 @@ namespace Cyvator.qdex.Core.Account
                 if (response.StatusCode == HttpStatusCode.OK)
                 {
                     NotifyAccountPasswordChanged(true);
-                    QAlertService.Show(responseContent.Trim('"'), dismissedAction: dismissedAction);
+                    QAlertService.Show(responseContent.Trim('"'), forceShow: true, dismissedAction: dismissedAction);
                     return true;
                 }
                 else
@@ -631,7 +631,7 @@ namespace Cyvator.qdex.Core.Account
                 QAlertService.Show(
                     string.IsNullOrWhiteSpace(e.Message) ?
                         CoreResources.PasswordChangeFailureMessage :
-                        e.Message);
+                        e.Message, null, true);
             }
             return false;
         }
@@ -713,7 +713,7 @@ namespace Cyvator.qdex.Core.Account
             catch (Exception e)
             {
                 QLog.Write(this, CoreResources.ErrorUpdatingConsentMessage + e, QLogLevel.Information);
-                QAlertService.Show(string.IsNullOrWhiteSpace(e.Message) ? CoreResources.ErrorUpdatingConsentMessage : e.Message);
+                QAlertService.Show(string.IsNullOrWhiteSpace(e.Message) ? CoreResources.ErrorUpdatingConsentMessage : e.Message, null, true);
             }
             return false;
         }
@@ -765,7 +765,7 @@ namespace Cyvator.qdex.Core.Account
             catch (Exception e)
             {
                 QLog.Write(this, CoreResources.AccountDeletionFailureMessage + e, QLogLevel.Information);
-                QAlertService.Show(string.IsNullOrWhiteSpace(e.Message) ? CoreResources.AccountDeletionFailureMessage : e.Message);
+                QAlertService.Show(string.IsNullOrWhiteSpace(e.Message) ? CoreResources.AccountDeletionFailureMessage : e.Message, null, true);
             }
             return false;
         }

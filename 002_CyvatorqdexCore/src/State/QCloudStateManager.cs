@@ -47,10 +47,11 @@ namespace Cyvator.qdex.Core.State
         public override IQAppState CurrentAppState
         {
             // Loads lazily on first read. A failed load leaves the field null, so the next read
-            // tries again.
+            // tries again; so does a sign-out, which clears the synced flag, so the next sign-in
+            // reads its own account's copy.
             get
             {
-                if (this.currentAppState == null)
+                if (this.currentAppState == null || !this.AppStateIsSyncedWithRemote)
                 {
                     this.currentAppState = LoadAppState();
                 }

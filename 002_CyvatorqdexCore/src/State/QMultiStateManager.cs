@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using Newtonsoft.Json;
 
 using Cyvator.qdex.Core.Library;
 
@@ -283,8 +284,9 @@ namespace Cyvator.qdex.Core.State
             // Always save local as before (record may be appended with local only info not save to cloud)
             bool localResult = localStateManager.SaveAppState(state);
 
-            // Save cloud specific version (may be missing some info such as autologin state etc)
-            bool cloudResult = cloudStateManager.SaveAppState(FilterSaveRemoteState(state));
+            // Save cloud specific version (may be missing some info such as autologin state etc),
+            // filtered on a copy: the local manager keeps the saved object as its current state
+            bool cloudResult = cloudStateManager.SaveAppState(FilterSaveRemoteState(JsonConvert.DeserializeObject<QAppState>(JsonConvert.SerializeObject(state))));
 
             // Both saves always run. A false result does not show which store failed.
             return localResult && cloudResult;

@@ -58,6 +58,17 @@ namespace Cyvator.qdex.Play.Core.Settings
             // stale sections.
             OptionsList = new List<QTopLevelSettingsOption>();
 
+            // The account section comes first, as the settings screen's headers put it.
+            if (ShouldShowAccount)
+            {
+                var accountSection = new QTopLevelSettingsOption
+                {
+                    OptionItems = QTopLevelSettingsOption.Account.ToList(),
+                    SectionTitle = TopLevelSectionsExtension.GetDescription(QTopLevelSettingsOptionSection.Account)
+                };
+                OptionsList.Add(accountSection);
+            }
+
             if (ShouldShowAbout)
             {
                 var section = new QTopLevelSettingsOption

@@ -22,6 +22,14 @@ namespace Android.Views
         }
 
         /// <summary>
+        /// Whether the view has a touch listener or Touch handlers, for the host's taps.
+        /// </summary>
+        internal bool ListensForTouches
+        {
+            get { return onTouchListener != null || Touch != null; }
+        }
+
+        /// <summary>
         /// Gives the event to the touch listener and the Touch handlers of an enabled view, and to
         /// OnTouchEvent when none of them took it; true when it was taken.
         /// </summary>

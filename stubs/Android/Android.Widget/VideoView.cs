@@ -56,11 +56,17 @@ namespace Android.Widget
         }
 
         /// <summary>
+        /// The video last opened, or null.
+        /// </summary>
+        internal Android.Net.Uri VideoUri { get; private set; }
+
+        /// <summary>
         /// Opens the video: a new player reads it, and Prepared follows on the UI loop.
         /// </summary>
         public void SetVideoURI(Android.Net.Uri uri)
         {
             Release();
+            VideoUri = uri;
             seekWhenPrepared = 0;
             startWhenPrepared = false;
             player = new MediaPlayer();
@@ -130,7 +136,8 @@ namespace Android.Widget
             EventHandler handler = Prepared;
             if (handler != null)
             {
-                handler(this, EventArgs.Empty);
+                // As in Xamarin, the player is the sender.
+                handler(sender, EventArgs.Empty);
             }
             if (seekWhenPrepared != 0)
             {
@@ -148,7 +155,7 @@ namespace Android.Widget
             EventHandler handler = Completion;
             if (handler != null)
             {
-                handler(this, EventArgs.Empty);
+                handler(sender, EventArgs.Empty);
             }
         }
     }

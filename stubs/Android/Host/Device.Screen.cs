@@ -1,10 +1,11 @@
 // Part of the Android stand-in (no counterpart in Mono.Android): the phone's screen as the host program
 // reads it. DescribeScreen gives, as lines of text, what is on screen from the bottom up: the current
 // activity (its title, options menu and shown views), the popups and dialogs over it, the popup menus,
-// and the toasts shown and pages opened outside the app since it was last asked; each shown view is a
-// line with its class, id name and text or value. The finders give what the user points at: a shown view
-// by id name or text, a link in a text by its words, a menu item by title; TapOn, TapLink, Swipe and
-// SelectMenuItem act on them as a finger does, and run the UI loop after.
+// and the toasts shown and pages opened or mails handed outside the app (with what the intent carries)
+// since it was last asked; each shown view is a line with its class, id name and text or value. The
+// finders give what the user points at: a shown view by id name or text, a link in a text by its words,
+// a menu item by title; TapOn, TapLink, Swipe and SelectMenuItem act on them as a finger does, and run
+// the UI loop after.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -98,9 +99,41 @@ namespace Android.Host
             IList<Intent> intents = ExternalIntents;
             for (int i = describedIntents; i < intents.Count; i++)
             {
-                screen.Append("outside the app: ").AppendLine(intents[i].ToString());
+                screen.Append("outside the app: ").AppendLine(DescribeIntent(intents[i]));
             }
             return screen.ToString();
+        }
+
+        /// <summary>
+        /// An intent as another app gets it: its action, data and type, then its extras by their short
+        /// names (a chooser's target intent described the same way, lists in brackets).
+        /// </summary>
+        static string DescribeIntent(Intent intent)
+        {
+            StringBuilder text = new StringBuilder(intent.ToString());
+            Android.OS.Bundle extras = intent.Extras;
+            if (extras != null)
+            {
+                foreach (string key in extras.KeySet())
+                {
+                    object value = extras.Get<object>(key, null);
+                    string name = key.StartsWith("android.intent.extra.", StringComparison.Ordinal) ? key.Substring(21).ToLowerInvariant() : key;
+                    text.Append(' ').Append(name).Append(' ');
+                    if (value is Intent)
+                    {
+                        text.Append('(').Append(DescribeIntent((Intent) value)).Append(')');
+                    }
+                    else if (value is System.Collections.IEnumerable && !(value is string))
+                    {
+                        text.Append('[').Append(string.Join(", ", ((System.Collections.IEnumerable) value).Cast<object>().Select(item => Quote(Convert.ToString(item))))).Append(']');
+                    }
+                    else
+                    {
+                        text.Append(Quote(Convert.ToString(value)));
+                    }
+                }
+            }
+            return text.ToString();
         }
 
         static string DescribeMenu(IMenu menu)
@@ -171,6 +204,11 @@ namespace Android.Host
             if (webView != null)
             {
                 return webView.Url != null ? "page " + webView.Url : webView.Data != null ? "data " + (webView.MimeType ?? "text/html") : null;
+            }
+            VideoView videoView = view as VideoView;
+            if (videoView != null)
+            {
+                return videoView.VideoUri != null ? "video " + Quote(videoView.VideoUri.ToString()) + (videoView.IsPlaying ? " playing" : " not playing") : null;
             }
             SeekBar seekBar = view as SeekBar;
             if (seekBar != null)
@@ -320,8 +358,8 @@ namespace Android.Host
 
         /// <summary>
         /// The shown views that answer to a name, topmost window first: those whose id name is the
-        /// name, then those that show it as their text or describe themselves by it (case and runs of
-        /// spaces aside).
+        /// name, then those that show it as their text (or hint, when empty) or describe themselves by
+        /// it (case and runs of spaces aside), then those of that class (a slider with no id: SeekBar).
         /// </summary>
         public static IList<View> FindViews(string name)
         {
@@ -334,8 +372,10 @@ namespace Android.Host
                 found.AddRange(views.Where(view =>
                 {
                     TextView textView = view as TextView;
-                    return (textView != null && Simplify(GetShownText(textView)) == wanted) || Simplify(view.ContentDescription) == wanted;
+                    bool showsHint = textView != null && textView.Text.Length == 0;
+                    return (textView != null && Simplify(showsHint ? textView.Hint : GetShownText(textView)) == wanted) || Simplify(view.ContentDescription) == wanted;
                 }));
+                found.AddRange(views.Where(view => string.Equals(view.GetType().Name, name, StringComparison.OrdinalIgnoreCase)));
             }
             return found;
         }
@@ -395,9 +435,10 @@ namespace Android.Host
 
         /// <summary>
         /// A tap on a shown view: Android gives a touch that a view does not take to the group around
-        /// it, so the tap goes to the nearest of the view and its parents that has a click handler or
-        /// is clickable by nature (a button, or marked clickable); a disabled one on the way takes it
-        /// and does nothing. Runs the UI loop after; true when a click handler ran.
+        /// it, so the tap goes to the nearest of the view and its parents that listens for touches
+        /// (it gets the finger going down and up), has a click handler or is clickable by nature (a
+        /// button, or marked clickable); a disabled one on the way takes it and does nothing. Runs the
+        /// UI loop after; true when a touch or click handler ran.
         /// </summary>
         public static bool TapOn(View view)
         {
@@ -405,6 +446,7 @@ namespace Android.Host
             {
                 return false;
             }
+            TellUserInteraction(view);
             bool handled = false;
             for (View target = view; target != null; target = target.ParentGroup)
             {
@@ -412,7 +454,17 @@ namespace Android.Host
                 {
                     break;
                 }
-                handled = target.PerformClick();
+                if (target.ListensForTouches)
+                {
+                    float[] x = new float[] { target.Width / 2f };
+                    float[] y = new float[] { target.Height / 2f };
+                    bool down = target.DispatchTouchEvent(new MotionEvent(MotionEventActions.Down, x, y));
+                    handled = target.DispatchTouchEvent(new MotionEvent(MotionEventActions.Up, x, y)) || down;
+                }
+                else
+                {
+                    handled = target.PerformClick();
+                }
                 if (handled || target.Clickable || target is Button)
                 {
                     break;
@@ -432,9 +484,23 @@ namespace Android.Host
             {
                 return false;
             }
+            TellUserInteraction(textView);
             link.OnClick(textView);
             RunUiLoop();
             return true;
+        }
+
+        /// <summary>
+        /// As Activity.dispatchTouchEvent does, a finger going down in the current activity's window
+        /// tells the activity first (OnUserInteraction).
+        /// </summary>
+        static void TellUserInteraction(View view)
+        {
+            Activity activity = CurrentActivity;
+            if (activity != null && view.RootView == activity.Window.DecorView)
+            {
+                activity.OnUserInteraction();
+            }
         }
 
         /// <summary>

@@ -262,15 +262,20 @@ namespace Android.Host
             return activity.OptionsMenu;
         }
 
+        /// <summary>
+        /// The item's title, or the text of the text view that shows in its place (its action view).
+        /// </summary>
         public static string GetTitle(IMenuItem item)
         {
             MenuItemImpl impl = item as MenuItemImpl;
-            return impl != null ? impl.Title : null;
+            TextView actionText = impl != null ? impl.ActionView as TextView : null;
+            return actionText != null ? actionText.Text : impl != null ? impl.Title : null;
         }
 
         /// <summary>
         /// Picks a shown, enabled item of an activity's options menu: its click listener first, then
-        /// the activity's OnOptionsItemSelected, as on Android. Runs the UI loop after.
+        /// the activity's OnOptionsItemSelected, as on Android; an item shown as an action view is
+        /// a tap on that view. Runs the UI loop after.
         /// </summary>
         public static bool SelectMenuItem(Activity activity, IMenuItem item)
         {
@@ -279,6 +284,10 @@ namespace Android.Host
                 return false;
             }
             MenuItemImpl impl = item as MenuItemImpl;
+            if (impl != null && impl.ActionView != null)
+            {
+                return TapOn(impl.ActionView);
+            }
             bool handled = impl != null && impl.ClickListener != null && impl.ClickListener.OnMenuItemClick(item);
             if (!handled)
             {

@@ -154,7 +154,7 @@ namespace Cyvator.qdex.Play.Core.Services.Classes
                     await Logout(accountManager);
 
                     return;
-                });
+                }).Wait();
 
                 accountManager.StoreToken(storedAccessTokenResponseModel);
 

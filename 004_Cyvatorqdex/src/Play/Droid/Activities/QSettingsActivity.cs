@@ -559,7 +559,17 @@ namespace Cyvator.qdex.Play.Droid.Activities
 			{
 				// The OK button passes the entered text as given. Empty text is passed on
 				// unchanged.
-				QContext.Container.Resolve<IQHttpEndpointManager>().ChangeToCustom(changeEnvironmentEditText.Text);
+				try
+				{
+					QContext.Container.Resolve<IQHttpEndpointManager>().ChangeToCustom(changeEnvironmentEditText.Text);
+				}
+				catch (ArgumentException ex)
+				{
+					// A malformed address is refused before anything changes: its reason is shown
+					// and the button comes back, as after a failed change.
+					QAlertService.Show(ex.Message, null, true);
+					EnableChangeEnvironmentButton();
+				}
 			}
 
 			#endregion

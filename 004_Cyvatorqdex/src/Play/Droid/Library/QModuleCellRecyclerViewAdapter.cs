@@ -871,6 +871,18 @@ namespace Cyvator.qdex.Play.Droid.Library
 
 			private void StartModuleDetailsActivity(QLearningModule learningModule, QAnalyticsEventEntity entityName)
 			{
+				analyticsManager.Enqueue(new QClientAnalyticsEvent
+				{
+					ViewName = ViewName,
+					Action = QAnalyticsEventAction.LAUNCH_NEW_ACTIVITY.ToString(),
+					Entity = entityName.ToString(),
+					ModuleId = learningModule?.ID
+				});
+
+				// QModuleDetailsActivity finds the module by the id under the "module_id" extra.
+				var intent = new Intent(QAndroidContext.CurrentContext, typeof(QModuleDetailsActivity));
+				intent.PutExtra("module_id", learningModule.ID.ToString());
+				QAndroidContext.CurrentContext.StartActivity(intent);
 			}
 
 			/// <summary>

@@ -1,0 +1,169 @@
+using System;
+using System.IO;
+using System.Linq;
+using Cyvator.qdex.Core;
+using Cyvator.qdex.Core.Models;
+using Cyvator.qdex.Core.State;
+using Cyvator.qdex.Core.Utilities;
+using Xunit;
+using Xunit.Abstractions;
+
+namespace Cyvatorqdex.Tests
+{
+    /// <summary>
+    /// Reading a module on the phone (issue 7, jobs 3 and 4): the reader's pages and menu, and the
+    /// controls of the server's "A Tour of the Controls" module.
+    /// </summary>
+    [Collection("Platform")]
+    public class ReadingTests
+    {
+        private const string SessionFile = "QDEX_READING_SESSION";
+
+        private readonly ITestOutputHelper output;
+
+        public ReadingTests(ITestOutputHelper output)
+        {
+            this.output = output;
+        }
+
+        [Fact]
+        public void ReaderShowsPagesAndItsControlsWork()
+        {
+            using (var host = HostSession.Start())
+            try
+            {
+                host.Send("wait \"A Tour of the Controls\"");
+                host.Send("tap \"A Tour of the Controls\"");
+                var screen = host.Send("wait SeekBar");
+                Assert.Contains("QViewPager view_pager_id page 1 of 3", screen);
+                Assert.Contains("menu: \"1/3\" | \"Text Size\"", screen);
+
+                // The slider's value is the simulation's input, which the probes write into the
+                // text below it and the plot's series.
+                host.Send("slide SeekBar 5000");
+                Assert.Contains("SeekBar 5000 of 10000\n      QSpannableTextView \"5\"", host.Send("wait 1").Replace("\r", string.Empty));
+                var series = (QModelDataSeriesPoint)Find("controlsTour.sliderPage.outputPlot.outputSeries");
+                Assert.Equal(5f, series.Points.ToArray().Last().Y);
+
+                var textSize = QLocalStateManager.Instance.CurrentAppState.ModuleFontSizeScaleFactor;
+                Assert.Contains("Button increase_font_size_button \"A+\"", host.Send("menu \"Text Size\""));
+                host.Send("tap A+");
+                Assert.Equal(textSize + 1, QLocalStateManager.Instance.CurrentAppState.ModuleFontSizeScaleFactor);
+                host.Send("tap A-");
+                Assert.DoesNotContain("popup", host.Send("back"));
+
+                host.Send("swipe left");
+                Assert.Contains("menu: \"2/3\"", host.Send("wait \"Say hello\""));
+                // Each control's model runs the page's script, which writes into a text.
+                SendAndWaitFor(host, "tap \"Say hello\"", "Hello from the script");
+                Assert.Contains("Switch [x]", SendAndWaitFor(host, "tap Switch", "lamp: true"));
+                Assert.Contains("RadioButton [x] \"Green\"", SendAndWaitFor(host, "tap Green", "colour: 2"));
+                Assert.Contains("CheckBox [x] \"Pears\"", SendAndWaitFor(host, "tap Pears", "fruits chosen: 1"));
+                SendAndWaitFor(host, "type \"Your name\" Ada", "name: Ada");
+
+                host.Send("swipe left");
+                host.Send("wait \"the first-order module\"");
+                screen = host.Send("tap QImageView");
+                Assert.Contains("activity QModalActivity", screen);
+                Assert.Contains("WebView page file:", screen);
+                host.Send("back");
+                Assert.Contains("WebView page https://example.org/", host.Send("tap \"the example page\""));
+                host.Send("back");
+                Assert.Contains("callout_text \"A callout shows a short note beside the text.\"", host.Send("tap \"a note\""));
+                screen = host.Send("tap \"the slider\"");
+                Assert.Contains("page 1 of 3", screen);
+                Assert.DoesNotContain("callout_text", screen);
+
+                host.Send("swipe left");
+                host.Send("swipe left");
+                host.Send("wait \"the first-order module\"");
+                host.Send("tap \"the first-order module\"");
+                screen = host.Send("wait \"The step response\"");
+                Assert.Contains("TextView \"A First-Order System\"", screen);
+                Assert.Contains("TextView \"A Tour of the Controls\"", host.Send("back"));
+                screen = host.Send("back");
+                Assert.Contains("activity QLibraryActivity", screen);
+                Assert.Contains("module_name \"A Tour of the Controls\"", screen);
+
+                // The closing note of issue 7 shows this session as it printed.
+                var sessionFile = Environment.GetEnvironmentVariable(SessionFile);
+                if (!string.IsNullOrEmpty(sessionFile))
+                {
+                    File.WriteAllText(sessionFile, host.Transcript);
+                }
+            }
+            finally
+            {
+                output.WriteLine(host.Transcript);
+            }
+        }
+
+        [Fact]
+        public void DocumentWithMistakeShowsAlertAndClosesReader()
+        {
+            var modules = CopyModulesWithBrokenOne();
+            using (var host = HostSession.Start("--modules", modules))
+            try
+            {
+                host.Send("wait \"A Broken Module\"");
+                // As the account options' switch does: failures are shown in alerts.
+                QTestApp.ShowMessagesInAlerts();
+                {
+                    var screen = host.Send("tap \"A Broken Module\"");
+                    Assert.Contains("activity QDocumentReadingActivity", screen);
+                    Assert.Contains("'A Broken Module' contains errors and could not be opened.", screen);
+                    Assert.Contains("could not be opened.", host.Send("tap OK"));
+                    screen = host.Send("tap OK");
+                    Assert.Contains("activity QLibraryActivity", screen);
+                    Assert.DoesNotContain("dialog", screen);
+
+                    // The app goes on: another module opens.
+                    host.Send("tap \"A First-Order System\"");
+                    Assert.Contains("TextView \"A First-Order System\"", host.Send("wait \"The step response\""));
+                }
+            }
+            finally
+            {
+                var appState = QContext.StateManager.CurrentAppState;
+                appState.DisplayExceptionMessagesInAlerts = false;
+                QContext.StateManager.SaveAppState(appState);
+                output.WriteLine(host.Transcript);
+                Directory.Delete(modules, true);
+            }
+        }
+
+        /// <summary>
+        /// Sends a line, then waits until a text is shown, as a user watches for it; gives the screen.
+        /// </summary>
+        private static string SendAndWaitFor(HostSession host, string line, string text)
+        {
+            host.Send(line);
+            var screen = host.Send("wait \"" + text + "\"");
+            Assert.Contains("\"" + text + "\"", screen);
+            Assert.DoesNotContain("is not shown after", screen);
+            return screen;
+        }
+
+        private static IQModel Find(string reference)
+        {
+            return ((IQModel)QContext.CurrentDocument.Model).GetReferencedModel(new QSourceContext(), reference);
+        }
+
+        /// <summary>
+        /// The server's modules with one more, whose document has an element that is not closed.
+        /// Its id is new to this run, so the phone has not downloaded it before.
+        /// </summary>
+        private static string CopyModulesWithBrokenOne()
+        {
+            var copy = HostSession.CopyServerModules();
+            var source = Path.Combine(copy, "first-order-response");
+            var broken = Directory.CreateDirectory(Path.Combine(copy, "broken-module")).FullName;
+            File.WriteAllText(Path.Combine(broken, "module.json"), File.ReadAllText(Path.Combine(source, "module.json"))
+                .Replace("295e2c4c-0a21-4d68-9946-1e0433e28cce", Guid.NewGuid().ToString())
+                .Replace("A First-Order System", "A Broken Module"));
+            File.WriteAllText(Path.Combine(broken, "document.xml"),
+                "<document><metadata><title>A Broken Module</title><creator>Ada Author</creator><abstract>A module with a mistake.</abstract></metadata><section><title>Oops</title><p>An <b>unclosed element.</p></section></document>");
+            return copy;
+        }
+    }
+}
