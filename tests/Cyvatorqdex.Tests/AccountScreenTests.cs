@@ -213,7 +213,7 @@ namespace Cyvatorqdex.Tests
         {
             host.Send(line);
             var screen = Do(host, "wait \"" + shown + "\"");
-            Assert.DoesNotContain("\"" + shown + "\" is not shown", screen);
+            Assert.DoesNotContain("is not shown", screen);
             Assert.Contains("\"" + shown + "\"", screen);
             return screen;
         }

@@ -65,7 +65,7 @@ namespace Cyvatorqdex.Tests
                 var accounts = QContext.AccountManager;
                 Assert.True(await accounts.Login(PasswordLogin("author@company.example", "author-password")));
                 var expiredToken = accounts.TokenEndpointResponse.AccessToken;
-                await WaitFor(() => accounts.LoginStatus == QAccountLoginStatus.AccessTokenNeedsRefreshing);
+                await AnalyticsTests.WaitFor(() => Task.FromResult(accounts.LoginStatus == QAccountLoginStatus.AccessTokenNeedsRefreshing));
 
                 await accounts.RefreshCurrentAccessToken();
 
@@ -74,7 +74,7 @@ namespace Cyvatorqdex.Tests
                 Assert.Equal("Ada", (await accounts.GetAccountDetails()).FirstName);
 
                 // Once the refresh token has expired too, only a new login helps.
-                await WaitFor(() => accounts.LoginStatus == QAccountLoginStatus.ExpiredRefreshToken);
+                await AnalyticsTests.WaitFor(() => Task.FromResult(accounts.LoginStatus == QAccountLoginStatus.ExpiredRefreshToken));
                 var status = QAccountRefreshTokenStatusCode.Success;
                 accounts.OnRefreshTokenStatusChanged += (sender, e) => status = e.StatusCode;
                 await accounts.RefreshCurrentAccessToken();
@@ -92,16 +92,6 @@ namespace Cyvatorqdex.Tests
             model.UserName = email;
             model.Password = password;
             return model;
-        }
-
-        private static async Task WaitFor(Func<bool> condition)
-        {
-            var deadline = DateTime.UtcNow.AddSeconds(10);
-            while (!condition())
-            {
-                Assert.True(DateTime.UtcNow < deadline, "timed out");
-                await Task.Delay(100);
-            }
         }
     }
 }

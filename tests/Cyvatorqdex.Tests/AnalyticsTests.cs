@@ -73,7 +73,10 @@ namespace Cyvatorqdex.Tests
             QContext.StateManager.SaveAppState(appState);
         }
 
-        private static async Task WaitFor(Func<Task<bool>> condition)
+        /// <summary>
+        /// Waits until the condition holds, 10 s at most.
+        /// </summary>
+        internal static async Task WaitFor(Func<Task<bool>> condition)
         {
             var deadline = DateTime.UtcNow.AddSeconds(10);
             while (!await condition())

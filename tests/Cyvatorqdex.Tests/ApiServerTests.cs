@@ -28,9 +28,7 @@ namespace Cyvatorqdex.Tests
             {
                 QTestApp.Start(server);
                 var accounts = QContext.AccountManager;
-                var login = new QAccessTokenRequestModel();
-                login.UserName = "author@company.example";
-                login.Password = "author-password";
+                var login = AccountTests.PasswordLogin("author@company.example", "author-password");
                 Assert.True(await accounts.Login(login));
                 var token = accounts.TokenEndpointResponse;
                 // Signed in again: the posted token is to replace this sign-in.

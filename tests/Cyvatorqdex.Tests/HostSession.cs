@@ -3,14 +3,12 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Text;
 using System.Threading;
 using Android.Host;
 using Cyvator.qdex.Core;
 using Cyvator.qdex.Core.Communications;
 using Cyvator.qdex.Play.Droid;
-using Unity;
 using HostProgram = Cyvator.qdex.Stubs.AndroidHost.Program;
 
 namespace Cyvatorqdex.Tests
@@ -87,9 +85,7 @@ namespace Cyvatorqdex.Tests
         /// </summary>
         public static HostSession Start(params string[] serverArguments)
         {
-            var session = new HostSession(QdexServerProcess.Start(serverArguments), true);
-            session.output.WaitForScreen(0, null, LineTimeout, session.phone);
-            return session;
+            return Start(true, serverArguments);
         }
 
         /// <summary>
@@ -98,7 +94,12 @@ namespace Cyvatorqdex.Tests
         /// </summary>
         public static HostSession StartUnpointed(params string[] serverArguments)
         {
-            var session = new HostSession(QdexServerProcess.Start(serverArguments), false);
+            return Start(false, serverArguments);
+        }
+
+        private static HostSession Start(bool pointed, string[] serverArguments)
+        {
+            var session = new HostSession(QdexServerProcess.Start(serverArguments), pointed);
             session.output.WaitForScreen(0, null, LineTimeout, session.phone);
             return session;
         }
@@ -109,8 +110,7 @@ namespace Cyvatorqdex.Tests
         /// </summary>
         public static string CopyServerModules()
         {
-            var program = typeof(HostSession).Assembly.GetCustomAttributes<AssemblyMetadataAttribute>().Single(a => a.Key == "QdexServerPath").Value;
-            var source = Path.Combine(Path.GetDirectoryName(program), "Modules");
+            var source = Path.Combine(Path.GetDirectoryName(QdexServerProcess.ProgramPath), "Modules");
             var copy = Path.Combine(Path.GetTempPath(), "qdex-modules-" + Guid.NewGuid().ToString("N"));
             foreach (var file in Directory.GetFiles(source, "*", SearchOption.AllDirectories))
             {
@@ -132,6 +132,16 @@ namespace Cyvatorqdex.Tests
             return output.WaitForScreen(start, "> " + line + Environment.NewLine, LineTimeout, phone);
         }
 
+        /// <summary>
+        /// Waits until a view or link answers to the name, as a user waits for it to show, then taps
+        /// it; gives what the host printed for the tap.
+        /// </summary>
+        public string WaitAndTap(string name)
+        {
+            Send("wait \"" + name + "\"");
+            return Send("tap \"" + name + "\"");
+        }
+
         public void Dispose()
         {
             lines.CompleteAdding();
@@ -151,36 +161,18 @@ namespace Cyvatorqdex.Tests
         {
             try
             {
-                QAndroidContext.Initialize();
-                // A container that other tests built before lacks the Android part's services.
-                if (!QContext.Container.IsRegistered<IQTokenStorage>())
-                {
-                    QContext.PostInitialize();
-                }
-                QHttpEndpoints.RepoUrl = pointed ? Server.Url : null;
+                QTestApp.Initialize(pointed ? Server.Url : null);
                 // On a phone the app's temporary (cache) folder, beside its documents folder, is
                 // always there; the documents folder of this process is the tests' own.
                 Directory.CreateDirectory(QContext.FileManager.TemporaryDirectory);
-                CloseActivities();
+                QTestApp.CloseActivities();
                 ExitCode = HostProgram.Run(typeof(QLibraryActivity).Assembly, new LineReader(lines), output, true);
-                CloseActivities();
+                QTestApp.CloseActivities();
             }
             catch (Exception e)
             {
                 output.Write("the session failed: " + e);
                 output.Flush();
-            }
-        }
-
-        /// <summary>
-        /// Finishes the activities left by an earlier start, as a new start of the app does.
-        /// </summary>
-        private static void CloseActivities()
-        {
-            foreach (var activity in Device.Activities.Reverse())
-            {
-                activity.Finish();
-                Device.RunUiLoop();
             }
         }
 

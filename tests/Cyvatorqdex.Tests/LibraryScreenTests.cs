@@ -104,8 +104,7 @@ namespace Cyvatorqdex.Tests
             using (var host = HostSession.Start("--modules", modules))
             try
             {
-                host.Send("wait \"A Demo Module\"");
-                var screen = host.Send("tap \"A Demo Module\"");
+                var screen = host.WaitAndTap("A Demo Module");
                 Assert.Contains("activity QModuleDetailsActivity", screen);
                 Assert.Contains("module_details_title_text \"A Demo Module\"", screen);
                 Assert.Contains("module_details_author_text \"Ada Author\"", screen);

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Threading.Tasks;
 using Cyvator.qdex.Core;
 using Cyvator.qdex.Core.Account;
@@ -23,14 +22,11 @@ namespace Cyvatorqdex.Tests
         [Fact]
         public async Task ServerModulesAreListedDownloadedUpdatedAndDeleted()
         {
-            var modules = CopyServerModules();
+            var modules = HostSession.CopyServerModules();
             using (var server = QdexServerProcess.Start("--modules", modules))
             {
                 QTestApp.Start(server);
-                var login = new QAccessTokenRequestModel();
-                login.UserName = "author@company.example";
-                login.Password = "author-password";
-                Assert.True(await QContext.AccountManager.Login(login));
+                Assert.True(await QContext.AccountManager.Login(AccountTests.PasswordLogin("author@company.example", "author-password")));
                 var library = QContext.LibraryManager;
 
                 await library.UpdateDocumentsAsync();
@@ -73,23 +69,6 @@ namespace Cyvatorqdex.Tests
                 await QContext.AccountManager.Logout(QLogoutOption.CurrentSession, false);
             }
             Directory.Delete(modules, true);
-        }
-
-        /// <summary>
-        /// A copy of the modules that the server serves by default.
-        /// </summary>
-        private static string CopyServerModules()
-        {
-            var program = typeof(LibraryTests).Assembly.GetCustomAttributes<AssemblyMetadataAttribute>().Single(a => a.Key == "QdexServerPath").Value;
-            var source = Path.Combine(Path.GetDirectoryName(program), "Modules");
-            var copy = Path.Combine(Path.GetTempPath(), "qdex-library-modules-" + Guid.NewGuid().ToString("N"));
-            foreach (var file in Directory.GetFiles(source, "*", SearchOption.AllDirectories))
-            {
-                var target = Path.Combine(copy, Path.GetRelativePath(source, file));
-                Directory.CreateDirectory(Path.GetDirectoryName(target));
-                File.Copy(file, target);
-            }
-            return copy;
         }
     }
 }

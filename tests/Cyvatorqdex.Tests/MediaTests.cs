@@ -99,8 +99,7 @@ namespace Cyvatorqdex.Tests
             var host = HostSession.Start();
             try
             {
-                host.Send("tap \"Sensors, Sound and Video\"");
-                Assert.Contains("\"Position not read yet\"", host.Send("wait \"Position not read yet\""));
+                AccountScreenTests.DoUntil(host, "tap \"Sensors, Sound and Video\"", "Position not read yet");
                 return host;
             }
             catch

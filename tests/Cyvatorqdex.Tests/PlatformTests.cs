@@ -142,10 +142,7 @@ namespace Cyvatorqdex.Tests
         [Fact]
         public async Task AsyncTcpDriverListensAndAcceptsAPeer()
         {
-            var free = new TcpListener(IPAddress.Loopback, 0);
-            free.Start();
-            var port = ((IPEndPoint)free.LocalEndpoint).Port;
-            free.Stop();
+            var port = QTestApp.FreeLoopbackPort();
             var listening = QContext.Container.Resolve<IQStreamDriverFactory>().GetAsyncDriver("tcpip");
             listening.Listen(new Uri("tcpip://127.0.0.1:" + port));
             var accepting = listening.AcceptAsync();

@@ -66,11 +66,19 @@ namespace Cyvatorqdex.Tests
         /// </summary>
         public static QLibraryActivity StartWithoutServer()
         {
+            return Start("http://127.0.0.1:" + FreeLoopbackPort() + "/");
+        }
+
+        /// <summary>
+        /// A loopback port that nobody listens on: one the system just gave out and took back.
+        /// </summary>
+        internal static int FreeLoopbackPort()
+        {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
             var port = ((IPEndPoint)listener.LocalEndpoint).Port;
             listener.Stop();
-            return Start("http://127.0.0.1:" + port + "/");
+            return port;
         }
 
         /// <summary>
@@ -82,24 +90,14 @@ namespace Cyvatorqdex.Tests
         /// </summary>
         private static QLibraryActivity Start(string repoUrl)
         {
-            QAndroidContext.Initialize();
-            // A container that other tests built before lacks the Android part's services.
-            if (!QContext.Container.IsRegistered<IQTokenStorage>())
-            {
-                QContext.PostInitialize();
-            }
-            QHttpEndpoints.RepoUrl = repoUrl;
+            Initialize(repoUrl);
 
             // The user closes the alerts left on screen (each shows the next one queued), then the
             // screens.
             for (var i = 0; i < 10 && TakeAlert() != null; i++)
             {
             }
-            foreach (var activity in Android.Host.Device.Activities.Reverse())
-            {
-                activity.Finish();
-                Android.Host.Device.RunUiLoop();
-            }
+            CloseActivities();
 
             var updated = false;
             EventHandler<QLibraryEventArgs> onUpdated = (sender, e) => updated = true;
@@ -112,6 +110,33 @@ namespace Cyvatorqdex.Tests
             RunUiLoopUntil(() => updated);
             QContext.LibraryManager.OnRepositoryDocumentsUpdateActionCompleted -= onUpdated;
             return launcher;
+        }
+
+        /// <summary>
+        /// Registers the app's services and points its requests at repoUrl (null: at the server its
+        /// own settings name).
+        /// </summary>
+        internal static void Initialize(string repoUrl)
+        {
+            QAndroidContext.Initialize();
+            // A container that other tests built before lacks the Android part's services.
+            if (!QContext.Container.IsRegistered<IQTokenStorage>())
+            {
+                QContext.PostInitialize();
+            }
+            QHttpEndpoints.RepoUrl = repoUrl;
+        }
+
+        /// <summary>
+        /// Finishes the activities left by an earlier start, as a new start of the app does.
+        /// </summary>
+        internal static void CloseActivities()
+        {
+            foreach (var activity in Android.Host.Device.Activities.Reverse())
+            {
+                activity.Finish();
+                Android.Host.Device.RunUiLoop();
+            }
         }
 
         /// <summary>

@@ -37,14 +37,21 @@ namespace Cyvatorqdex.Tests
         public string DataDirectory { get; private set; }
 
         /// <summary>
+        /// The server's program, which the test project's build puts beside its own output; its
+        /// modules folder is beside it.
+        /// </summary>
+        public static string ProgramPath
+        {
+            // Written into the test assembly by the project file.
+            get { return typeof(QdexServerProcess).Assembly.GetCustomAttributes<AssemblyMetadataAttribute>().Single(a => a.Key == "QdexServerPath").Value; }
+        }
+
+        /// <summary>
         /// Starts the server that the test project's build put beside its own output, with more
         /// arguments if given (e.g. "--token-lifetime", "1"), and waits for its first line.
         /// </summary>
         public static QdexServerProcess Start(params string[] arguments)
         {
-            // Written into the test assembly by the project file.
-            var program = typeof(QdexServerProcess).Assembly.GetCustomAttributes<AssemblyMetadataAttribute>()
-                .Single(a => a.Key == "QdexServerPath").Value;
             var dataDirectory = Path.Combine(Path.GetTempPath(), "qdex-server-" + Guid.NewGuid().ToString("N"));
 
             var startInfo = new ProcessStartInfo(Environment.GetEnvironmentVariable("DOTNET_HOST_PATH") ?? "dotnet")
@@ -53,7 +60,7 @@ namespace Cyvatorqdex.Tests
                 RedirectStandardOutput = true,
                 RedirectStandardError = true,
             };
-            foreach (var argument in new[] { program, "--port", "0", "--data", dataDirectory }.Concat(arguments))
+            foreach (var argument in new[] { ProgramPath, "--port", "0", "--data", dataDirectory }.Concat(arguments))
             {
                 startInfo.ArgumentList.Add(argument);
             }

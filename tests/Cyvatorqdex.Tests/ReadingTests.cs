@@ -7,6 +7,7 @@ using Cyvator.qdex.Core.State;
 using Cyvator.qdex.Core.Utilities;
 using Xunit;
 using Xunit.Abstractions;
+using static Cyvatorqdex.Tests.AccountScreenTests;
 
 namespace Cyvatorqdex.Tests
 {
@@ -32,8 +33,7 @@ namespace Cyvatorqdex.Tests
             using (var host = HostSession.Start())
             try
             {
-                host.Send("wait \"A Tour of the Controls\"");
-                host.Send("tap \"A Tour of the Controls\"");
+                host.WaitAndTap("A Tour of the Controls");
                 var screen = host.Send("wait SeekBar");
                 Assert.Contains("QViewPager view_pager_id page 1 of 3", screen);
                 Assert.Contains("menu: \"1/3\" | \"Text Size\"", screen);
@@ -55,11 +55,11 @@ namespace Cyvatorqdex.Tests
                 host.Send("swipe left");
                 Assert.Contains("menu: \"2/3\"", host.Send("wait \"Say hello\""));
                 // Each control's model runs the page's script, which writes into a text.
-                SendAndWaitFor(host, "tap \"Say hello\"", "Hello from the script");
-                Assert.Contains("Switch [x]", SendAndWaitFor(host, "tap Switch", "lamp: true"));
-                Assert.Contains("RadioButton [x] \"Green\"", SendAndWaitFor(host, "tap Green", "colour: 2"));
-                Assert.Contains("CheckBox [x] \"Pears\"", SendAndWaitFor(host, "tap Pears", "fruits chosen: 1"));
-                SendAndWaitFor(host, "type \"Your name\" Ada", "name: Ada");
+                DoUntil(host, "tap \"Say hello\"", "Hello from the script");
+                Assert.Contains("Switch [x]", DoUntil(host, "tap Switch", "lamp: true"));
+                Assert.Contains("RadioButton [x] \"Green\"", DoUntil(host, "tap Green", "colour: 2"));
+                Assert.Contains("CheckBox [x] \"Pears\"", DoUntil(host, "tap Pears", "fruits chosen: 1"));
+                DoUntil(host, "type \"Your name\" Ada", "name: Ada");
 
                 host.Send("swipe left");
                 host.Send("wait \"the first-order module\"");
@@ -76,8 +76,7 @@ namespace Cyvatorqdex.Tests
 
                 host.Send("swipe left");
                 host.Send("swipe left");
-                host.Send("wait \"the first-order module\"");
-                host.Send("tap \"the first-order module\"");
+                host.WaitAndTap("the first-order module");
                 screen = host.Send("wait \"The step response\"");
                 Assert.Contains("TextView \"A First-Order System\"", screen);
                 Assert.Contains("TextView \"A Tour of the Controls\"", host.Send("back"));
@@ -130,18 +129,6 @@ namespace Cyvatorqdex.Tests
                 output.WriteLine(host.Transcript);
                 Directory.Delete(modules, true);
             }
-        }
-
-        /// <summary>
-        /// Sends a line, then waits until a text is shown, as a user watches for it; gives the screen.
-        /// </summary>
-        private static string SendAndWaitFor(HostSession host, string line, string text)
-        {
-            host.Send(line);
-            var screen = host.Send("wait \"" + text + "\"");
-            Assert.Contains("\"" + text + "\"", screen);
-            Assert.DoesNotContain("is not shown after", screen);
-            return screen;
         }
 
         private static IQModel Find(string reference)
