@@ -2,6 +2,7 @@
 // (android.app.Application): the app's registered activity lifecycle callbacks, which every activity
 // tells of its lifecycle (from Activity.OnCreate … OnDestroy, as on Android), and its component
 // callbacks.
+using System;
 using System.Collections.Generic;
 using Android.Content;
 using Android.OS;
@@ -30,60 +31,50 @@ namespace Android.App
             }
         }
 
-        IActivityLifecycleCallbacks[] ActivityLifecycleCallbacks()
+        /// <summary>
+        /// Tells each activity lifecycle callback registered when the call is made.
+        /// </summary>
+        void DispatchActivityLifecycle(Action<IActivityLifecycleCallbacks> tell)
         {
+            IActivityLifecycleCallbacks[] callbacks;
             lock (activityLifecycleCallbacks)
             {
-                return activityLifecycleCallbacks.ToArray();
+                callbacks = activityLifecycleCallbacks.ToArray();
+            }
+            foreach (IActivityLifecycleCallbacks callback in callbacks)
+            {
+                tell(callback);
             }
         }
 
         internal void DispatchActivityCreated(Activity activity, Bundle savedInstanceState)
         {
-            foreach (IActivityLifecycleCallbacks callback in ActivityLifecycleCallbacks())
-            {
-                callback.OnActivityCreated(activity, savedInstanceState);
-            }
+            DispatchActivityLifecycle(callback => callback.OnActivityCreated(activity, savedInstanceState));
         }
 
         internal void DispatchActivityStarted(Activity activity)
         {
-            foreach (IActivityLifecycleCallbacks callback in ActivityLifecycleCallbacks())
-            {
-                callback.OnActivityStarted(activity);
-            }
+            DispatchActivityLifecycle(callback => callback.OnActivityStarted(activity));
         }
 
         internal void DispatchActivityResumed(Activity activity)
         {
-            foreach (IActivityLifecycleCallbacks callback in ActivityLifecycleCallbacks())
-            {
-                callback.OnActivityResumed(activity);
-            }
+            DispatchActivityLifecycle(callback => callback.OnActivityResumed(activity));
         }
 
         internal void DispatchActivityPaused(Activity activity)
         {
-            foreach (IActivityLifecycleCallbacks callback in ActivityLifecycleCallbacks())
-            {
-                callback.OnActivityPaused(activity);
-            }
+            DispatchActivityLifecycle(callback => callback.OnActivityPaused(activity));
         }
 
         internal void DispatchActivityStopped(Activity activity)
         {
-            foreach (IActivityLifecycleCallbacks callback in ActivityLifecycleCallbacks())
-            {
-                callback.OnActivityStopped(activity);
-            }
+            DispatchActivityLifecycle(callback => callback.OnActivityStopped(activity));
         }
 
         internal void DispatchActivityDestroyed(Activity activity)
         {
-            foreach (IActivityLifecycleCallbacks callback in ActivityLifecycleCallbacks())
-            {
-                callback.OnActivityDestroyed(activity);
-            }
+            DispatchActivityLifecycle(callback => callback.OnActivityDestroyed(activity));
         }
 
         [Register("android/app/Application$ActivityLifecycleCallbacks", DoNotGenerateAcw = true)]

@@ -13,9 +13,8 @@ namespace Android.Support.Design.Widget
     public class TextInputLayout : LinearLayout
     {
         public TextInputLayout(Context context)
-            : base(context)
+            : this(context, null)
         {
-            Orientation = Orientation.Vertical;
         }
 
         public TextInputLayout(Context context, IAttributeSet attrs)

@@ -31,7 +31,6 @@ namespace Android.Support.V4.View
         int offscreenPageLimit = DefaultOffscreenPages;
         int scrollState = ScrollStateIdle;
         bool firstLayout = true;
-        bool layoutPosted;
 
         public ViewPager(Context context)
             : base(context)
@@ -171,17 +170,11 @@ namespace Android.Support.V4.View
         /// </summary>
         void RequestPopulate()
         {
-            if (layoutPosted)
+            PostLayoutPass(() =>
             {
-                return;
-            }
-            layoutPosted = true;
-            Looper.MainLooper.Enqueue(() =>
-            {
-                layoutPosted = false;
                 firstLayout = false;
                 Populate();
-            }, 0);
+            });
         }
 
         /// <summary>

@@ -13,9 +13,8 @@ namespace Android.Support.V4.Widget
     public class NestedScrollView : FrameLayout
     {
         public NestedScrollView(Context context)
-            : base(context)
+            : this(context, null)
         {
-            NestedScrollingEnabled = true;
         }
 
         public NestedScrollView(Context context, IAttributeSet attrs)

@@ -27,7 +27,6 @@ namespace Android.Support.V7.Widget
         Adapter adapter;
         LayoutManager layoutManager;
         bool dataSetChanged;
-        bool layoutPosted;
 
         public RecyclerView(Context context)
             : base(context)
@@ -95,16 +94,7 @@ namespace Android.Support.V7.Widget
 
         void RequestLayoutPass()
         {
-            if (layoutPosted)
-            {
-                return;
-            }
-            layoutPosted = true;
-            Looper.MainLooper.Enqueue(() =>
-            {
-                layoutPosted = false;
-                LayoutItems();
-            }, 0);
+            PostLayoutPass(LayoutItems);
         }
 
         /// <summary>

@@ -21,11 +21,6 @@ namespace Android.Text.Style
             this.dip = dip;
         }
 
-        public override void UpdateDrawState(TextPaint ds)
-        {
-            UpdateMeasureState(ds);
-        }
-
         public override void UpdateMeasureState(TextPaint ds)
         {
             ds.TextSize = dip ? size * ds.Density : size;
@@ -74,11 +69,6 @@ namespace Android.Text.Style
             this.style = style;
         }
 
-        public override void UpdateDrawState(TextPaint ds)
-        {
-            UpdateMeasureState(ds);
-        }
-
         public override void UpdateMeasureState(TextPaint paint)
         {
             paint.SetTypeface(Typeface.Create(null, style));
@@ -92,11 +82,6 @@ namespace Android.Text.Style
         {
         }
 
-        public override void UpdateDrawState(TextPaint ds)
-        {
-            UpdateMeasureState(ds);
-        }
-
         public override void UpdateMeasureState(TextPaint textPaint)
         {
             textPaint.BaselineShift -= (int) (textPaint.Ascent() / 2);
@@ -108,11 +93,6 @@ namespace Android.Text.Style
     {
         public SuperscriptSpan()
         {
-        }
-
-        public override void UpdateDrawState(TextPaint ds)
-        {
-            UpdateMeasureState(ds);
         }
 
         public override void UpdateMeasureState(TextPaint textPaint)

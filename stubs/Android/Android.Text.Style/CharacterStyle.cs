@@ -33,6 +33,14 @@ namespace Android.Text.Style
         {
         }
 
+        /// <summary>
+        /// Draws as it measures: the paint gets the same change.
+        /// </summary>
+        public override void UpdateDrawState(TextPaint tp)
+        {
+            UpdateMeasureState(tp);
+        }
+
         public abstract void UpdateMeasureState(TextPaint textPaint);
     }
 }

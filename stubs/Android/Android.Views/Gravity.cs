@@ -37,42 +37,41 @@ namespace Android.Views
         {
             int horizontal = ((int) gravity >> AxisXShift) & (AxisSpecified | AxisPullBefore | AxisPullAfter);
             int vertical = ((int) gravity >> AxisYShift) & (AxisSpecified | AxisPullBefore | AxisPullAfter);
-            switch (horizontal & (AxisPullBefore | AxisPullAfter))
+            int left;
+            int right;
+            int top;
+            int bottom;
+            ApplyAxis(horizontal, w, container.Left, container.Right, out left, out right);
+            ApplyAxis(vertical, h, container.Top, container.Bottom, out top, out bottom);
+            outRect.Left = left;
+            outRect.Right = right;
+            outRect.Top = top;
+            outRect.Bottom = bottom;
+        }
+
+        /// <summary>
+        /// Places an object of the size between the container's start and end edges on one axis by the
+        /// axis's gravity bits: centred, pulled to the start or the end, or (pulled both ways) filling it.
+        /// </summary>
+        static void ApplyAxis(int axisGravity, int size, int containerStart, int containerEnd, out int start, out int end)
+        {
+            switch (axisGravity & (AxisPullBefore | AxisPullAfter))
             {
                 case 0:
-                    outRect.Left = container.Left + ((container.Right - container.Left - w) / 2);
-                    outRect.Right = outRect.Left + w;
+                    start = containerStart + ((containerEnd - containerStart - size) / 2);
+                    end = start + size;
                     break;
                 case AxisPullBefore:
-                    outRect.Left = container.Left;
-                    outRect.Right = outRect.Left + w;
+                    start = containerStart;
+                    end = start + size;
                     break;
                 case AxisPullAfter:
-                    outRect.Right = container.Right;
-                    outRect.Left = outRect.Right - w;
+                    end = containerEnd;
+                    start = end - size;
                     break;
                 default:
-                    outRect.Left = container.Left;
-                    outRect.Right = container.Right;
-                    break;
-            }
-            switch (vertical & (AxisPullBefore | AxisPullAfter))
-            {
-                case 0:
-                    outRect.Top = container.Top + ((container.Bottom - container.Top - h) / 2);
-                    outRect.Bottom = outRect.Top + h;
-                    break;
-                case AxisPullBefore:
-                    outRect.Top = container.Top;
-                    outRect.Bottom = outRect.Top + h;
-                    break;
-                case AxisPullAfter:
-                    outRect.Bottom = container.Bottom;
-                    outRect.Top = outRect.Bottom - h;
-                    break;
-                default:
-                    outRect.Top = container.Top;
-                    outRect.Bottom = container.Bottom;
+                    start = containerStart;
+                    end = containerEnd;
                     break;
             }
         }

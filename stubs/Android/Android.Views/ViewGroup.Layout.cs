@@ -1,7 +1,8 @@
 // Stands in for more of Android.Views.ViewGroup of Xamarin's Mono.Android (android.view.ViewGroup): the
 // parent of its children (IViewParent), measuring a child as Android does, finding the focused child,
-// and the touch and clipping flags it keeps.
+// the touch and clipping flags it keeps, and the layout passes it queues on the UI loop.
 using System;
+using Android.OS;
 using Android.Runtime;
 
 namespace Android.Views
@@ -18,6 +19,11 @@ namespace Android.Views
         /// </summary>
         internal bool ClipChildren { get; private set; } = true;
 
+        /// <summary>
+        /// True while a layout pass queued with PostLayoutPass has not run yet.
+        /// </summary>
+        bool layoutPassPosted;
+
         public virtual void RequestDisallowInterceptTouchEvent(bool disallowIntercept)
         {
             DisallowInterceptTouchEvent = disallowIntercept;
@@ -25,6 +31,24 @@ namespace Android.Views
             {
                 ParentGroup.RequestDisallowInterceptTouchEvent(disallowIntercept);
             }
+        }
+
+        /// <summary>
+        /// Queues a layout pass on the UI loop, as a layout request is; asking again before it runs
+        /// queues nothing more.
+        /// </summary>
+        internal void PostLayoutPass(Action layoutPass)
+        {
+            if (layoutPassPosted)
+            {
+                return;
+            }
+            layoutPassPosted = true;
+            Looper.MainLooper.Enqueue(() =>
+            {
+                layoutPassPosted = false;
+                layoutPass();
+            }, 0);
         }
 
         public void SetClipChildren(bool clipChildren)

@@ -114,11 +114,12 @@ namespace Android.Views
         }
 
         /// <summary>
-        /// The layout parameters that a child element's layout_width and layout_height give.
+        /// The layout parameters that a child element's layout_width and layout_height give, of this
+        /// group's kind (made by GenerateLayoutParams).
         /// </summary>
-        internal virtual LayoutParams GenerateLayoutParams(XmlAttributeSet attrs)
+        internal LayoutParams GenerateLayoutParams(XmlAttributeSet attrs)
         {
-            return new LayoutParams(Dimension(attrs.Get("layout_width")), Dimension(attrs.Get("layout_height")));
+            return GenerateLayoutParams(new LayoutParams(Dimension(attrs.Get("layout_width")), Dimension(attrs.Get("layout_height"))));
         }
 
         internal static int Dimension(string value)

@@ -47,11 +47,6 @@ namespace Android.Widget
             return margins != null ? new LayoutParams(margins) : new LayoutParams(p);
         }
 
-        internal override ViewGroup.LayoutParams GenerateLayoutParams(XmlAttributeSet attrs)
-        {
-            return new LayoutParams(base.GenerateLayoutParams(attrs));
-        }
-
         [Register("android/widget/FrameLayout$LayoutParams", DoNotGenerateAcw = true)]
         public new class LayoutParams : MarginLayoutParams
         {

@@ -70,11 +70,6 @@ namespace Android.Widget
             return margins != null ? new LayoutParams(margins) : new LayoutParams(p);
         }
 
-        internal override ViewGroup.LayoutParams GenerateLayoutParams(XmlAttributeSet attrs)
-        {
-            return new LayoutParams(base.GenerateLayoutParams(attrs));
-        }
-
         internal override void ApplyAttributes(XmlAttributeSet attrs, ResourceTable resources)
         {
             base.ApplyAttributes(attrs, resources);

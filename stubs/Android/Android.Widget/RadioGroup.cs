@@ -16,9 +16,8 @@ namespace Android.Widget
         bool protectFromCheckedChange;
 
         public RadioGroup(Context context)
-            : base(context)
+            : this(context, null)
         {
-            Orientation = Orientation.Vertical;
         }
 
         public RadioGroup(Context context, IAttributeSet attrs)

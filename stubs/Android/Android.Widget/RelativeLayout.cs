@@ -42,11 +42,6 @@ namespace Android.Widget
             return new LayoutParams(p);
         }
 
-        internal override ViewGroup.LayoutParams GenerateLayoutParams(XmlAttributeSet attrs)
-        {
-            return new LayoutParams(base.GenerateLayoutParams(attrs));
-        }
-
         [Register("android/widget/RelativeLayout$LayoutParams", DoNotGenerateAcw = true)]
         public new class LayoutParams : MarginLayoutParams
         {

@@ -13,9 +13,8 @@ namespace Android.Widget
     public class TableLayout : LinearLayout
     {
         public TableLayout(Context context)
-            : base(context)
+            : this(context, null)
         {
-            Orientation = Orientation.Vertical;
         }
 
         public TableLayout(Context context, IAttributeSet attrs)
@@ -46,11 +45,6 @@ namespace Android.Widget
         internal override ViewGroup.LayoutParams GenerateLayoutParams(ViewGroup.LayoutParams p)
         {
             return new LayoutParams(p);
-        }
-
-        internal override ViewGroup.LayoutParams GenerateLayoutParams(XmlAttributeSet attrs)
-        {
-            return new LayoutParams(base.GenerateLayoutParams(attrs));
         }
 
         [Register("android/widget/TableLayout$LayoutParams", DoNotGenerateAcw = true)]
@@ -101,30 +95,23 @@ namespace Android.Widget
             return new LayoutParams(p);
         }
 
-        internal override ViewGroup.LayoutParams GenerateLayoutParams(XmlAttributeSet attrs)
-        {
-            return new LayoutParams(base.GenerateLayoutParams(attrs));
-        }
-
         [Register("android/widget/TableRow$LayoutParams", DoNotGenerateAcw = true)]
         public new class LayoutParams : LinearLayout.LayoutParams
         {
             public LayoutParams(int w, int h)
                 : base(w, h)
             {
-                Span = 1;
             }
 
             public LayoutParams(ViewGroup.LayoutParams p)
                 : base(p)
             {
-                Span = 1;
             }
 
             /// <summary>
             /// The number of columns the cell spans, 1 by default.
             /// </summary>
-            public int Span { get; set; }
+            public int Span { get; set; } = 1;
         }
     }
 }

@@ -17,7 +17,14 @@ namespace FFImageLoading.Transformations
             return new BitmapHolder(Transform(((BitmapHolder) bitmap).Bitmap, path, source, isPlaceholder, key));
         }
 
-        protected abstract Bitmap Transform(Bitmap sourceBitmap, string path, ImageSource source, bool isPlaceholder, string key);
+        /// <summary>
+        /// The changed bitmap; a change that keeps the size (a blur, a colour change, a flip, a rotation
+        /// within the bitmap) gives a new bitmap of the same size.
+        /// </summary>
+        protected virtual Bitmap Transform(Bitmap sourceBitmap, string path, ImageSource source, bool isPlaceholder, string key)
+        {
+            return Copy(sourceBitmap);
+        }
 
         /// <summary>
         /// A new bitmap of the same size.
@@ -47,11 +54,6 @@ namespace FFImageLoading.Transformations
         public override string Key
         {
             get { return "BlurredTransformation,radius=" + Format(radius); }
-        }
-
-        protected override Bitmap Transform(Bitmap sourceBitmap, string path, ImageSource source, bool isPlaceholder, string key)
-        {
-            return Copy(sourceBitmap);
         }
     }
 
@@ -104,11 +106,6 @@ namespace FFImageLoading.Transformations
         public override string Key
         {
             get { return "ColorSpaceTransformation," + string.Join(",", Array.ConvertAll(rgbawMatrix, row => string.Join(",", Array.ConvertAll(row, value => Format(value))))); }
-        }
-
-        protected override Bitmap Transform(Bitmap sourceBitmap, string path, ImageSource source, bool isPlaceholder, string key)
-        {
-            return Copy(sourceBitmap);
         }
     }
 
@@ -168,11 +165,6 @@ namespace FFImageLoading.Transformations
         {
             get { return "FlipTransformation,Type=" + flipType; }
         }
-
-        protected override Bitmap Transform(Bitmap sourceBitmap, string path, ImageSource source, bool isPlaceholder, string key)
-        {
-            return Copy(sourceBitmap);
-        }
     }
 
     public class GrayscaleTransformation : TransformationBase
@@ -184,11 +176,6 @@ namespace FFImageLoading.Transformations
         public override string Key
         {
             get { return "GrayscaleTransformation"; }
-        }
-
-        protected override Bitmap Transform(Bitmap sourceBitmap, string path, ImageSource source, bool isPlaceholder, string key)
-        {
-            return Copy(sourceBitmap);
         }
     }
 
@@ -212,11 +199,6 @@ namespace FFImageLoading.Transformations
         {
             get { return "RotateTransformation,degrees=" + Format(degrees) + ",ccw=" + ccw + ",resize=" + resize; }
         }
-
-        protected override Bitmap Transform(Bitmap sourceBitmap, string path, ImageSource source, bool isPlaceholder, string key)
-        {
-            return Copy(sourceBitmap);
-        }
     }
 
     public class SepiaTransformation : TransformationBase
@@ -228,11 +210,6 @@ namespace FFImageLoading.Transformations
         public override string Key
         {
             get { return "SepiaTransformation"; }
-        }
-
-        protected override Bitmap Transform(Bitmap sourceBitmap, string path, ImageSource source, bool isPlaceholder, string key)
-        {
-            return Copy(sourceBitmap);
         }
     }
 
