@@ -50,7 +50,7 @@ namespace Cyvator.qdex.Stubs.AndroidHost
             "  menu TITLE                pick an item of the popup menu shown, else of the activity's menu\n" +
             "  back                      press the back key\n" +
             "  sensor TYPE X Y Z         a reading of the accelerometer, gyroscope or magnetic sensor\n" +
-            "  location LAT LON [ALT]    a GPS position fix\n" +
+            "  location LAT LON [ALT]    a position fix from the GPS and the network\n" +
             "  wait [SECONDS|NAME]       let the app run for SECONDS, or until NAME is shown (30 s at most)\n" +
             "  screen                    print the screen again\n" +
             "  help                      print this list\n" +
@@ -343,12 +343,16 @@ namespace Cyvator.qdex.Stubs.AndroidHost
                 output.WriteLine("location needs LAT LON and maybe ALT, in degrees and metres");
                 return;
             }
-            Location location = new Location(LocationManager.GpsProvider);
-            location.Latitude = latitude;
-            location.Longitude = longitude;
-            location.Altitude = altitude;
-            location.Time = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
-            Device.PushLocation(location);
+            // A phone's GPS and network providers both report where it is.
+            foreach (string provider in new[] { LocationManager.GpsProvider, LocationManager.NetworkProvider })
+            {
+                Location location = new Location(provider);
+                location.Latitude = latitude;
+                location.Longitude = longitude;
+                location.Altitude = altitude;
+                location.Time = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
+                Device.PushLocation(location);
+            }
         }
 
         /// <summary>

@@ -1,3 +1,5 @@
+using System;
+using System.IO;
 using Xunit;
 
 namespace Cyvatorqdex.Tests
@@ -35,6 +37,28 @@ namespace Cyvatorqdex.Tests
                 Assert.Contains("\"Position 51.5007 -0.1246 12 m\"", screen);
                 Assert.Contains("\"Acceleration 2.0 1.0 0.0\"", host.Send("sensor accelerometer 2 1 0"));
             }
+        }
+
+        [Fact]
+        public void ALocationWithTheDefaultAccuracyGetsThePositionTyped()
+        {
+            // Without an accuracy the app asks the network provider, not the GPS.
+            ReadChangedModule("accuracy=\"Best\" ", string.Empty, host =>
+                Assert.Contains("\"Position 48.2082 16.3738 0 m\"", host.Send("location 48.2082 16.3738")));
+        }
+
+        [Fact]
+        public void ATrackPlayedWithTheScriptsOwnTrackSettingsEnds()
+        {
+            // The track settings the script creates leave the playback rate at 0.
+            ReadChangedModule("trackSettings.Looping = true; ", string.Empty, host =>
+            {
+                host.Send("swipe left");
+                host.Send("tap \"Load the clip\"");
+                host.Send("tap Play");
+                host.Send("wait 1");
+                Assert.Contains("stream playing at 100, track silent at 100\"", host.Send("tap Check"));
+            });
         }
 
         [Fact]
@@ -92,14 +116,42 @@ namespace Cyvatorqdex.Tests
         }
 
         /// <summary>
-        /// Starts the app against the server and opens the module from the library, which downloads it.
+        /// Opens the module with a text of its document replaced on a copy of the server's modules,
+        /// under an id and a title new to this run so that the phone downloads and opens this copy.
         /// </summary>
-        private static HostSession OpenModule()
+        private static void ReadChangedModule(string text, string replacement, Action<HostSession> read)
         {
-            var host = HostSession.Start();
+            var modules = HostSession.CopyServerModules();
             try
             {
-                AccountScreenTests.DoUntil(host, "tap \"Sensors, Sound and Video\"", "Position not read yet");
+                var id = Guid.NewGuid().ToString();
+                var module = Path.Combine(modules, "sensors-and-media");
+                var record = Path.Combine(module, "module.json");
+                File.WriteAllText(record, File.ReadAllText(record).Replace("96509848-3998-4fa3-a0c2-d15e700032fb", id).Replace("\"Sensors, Sound and Video\"", "\"Changed " + id + "\""));
+                var document = Path.Combine(module, "document.xml");
+                var original = File.ReadAllText(document);
+                Assert.Contains(text, original);
+                File.WriteAllText(document, original.Replace(text, replacement));
+                using (var host = OpenModule("Changed " + id, "--modules", modules))
+                {
+                    read(host);
+                }
+            }
+            finally
+            {
+                Directory.Delete(modules, true);
+            }
+        }
+
+        /// <summary>
+        /// Starts the app against the server and opens the module from the library, which downloads it.
+        /// </summary>
+        private static HostSession OpenModule(string title = "Sensors, Sound and Video", params string[] serverArguments)
+        {
+            var host = HostSession.Start(serverArguments);
+            try
+            {
+                AccountScreenTests.DoUntil(host, "tap \"" + title + "\"", "Position not read yet");
                 return host;
             }
             catch

@@ -66,6 +66,16 @@ namespace Cyvatorqdex.Tests
         }
 
         [Fact]
+        public void TextsOfADocumentWithoutAThemeGetTheDefaultThemesAbsoluteFontSize()
+        {
+            var text = Descendants(QTestPage.LoadDocumentFromXml(Data("document.xml")).Model).OfType<QModelText>().First();
+
+            // The views read the size from the model's styles; the last value found is the absolute one.
+            Assert.True(text.Style.TryGetAllStyles(QStyleKey.FontSize, out List<float> sizes));
+            Assert.Equal(-18f, sizes.Last());
+        }
+
+        [Fact]
         public void DocumentScriptStartsASimulationWhoseProbeFillsThePlotSeries()
         {
             QDocumentRoot root = QTestPage.LoadDocumentFromXml(Data("simulation.xml"));

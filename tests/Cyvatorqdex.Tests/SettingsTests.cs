@@ -39,7 +39,7 @@ namespace Cyvatorqdex.Tests
                     Do(host, "back");
                     Assert.Contains("WebView page https://manage.example/support", Do(host, "tap \"Technical Support\""));
                     Do(host, "back");
-                    Assert.Contains("WebView page file:///android_asset/attributions.html", Do(host, "tap Attributions"));
+                    Assert.Contains("WebView page file:///android_asset/attributions.html \"Attributions\"", Do(host, "tap Attributions"));
                     Do(host, "back");
 
                     var signedIn = LogIn(host, "demo@company.example", "PASSWORD_PLACEHOLDER_2", "Log out demo@company.example");

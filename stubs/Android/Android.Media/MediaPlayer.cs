@@ -1,8 +1,8 @@
 // Stands in for Android.Media.MediaPlayer of Xamarin's Mono.Android (android.media.MediaPlayer): plays a
 // sound or a video from a URI. Preparing reads the media on another thread (its duration and video size)
 // and raises Prepared on the UI loop; once started, the position runs with the clock at the playback
-// speed, and Completion is raised on the UI loop when it reaches the end (unless looping). Nothing is
-// heard or shown.
+// speed, and Completion is raised on the UI loop when it reaches the end (unless looping). Playback
+// parameters act as Android documents them (a zero speed pauses). Nothing is heard or shown.
 using System;
 using System.Threading.Tasks;
 using Android.Content;
@@ -127,10 +127,27 @@ namespace Android.Media
                 }
                 lock (sync)
                 {
+                    // As on Android: a zero speed keeps the previous one, which Start resumes, and once
+                    // prepared it pauses; a non-zero speed once prepared starts playing.
+                    if (value.Speed == 0f)
+                    {
+                        if (media != null)
+                        {
+                            Pause();
+                        }
+                        return;
+                    }
                     position = Position();
                     startedAt = Looper.UptimeMillis;
                     speed = value.Speed;
-                    ScheduleCompletion();
+                    if (media != null && !playing)
+                    {
+                        Start();
+                    }
+                    else
+                    {
+                        ScheduleCompletion();
+                    }
                 }
             }
         }

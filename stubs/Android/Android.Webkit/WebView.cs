@@ -1,9 +1,12 @@
 // Stands in for Android.Webkit.WebView of Xamarin's Mono.Android (android.webkit.WebView): a view that
 // shows web pages. The stand-in has no browser engine: it keeps what it was asked to load (the URL and
-// its headers, or the HTML with its base URL) and the history of those loads, runs no script and loads
-// nothing, so its clients hear of no page.
+// its headers, or the HTML with its base URL) and the history of those loads, and runs no script. Of a
+// local file (file:///android_asset/ is the app's Assets folder) it reads only the title; it loads
+// nothing else, so its clients hear of no page.
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Text.RegularExpressions;
 using Android.Content;
 using Android.Runtime;
 using Android.Util;
@@ -14,6 +17,8 @@ namespace Android.Webkit
     [Register("android/webkit/WebView", DoNotGenerateAcw = true)]
     public class WebView : View
     {
+        const string AssetUrl = "file:///android_asset/";
+
         readonly List<string> history = new List<string>();
         readonly List<string> scripts = new List<string>();
 
@@ -32,12 +37,14 @@ namespace Android.Webkit
         public WebSettings Settings { get; }
 
         /// <summary>
-        /// The title of the page shown: none, as no page is loaded.
+        /// The title of the local file shown, or null.
         /// </summary>
-        public string Title
-        {
-            get { return null; }
-        }
+        public string Title { get; private set; }
+
+        /// <summary>
+        /// Whether the URL last asked for is a local file that can't be read.
+        /// </summary>
+        internal bool PageMissing { get; private set; }
 
         /// <summary>
         /// The URL last asked for (for loaded HTML, its base URL), or null.
@@ -90,6 +97,7 @@ namespace Android.Webkit
             Data = null;
             MimeType = null;
             history.Add(url);
+            ReadLocalTitle();
         }
 
         public void LoadData(string data, string mimeType, string encoding)
@@ -104,6 +112,8 @@ namespace Android.Webkit
             Data = data;
             MimeType = mimeType;
             history.Add(string.IsNullOrEmpty(historyUrl) ? "about:blank" : historyUrl);
+            Title = null;
+            PageMissing = false;
         }
 
         public bool CanGoBack()
@@ -118,6 +128,35 @@ namespace Android.Webkit
                 history.RemoveAt(history.Count - 1);
                 Url = history[history.Count - 1];
                 Data = null;
+                ReadLocalTitle();
+            }
+        }
+
+        /// <summary>
+        /// Reads the title of the URL's page when it is a local file, else clears it.
+        /// </summary>
+        void ReadLocalTitle()
+        {
+            Title = null;
+            PageMissing = false;
+            if (Url == null || !Url.StartsWith("file://", StringComparison.OrdinalIgnoreCase))
+            {
+                return;
+            }
+            try
+            {
+                Stream stream = Url.StartsWith(AssetUrl, StringComparison.OrdinalIgnoreCase)
+                    ? Context.Assets.Open(Uri.UnescapeDataString(Url.Substring(AssetUrl.Length)))
+                    : File.OpenRead(new Uri(Url).LocalPath);
+                using (StreamReader reader = new StreamReader(stream))
+                {
+                    Match title = Regex.Match(reader.ReadToEnd(), @"<title[^>]*>(.*?)</title>", RegexOptions.IgnoreCase | RegexOptions.Singleline);
+                    Title = title.Success ? System.Net.WebUtility.HtmlDecode(title.Groups[1].Value.Trim()) : string.Empty;
+                }
+            }
+            catch (Exception exception) when (exception is IOException || exception is UnauthorizedAccessException)
+            {
+                PageMissing = true;
             }
         }
 

@@ -203,7 +203,11 @@ namespace Android.Host
             WebView webView = view as WebView;
             if (webView != null)
             {
-                return webView.Url != null ? "page " + webView.Url : webView.Data != null ? "data " + (webView.MimeType ?? "text/html") : null;
+                if (webView.PageMissing)
+                {
+                    return "page " + webView.Url + " (missing)";
+                }
+                return webView.Url != null ? "page " + webView.Url + (webView.Title != null ? " " + Quote(webView.Title) : string.Empty) : webView.Data != null ? "data " + (webView.MimeType ?? "text/html") : null;
             }
             VideoView videoView = view as VideoView;
             if (videoView != null)
