@@ -26,6 +26,8 @@ namespace Cyvator.qdex.Core.Models
             {
                 if (value == null || value.Length == 0)
                     throw new QException(this, string.Format(CoreResources.ArgumentNull_Name, "Selection"));
+                if (NumberOfInputPorts > 1 && value.Length != NumberOfOutputPorts)
+                    throw new QException(this, string.Format(CoreResources.ArgumentOutOfRange_Name_Value, "Selection", value.Length));
                 for (var i = 0; i < value.Length; ++i)
                 {
                     // A single-port width of -1 means not yet resolved, so indices can only be
