@@ -238,6 +238,8 @@ namespace Cyvator.qdex.Core.Models
 
         static double Arcsinh(double value)
         {
+            if (value < 0.0)
+                return -Arcsinh(-value);
             return Math.Log(value + Math.Sqrt(value * value + 1.0));
         }
 
