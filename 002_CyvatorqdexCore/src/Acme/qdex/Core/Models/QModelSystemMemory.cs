@@ -11,10 +11,9 @@ namespace Cyvator.qdex.Core.Models
         public QModelSystemMemory(QModelSolver context, int depth, double[] initialValue)
             : base(context, 1, 1)
         {
-            if (depth < 0)
+            if (depth < 1)
                 throw new ArgumentOutOfRangeException("depth", string.Format(CoreResources.ArgumentOutOfRange_Name_Value, "depth", depth));
-            // Depth 0 makes the modulo in EvaluateOutputs divide by zero, so in practice a depth
-            // of at least 1 is needed.
+            // Depth 0 would leave no slot to read in EvaluateOutputs, so at least 1 is required.
             memory = new double[depth][];
             next = 0;
             this.initialValue = initialValue ?? zero;
