@@ -168,9 +168,9 @@ namespace Cyvator.qdex.Core.Models
                     }
                     else if ((stream = Target as QModelStream) != null)
                     {
-                        // The buffer is sized at first use and never changed afterwards, so it
-                        // assumes the input width stays the same across runs.
-                        if (doubleBuffer == null)
+                        // The buffer is sized at first use and resized whenever the input width
+                        // changes between runs.
+                        if (doubleBuffer == null || doubleBuffer.Length != inputSize)
                             doubleBuffer = new double[inputSize];
                         for (var idx = 0; idx < inputSize; ++idx)
                             doubleBuffer[idx] = y[idx].Value;
@@ -178,7 +178,7 @@ namespace Cyvator.qdex.Core.Models
                     }
                     else if ((client = Target as QModelClient) != null)
                     {
-                        if (doubleBuffer == null)
+                        if (doubleBuffer == null || doubleBuffer.Length != inputSize)
                             doubleBuffer = new double[inputSize];
                         for (var idx = 0; idx < inputSize; ++idx)
                             doubleBuffer[idx] = y[idx].Value;
