@@ -26,9 +26,8 @@ namespace Cyvator.qdex.Core.Common.Classes
         /// </summary>
         public override SynchronizationContext CreateCopy()
         {
-            // The copy gets its own empty queue; it does not share pending work with this
-            // instance.
-            return new QSingleThreadSynchronizationContext();
+            // The copy is this instance, so work posted to it is pumped by the same queue.
+            return this;
         }
 
         /// <summary>
