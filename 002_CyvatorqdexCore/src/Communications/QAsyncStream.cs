@@ -267,6 +267,11 @@ namespace Cyvator.qdex.Core.Communications
 
             clientTokenSource = new CancellationTokenSource();
 
+            // The handler is subscribed before the task starts so an early OnConnected is seen.
+            var semaphore = new SemaphoreSlim(0);
+            void Signal() { semaphore.Release(); };
+            if (milliseconds != 0) OnConnected += Signal;
+
             // Queue client receive task
             clientTask = Task.Run(ClientHandler, clientTokenSource.Token);
 
@@ -277,9 +282,6 @@ namespace Cyvator.qdex.Core.Communications
             if (milliseconds != 0)
             {
                 // Wait for client to connect
-                var semaphore = new SemaphoreSlim(0);
-                void Signal() { semaphore.Release(); };
-                OnConnected += Signal;
                 waitResult = semaphore.Wait(milliseconds);
                 OnConnected -= Signal;
             }
