@@ -128,8 +128,10 @@ namespace Cyvator.qdex.Core.Communications
                             else
                             {
                                 // A driver without read access holds the connection here until
-                                // cancellation or a receive-space release.
-                                receiveSpaceAvailable.Wait(clientTokenSource.Token);
+                                // cancellation or, when a send task runs, until that task exits;
+                                // otherwise until cancellation or a receive-space release.
+                                if (sendTask != null) sendTask.Wait(clientTokenSource.Token);
+                                else receiveSpaceAvailable.Wait(clientTokenSource.Token);
                             }
                         }
                         finally
