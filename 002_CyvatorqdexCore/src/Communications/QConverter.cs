@@ -86,8 +86,8 @@ namespace Cyvator.qdex.Core.Communications
 
             public override SByte ConvertFromBytes(byte[] Bytes, int Offset, bool Swap)
             {
-                // Always reads the first byte; Offset and Swap are not used.
-                return (sbyte)Bytes[0];
+                // Reads the byte at Offset; Swap is not used.
+                return (sbyte)Bytes[Offset];
             }
 
             public override byte[] ConvertToBytes(sbyte Value, bool Swap)
@@ -106,13 +106,22 @@ namespace Cyvator.qdex.Core.Communications
 
             public override Int16 ConvertFromBytes(byte[] Bytes, int Offset, bool Swap)
             {
-                // Swap is not applied here; bytes are read in host order.
+                // With Swap, this value's bytes are reversed before reading.
+                if (Swap)
+                {
+                    Bytes = SwapEndianness(Bytes.Skip(Offset).Take(Size).ToArray());
+                    Offset = 0;
+                }
                 return BitConverter.ToInt16(Bytes, Offset);
             }
 
             public override byte[] ConvertToBytes(Int16 Value, bool Swap)
             {
-                // Swap is not applied; the result is in host order.
+                // With Swap, the result is big endian.
+                if (Swap)
+                {
+                    return SwapEndianness(BitConverter.GetBytes(Value));
+                }
                 return BitConverter.GetBytes(Value);
             }
         }
@@ -128,10 +137,9 @@ namespace Cyvator.qdex.Core.Communications
             {
                 if (Swap)
                 {
-                    // The entire input is reversed before Offset is applied, so Offset indexes the
-                    // reversed array: with 8 bytes and Offset 0, bytes 7 down to 4 of the original
-                    // are read.
-                    Bytes = SwapEndianness(Bytes);
+                    // Only the Size bytes starting at Offset are reversed, then read from index 0.
+                    Bytes = SwapEndianness(Bytes.Skip(Offset).Take(Size).ToArray());
+                    Offset = 0;
                 }
                 return BitConverter.ToInt32(Bytes, Offset);
             }
@@ -159,7 +167,8 @@ namespace Cyvator.qdex.Core.Communications
             {
                 if (Swap)
                 {
-                    Bytes = SwapEndianness(Bytes);
+                    Bytes = SwapEndianness(Bytes.Skip(Offset).Take(Size).ToArray());
+                    Offset = 0;
                 }
                 return BitConverter.ToInt64(Bytes, Offset);
             }
@@ -187,7 +196,8 @@ namespace Cyvator.qdex.Core.Communications
             {
                 if (Swap)
                 {
-                    Bytes = SwapEndianness(Bytes);
+                    Bytes = SwapEndianness(Bytes.Skip(Offset).Take(Size).ToArray());
+                    Offset = 0;
                 }
                 return BitConverter.ToSingle(Bytes, Offset);
             }
@@ -215,7 +225,8 @@ namespace Cyvator.qdex.Core.Communications
             {
                 if (Swap)
                 {
-                    Bytes = SwapEndianness(Bytes);
+                    Bytes = SwapEndianness(Bytes.Skip(Offset).Take(Size).ToArray());
+                    Offset = 0;
                 }
                 return BitConverter.ToDouble(Bytes, Offset);
             }
