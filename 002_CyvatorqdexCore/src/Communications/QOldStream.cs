@@ -130,6 +130,7 @@ namespace Cyvator.qdex.Core.Communications
         public void Listen(Uri URI, bool NonBlocking)
         {
             this.URI = URI;
+            this.NonBlocking = NonBlocking;
             Driver = LoadDriverFrom(URI);
             Driver.Listen(URI);
         }
@@ -324,13 +325,30 @@ namespace Cyvator.qdex.Core.Communications
                 return false;
 
             bytesFlushed = 0;
-            // Moves the whole queue into the driver array so the bytes go out in one driver call.
+            // Hands the queue to the driver in chunks no larger than the driver array. Bytes leave
+            // the queue only once the driver has accepted them.
             while (SendBuffer.Count > 0)
-                driverSendArray[bytesFlushed++] = SendBuffer.Dequeue();
+            {
+                int chunk = 0;
+                foreach (byte b in SendBuffer)
+                {
+                    if (chunk == driverSendArray.Length)
+                        break;
+                    driverSendArray[chunk++] = b;
+                }
 
-            // Success means the driver accepted every byte. On a shortfall the queue is already
-            // empty, so nothing is retried.
-            return Driver.Send(driverSendArray, 0, bytesFlushed) == bytesFlushed;
+                int sent = Driver.Send(driverSendArray, 0, chunk);
+                for (int i = 0; i < sent; i++)
+                    SendBuffer.Dequeue();
+                bytesFlushed += Math.Max(sent, 0);
+
+                // Success means the driver accepted every byte. On a shortfall the rest stays
+                // queued for a later Flush.
+                if (sent < chunk || sent <= 0)
+                    return false;
+            }
+
+            return true;
         }
 
         /// <summary>
@@ -504,11 +522,14 @@ namespace Cyvator.qdex.Core.Communications
         public int Ignore(int NumberOfBytes)
         {
             int result = Receive(NumberOfBytes);
-            // The count dequeued comes from this call's driver read, capped at NumberOfBytes.
+            // The count dequeued and returned is what the queue holds, capped at NumberOfBytes.
             // Negative codes dequeue nothing and are passed back.
-            for (int i = 0; i < Math.Min(result, NumberOfBytes); i++)
+            if (result < 0)
+                return result;
+            int toIgnore = Math.Min(ReceiveBuffer.Count, NumberOfBytes);
+            for (int i = 0; i < toIgnore; i++)
                 ReceiveBuffer.Dequeue();
-            return result;
+            return toIgnore;
         }
 
         /// <summary>
@@ -544,7 +565,8 @@ namespace Cyvator.qdex.Core.Communications
         }
 
         /// <summary>
-        /// Queues the grouped bytes and closes the group. It always returns 1.
+        /// Queues the grouped bytes and closes the group. It returns 1, or a negative code when
+        /// the bytes could not be queued, leaving the group open.
         /// </summary>
         public int PokeEnd()
         {
@@ -559,7 +581,9 @@ namespace Cyvator.qdex.Core.Communications
 
             // All poked bytes enter the send queue together in one call. They still need Flush to
             // reach the driver.
-            SendArray(someBuffer);
+            int queued = SendArray(someBuffer);
+            if (queued < 0)
+                return queued;
             PokeBuffer.Clear();
 
             poking = false;
@@ -632,7 +656,7 @@ namespace Cyvator.qdex.Core.Communications
             if (bytesReceived < 0)
                 return bytesReceived;
 
-            int numToPeek = ReceiveBuffer.Count / Converter.Size;
+            int numToPeek = (ReceiveBuffer.Count - bytesPeeked) / Converter.Size;
             numToPeek = numToPeek > Buffer.Length ? Buffer.Length : numToPeek;
             byte[] tempBytes = new byte[Converter.Size];
             for (int i = 0; i < numToPeek; i++)
@@ -694,7 +718,7 @@ namespace Cyvator.qdex.Core.Communications
         {
             if (Streams != null)
             {
-                foreach (QOldStream stream in Streams)
+                foreach (QOldStream stream in Streams.ToList())
                 {
                     if (stream != null)
                         stream.Close();
