@@ -733,9 +733,17 @@ namespace Cyvator.qdex.Core.Communications
                                     // under the app root.
                                     relativeDownloadPath = Path.DirectorySeparatorChar + "documents";
                                 }
-                                // GetFullPath also reports through isShortcut whether the path
-                                // names a file, but that flag is not used further here.
+                                // GetFullPath reports through isShortcut whether the path is only a root. Any
+                                // other path that is not an existing directory names the file: its parent is
+                                // the directory and its name is the file name.
                                 directory = QContext.FileManager.GetFullPath(relativeDownloadPath, out isShortcut);
+                                string shortcutName = null;
+                                if (!isShortcut && !folder.Exists(directory))
+                                {
+                                    shortcutName = Path.GetFileName(directory);
+                                    directory = Path.GetDirectoryName(directory);
+                                    relativeDownloadPath = Path.GetDirectoryName(relativeDownloadPath);
+                                }
                                 // The destination directory is created before any part is written,
                                 // so the later moves have a directory to go to.
                                 folder.CreateDirectory(directory);
@@ -796,6 +804,10 @@ namespace Cyvator.qdex.Core.Communications
                                 {
                                     string filename, ext = null;
                                     GetFileNameAndExtension(httpResponse?.Content?.Headers, out filename, out ext);
+                                    if (shortcutName != null)
+                                    {
+                                        filename = shortcutName;
+                                    }
 
                                     // create the paths
                                     var tempFilepath = Path.Combine(QContext.FileManager.TemporaryDirectory, Path.GetRandomFileName());
