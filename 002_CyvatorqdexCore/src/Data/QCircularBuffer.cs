@@ -72,9 +72,10 @@ namespace Cyvator.qdex.Core.Data
 
     public override T[] ToArray()
     {
-      var result = new T[Count];
+      T[] result;
       lock (sync)
       {
+        result = new T[Count];
         CopyUnlockedTo(result);
       }
       return result;
