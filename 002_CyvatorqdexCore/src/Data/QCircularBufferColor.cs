@@ -28,9 +28,9 @@ namespace Cyvator.qdex.Core.Data
     public Numerics.matrixf ToMatrix()
     {
       var array = ToArray();
-      var result = Matrix<float>.Build.Dense(Count, 4);
+      var result = Matrix<float>.Build.Dense(array.Length, 4);
 
-      for (int i = 0; i < Count; i++)
+      for (int i = 0; i < array.Length; i++)
       {
         result.At(i, 0, ((float)array[i].Red() / 255));
         result.At(i, 1, ((float)array[i].Green() / 255));
