@@ -44,11 +44,11 @@ namespace Cyvator.qdex.Core.Data
 
         public matrixf ToMatrix()
         {
-            // Takes one snapshot first and then reads Count again for the matrix size and the loop
+            // Takes one snapshot first and uses its length for the matrix size and the loop
             // bound.
             var array = ToArray();
-            var matrix = Matrix<float>.Build.Dense(Count, 2);
-            for (var i = 0; i < Count; i++)
+            var matrix = Matrix<float>.Build.Dense(array.Length, 2);
+            for (var i = 0; i < array.Length; i++)
             {
                 matrix.At(i, 0, array[i].X);
                 matrix.At(i, 1, array[i].Y);
