@@ -102,12 +102,12 @@ namespace Cyvator.qdex.Core.Data
 
         public override T[] ToArray()
         {
-            // Count is read before the lock, so a concurrent add can change it between allocating
-            // and copying.
-            var copy = new T[Count];
+            // Count is read inside the lock, so allocating and copying see the same count.
+            T[] copy;
 
             lock (sync)
             {
+                copy = new T[Count];
                 Array.Copy(array, copy, Count);
             }
 
