@@ -83,6 +83,8 @@ namespace Cyvator.qdex.Core.Diagnostics
     private void RemoveLogFileEntry(string pendingLog)
     {
       string lineToRemove = pendingLog;
+      if (!file.Exists(pendingLogsFilePath))
+        return;
       var currentPendingLogs = file.ReadLines(pendingLogsFilePath).Where(l => l != lineToRemove).ToList();
       file.WriteAllLines(pendingLogsFilePath, currentPendingLogs);
     }
