@@ -189,7 +189,7 @@ namespace Cyvator.qdex.Core.Models
                 // Only one of min and max is replaced per call because of else-if; a bad max goes
                 // unfixed when min is also bad, and is caught later by the min > max or bounding
                 // steps.
-                if (double.IsNaN(min) || min < 0)
+                if (double.IsNaN(min) || min <= 0)
                 {
                     min = DefaultLogarithmicMin;
                     errorString = string.Format(CoreResources.PlotMinimumInvalid, Dimension);
