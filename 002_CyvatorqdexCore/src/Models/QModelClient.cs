@@ -89,8 +89,10 @@ namespace Cyvator.qdex.Core.Models
 		/// </summary>
 		public bool Open()
 		{
-			// Each call to Open adds these handlers again; only Close removes them, so opening
-			// twice without closing delivers every event twice.
+			// Any handlers left from an earlier Open are removed first, so each is attached once.
+			stream.OnConnected -= Connected;
+			stream.OnDisconnected -= Disconnected;
+			stream.OnReceive -= ReceivedNewData;
 			stream.OnConnected += Connected;
 			stream.OnDisconnected += Disconnected;
 			stream.OnReceive += ReceivedNewData;
