@@ -361,6 +361,7 @@ namespace Cyvator.qdex.Core.Models
         /// </summary>
         public override void Clear()
         {
+            TextureCoordinates?.Points.Clear();
             Colors.ClearSilently();
             base.Clear();
         }
