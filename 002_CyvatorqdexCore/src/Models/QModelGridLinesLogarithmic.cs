@@ -78,7 +78,7 @@ namespace Cyvator.qdex.Core.Models
                 double expDiff = (hiExp - loExp);
                 int majorGridSteps = 0;
 
-                // If no step size is stored, or the stored one yields too many lines, compute a new step size.
+                // If no step size is stored, or the stored one yields too many lines or none, compute a new step size.
                 if (stepSize == 0.0)
                 {
                     majorGridSteps = ComputeNumGridSteps(loExp, hiExp, out stepSize);
@@ -86,7 +86,7 @@ namespace Cyvator.qdex.Core.Models
                 else
                 {
                     majorGridSteps = (int)(expDiff / stepSize);
-                    if (majorGridSteps > MaximumMajorLines)
+                    if (majorGridSteps > MaximumMajorLines || majorGridSteps < 1)
                     {
                         majorGridSteps = ComputeNumGridSteps(loExp, hiExp, out stepSize);
                     }
@@ -96,7 +96,7 @@ namespace Cyvator.qdex.Core.Models
                 {
                     majorLinesCount = majorGridSteps + 2;
                     minorLinesCount = majorLinesCount * (NumMinorGridSteps - 1);
-                    double iExp = (int)(loExp / stepSize) * stepSize;
+                    double iExp = System.Math.Floor(loExp / stepSize) * stepSize;
                     double curMajor = System.Math.Pow(10, iExp);
                     for (int n = 0; n < majorLinesCount; ++n)
                     {
