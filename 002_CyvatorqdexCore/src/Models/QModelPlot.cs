@@ -106,7 +106,10 @@ namespace Cyvator.qdex.Core.Models
 			if (handler != null)
 			{
 				if (reset)
+				{
 					reset = false;
+					ComputeTransformParameters();
+				}
 				else
 					ComputeAxesRanges();
 				handler(sender, e);
@@ -129,11 +132,15 @@ namespace Cyvator.qdex.Core.Models
 					if (value)
 						manualTransform = transform;
 					else
+					{
 						transform = manualTransform;
+						minXOld = float.NaN;
+					}
 
 					// Non-short-circuit OR: replacing it with || would skip the Y axis whenever
-					// the X axis changed.
-					if (XAxis.SetManualSilently(value) | YAxis.SetManualSilently(value))
+					// the X axis changed. Leaving manual always redraws, so the restored transform
+					// is recomputed even when neither axis had its range saved.
+					if (XAxis.SetManualSilently(value) | YAxis.SetManualSilently(value) | !value)
 						Invalidate();
 				}
 			}
@@ -259,6 +266,8 @@ namespace Cyvator.qdex.Core.Models
 							var c = x * Math.Log10((newMax / newMin));
 							newMin = Math.Pow(10, Math.Log10(newMin) + c);
 							newMax = Math.Pow(10, Math.Log10(newMax) - c);
+							if (newMin > newMax)
+								newMin = newMax = Math.Sqrt(newMax * newMin);
 						}
 						else
 						{
@@ -282,6 +291,8 @@ namespace Cyvator.qdex.Core.Models
 							var c = y * Math.Log10((newMax / newMin));
 							newMin = Math.Pow(10, Math.Log10(newMin) + c);
 							newMax = Math.Pow(10, Math.Log10(newMax) - c);
+							if (newMin > newMax)
+								newMin = newMax = Math.Sqrt(newMax * newMin);
 						}
 						else
 						{
@@ -408,7 +419,7 @@ namespace Cyvator.qdex.Core.Models
 
 		public void ComputeAxesRanges()
 		{
-			if (DataSeries.Count > 0)
+			if (DataSeries != null && DataSeries.Count > 0)
 			{
 				// Relies on the enum ordering: only modes after Fixed autoscale, and GrowOnly or
 				// below only need the most recent points.
