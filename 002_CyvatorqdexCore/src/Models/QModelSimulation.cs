@@ -523,7 +523,7 @@ namespace Cyvator.qdex.Core.Models
                         // The solver period must be a whole multiple of the base period, within 1%
                         // of the base period. A period of 0.1 on a base of 0.02 gives a multiple
                         // of 5 and a reset count of 4.
-                        int multiple = (int)(child.Period / period);
+                        int multiple = (int)Math.Round(child.Period / period);
                         // Double checking is still required.
                         if (Math.Abs(child.Period - (period * multiple)) / period > SAMPLE_TIME_EPSILON_PERCENT)
                         {
