@@ -299,9 +299,14 @@ namespace Cyvator.qdex.Core.Models
             }
             catch (Exception e)
             {
-                QException.Alert(e as QException, false);
+                SimContext.Stop();
+                QException ex = e as QException ?? new QException("The solver terminated due to an exception in the asynchronous solver.", e, QExceptionSeverity.Error)
+                {
+                    AlertMessage = CoreResources.SolverTerminated
+                };
+                QException.Alert(ex, false);
 
-                QLog.DebugException(this, e, QLogLevel.Error);
+                QLog.DebugException(this, ex, QLogLevel.Error);
             }
         }
 
