@@ -131,6 +131,8 @@ namespace Cyvator.qdex.Core.Models
             // The field is written directly so cloning raises no change event.
             value = original.value;
             InitialValue = original.InitialValue;
+            TextOn = original.TextOn;
+            TextOff = original.TextOff;
         }
     }
 }
