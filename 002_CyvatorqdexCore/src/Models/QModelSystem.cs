@@ -677,7 +677,7 @@ namespace Cyvator.qdex.Core.Models
                         // variable; resolved is false in that case.
                         this.SetInputPortWidth(i, portWidths[i]);
                     }
-                    else if (width != portWidths[i])
+                    else if (portWidths[i] != 0 && width != portWidths[i])
                     {
                         // If the input is already defined, validate that the new values
                         // are acceptable.
