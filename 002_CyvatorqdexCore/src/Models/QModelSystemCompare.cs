@@ -316,6 +316,17 @@ namespace Cyvator.qdex.Core.Models
             }
             else
             {
+                if (this.NumberOfInputPorts > 1)
+                {
+                    int uwidth = GetInputPortWidth(0);
+                    int vwidth = GetInputPortWidth(1);
+
+                    // Any and All mode also compare non-scalar inputs element by element
+                    if (uwidth > 1 && vwidth > 1 && uwidth != vwidth)
+                    {
+                        throw new QException(String.Format(CoreResources.NonScalarInputsDifferInLength_Name, this.SystemName));
+                    }
+                }
                 SetOutputPortWidth(0, 1);
             }
         }
