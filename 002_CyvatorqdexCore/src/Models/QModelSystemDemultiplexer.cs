@@ -131,12 +131,13 @@ namespace Cyvator.qdex.Core.Models
         {
             if (outputs.Length == 1)
             {
-                // Widths are rounded up, and the last port takes what remains. For example, a
-                // total of 7 over 3 ports gives widths 3, 3 and 1.
+                // Widths are rounded up while that leaves the last port at least one element, and
+                // the last port takes what remains. For example, a total of 7 over 3 ports gives
+                // widths 3, 3 and 1, and 5 over 4 gives 1, 1, 1 and 2.
                 int width = total / outputs[0];
                 if (width == 0) throw new QException(string.Format("The input is not large enough to split into {0} outputs.", NumberOfOutputPorts));
 
-                if (total % outputs[0] != 0) width++;
+                if (total % outputs[0] != 0 && (width + 1) * (NumberOfOutputPorts - 1) < total) width++;
 
                 for (int i = 0; i < NumberOfOutputPorts - 1; i++)
                 {
