@@ -363,8 +363,8 @@ namespace Cyvator.qdex.Core.Models
                 }
             }
 
-            // lock(source) throws if Source was never set.
-            lock (source)
+            // When Source was never set there are no handlers, so the buffer serves as the lock.
+            lock (source ?? (object)buffer)
             {
                 // With Reset on, the output drops to 0 on steps without new data instead of
                 // holding the last value.
