@@ -121,8 +121,9 @@ namespace Cyvator.qdex.Core.Models
         }
 
         /// <summary>
-        /// Rebuilds tagged markup from the spans. Only flags that change between spans open or
-        /// close tags, so the markup stays minimal for runs that share a style.
+        /// Rebuilds tagged markup from the spans. Any change between spans closes every open tag
+        /// and reopens the current ones, so tags nest properly and runs that share a style stay
+        /// inside one set of tags.
         /// </summary>
         private string GenerateTaggedText()
         {
@@ -139,9 +140,13 @@ namespace Cyvator.qdex.Core.Models
                 // added when closing because two neighbouring spans can both be links to different
                 // URLs, so they must always close and reopen.
                 QFormattingStyle transform = state ^ current.Formatting.Styles;
-                QFormattingStyle closed = state & (transform | QFormattingStyle.Link | QFormattingStyle.Image);
+                QFormattingStyle closed = (transform | (state & (QFormattingStyle.Link | QFormattingStyle.Image))) != QFormattingStyle.None ? state : QFormattingStyle.None;
                 if (closed != QFormattingStyle.None)
+                {
                     GenerateCloseTags(text, closed, i);
+                    state = QFormattingStyle.None;
+                    transform = current.Formatting.Styles;
+                }
 
                 QFormattingStyle opened = current.Formatting.Styles;
                 // The opening order here must be the exact reverse of the closing order in
