@@ -231,8 +231,12 @@ namespace Cyvator.qdex.Core.Numerics
         private static List<string> CreateRecipientList(IQTabularData recipients)
         {
             List<string> recipientList = new List<string>();
-            // Enumerating a null table throws, so the null defaults of the table overload are not
+            // A null table yields an empty list, so the null defaults of the table overload are
             // usable as-is.
+            if (recipients == null)
+            {
+                return recipientList;
+            }
             foreach (KeyValuePair<object, object> kvp in recipients)
             {
                 if (kvp.Value is string)
