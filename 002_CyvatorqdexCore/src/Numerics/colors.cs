@@ -174,7 +174,12 @@ namespace Cyvator.qdex.Core.Numerics
         /// <returns>Hashcode.</returns>
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            unchecked
+            {
+                int hash = 17;
+                foreach (QColor c in value) hash = hash * 31 + EqualityComparer<QColor>.Default.GetHashCode(c);
+                return hash;
+            }
         }
 
         /// <summary>
