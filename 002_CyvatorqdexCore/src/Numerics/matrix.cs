@@ -1062,7 +1062,7 @@ namespace Cyvator.qdex.Core.Numerics
           // does it move to the next row table.
           if ((columnEnumerator == null)||!columnEnumerator.MoveNext())
           {
-            if (rowEnumerator.MoveNext())
+            while (rowEnumerator.MoveNext())
             {
               // Every row value must itself be a table of column entries.
               if (!(rowEnumerator.Value is IQTabularData rowTable))
@@ -1071,7 +1071,10 @@ namespace Cyvator.qdex.Core.Numerics
               columnEnumerator = rowTable.GetEnumerator();
 
               if (columnEnumerator.MoveNext())
+              {
                 SetCurrent();
+                break;
+              }
             }
           }
           else
