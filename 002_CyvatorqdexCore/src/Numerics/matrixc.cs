@@ -239,14 +239,13 @@ namespace Cyvator.qdex.Core.Numerics {
                     // Moves to the next column entry in the current row. When that row is used up,
                     // or no row has started yet, it advances to the next row.
                     if ((columnEnumerator == null) || !columnEnumerator.MoveNext()) {
-                        if (rowEnumerator.MoveNext()) {                        
+                        while ((current == null) && rowEnumerator.MoveNext()) {
                             var row = rowEnumerator.Value as IQTabularData;
                             if (row == null)
                                 throw new ArgumentException(CoreResources.RowIsNotATable);
                             columnEnumerator = row.GetEnumerator();
-                            // An empty inner table leaves current null, so MoveNext returns false
-                            // and the enumeration stops at that row. Any rows after it are not
-                            // visited.
+                            // An empty inner table leaves current null, so the loop moves on to
+                            // the next row.
                             if (columnEnumerator.MoveNext())
                                 SetCurrent();
                         }
