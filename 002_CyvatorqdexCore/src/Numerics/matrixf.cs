@@ -221,9 +221,9 @@ namespace Cyvator.qdex.Core.Numerics
         /// <param name="columns"></param>
         public static matrixf random(int rows, int columns)
         {
-            // This uses Math.NET's own random builder, not the [0, 1) interval draw used by
+            // This uses the same [0, 1) interval draw as the ranged overloads, via
             // randomInRange.
-            return new matrixf(Matrix<float>.Build.Random(rows, columns));
+            return randomInRange(rows, columns, 0f, 1f, new Random());
         }
 
         /// <summary>
