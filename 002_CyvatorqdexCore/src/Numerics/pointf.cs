@@ -90,9 +90,8 @@ namespace Cyvator.qdex.Core.Numerics
 
         public override int GetHashCode()
         {
-            // The hash is reference-based while == compares coordinates, so equal points may hash
-            // differently in a hashed collection.
-            return base.GetHashCode();
+            // The hash is taken from the stored QPoint, matching the coordinate-based ==.
+            return this.value.GetHashCode();
         }
 
         public static pointf operator +(pointf lhs, pointf rhs)
