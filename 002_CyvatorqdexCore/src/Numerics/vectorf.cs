@@ -196,7 +196,7 @@ namespace Cyvator.qdex.Core.Numerics
 		/// 
 		public static vectorf random( int length )
 		{
-			return new vectorf( Vector<float>.Build.Random( length ) );
+			return randomInRange( length, 0.0f, 1.0f, new Random() );
 		}
 		
 		/// <summary>
@@ -347,12 +347,16 @@ namespace Cyvator.qdex.Core.Numerics
 		}
 		
 		/// <summary>
-		/// This hash is per instance while equality is by content, so equal vectors can hash
-		/// differently in dictionaries and sets.
+		/// This hash is taken from the elements, matching equality by content, so equal vectors
+		/// hash alike in dictionaries and sets, dense or sparse.
 		/// </summary>
 		public override int GetHashCode()
 		{
-			return base.GetHashCode();
+			int hash = value.Count;
+			foreach( float element in value ) {
+				hash = unchecked( hash * 31 + element.GetHashCode() );
+			}
+			return hash;
 		}
 		
 		/// <summary>
