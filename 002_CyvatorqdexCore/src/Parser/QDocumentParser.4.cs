@@ -130,7 +130,7 @@ namespace Cyvator.qdex.Core.Parser
                         // define <demultiplexer outputs="2">:[n] : n != 2
                         IssueError(new QParserException(context, string.Format(CoreResources.WrongNumberOfSubsystems_Name_NumSubsystems, "demultiplexer", portSizes[0])));
                     }
-                    else if ((portSizes.Length != 0) && (group.Children.Count != portSizes.Length))
+                    else if ((portSizes.Length > 1) && (group.Children.Count != portSizes.Length))
                     {
                         IssueError(new QParserException(context, string.Format(CoreResources.WrongNumberOfSubsystems_Name_NumSubsystems, "demultiplexer", portSizes.Length)));
                     }
