@@ -276,7 +276,7 @@ namespace Cyvator.qdex.Core.Parser
                 // The point buffer is replaced, not resized, when the data has more rows than it
                 // holds, so a later data element with more rows than the current capacity discards
                 // earlier points; a smaller one is added to the existing buffer.
-                if (data.rowCount > sp.Points.Count)
+                if (data.rowCount > sp.Points.Capacity)
                 {
                     // Expand the circular buffer
                     sp.Points = new QCircularBufferPoint(data.rowCount);
