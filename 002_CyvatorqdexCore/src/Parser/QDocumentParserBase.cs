@@ -976,14 +976,15 @@ namespace Cyvator.qdex.Core.Parser
             var imageFormatting = new QFormatting(QFormattingStyle.Image | styleFlags, QColor.Transparent, QColor.Transparent, null, 1.0f, sizeScale, baseline, source, altText, null, null);
 
             // Parse inline content
-            if (!reader.IsEmptyElement)
+            var isEmptyElement = reader.IsEmptyElement;
+            if (!isEmptyElement)
                 ParseInlineText();
             AddFormattedText(imageFormatting.Merge(formatting));
 
             // A non-empty image already had its content read by ParseInlineText, so the reader now
-            // sits on the end tag. IsEmptyElement is false there, which makes this check report an
-            // error and skip even for a well-formed `<image>…</image>`.
-            ValidateSelfClosingElement();
+            // sits on the end tag. The check therefore runs only for a self-closing image.
+            if (isEmptyElement)
+                ValidateSelfClosingElement();
         }
 
         // Parses a 'br' element within a mixed content element
