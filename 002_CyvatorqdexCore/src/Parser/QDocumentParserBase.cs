@@ -1168,6 +1168,7 @@ namespace Cyvator.qdex.Core.Parser
                                 pending = false;
                         }
                         break;
+                    case XmlNodeType.Whitespace:
                     case XmlNodeType.Text:
                         ParseText();
                         break;

@@ -50,9 +50,8 @@ namespace Cyvator.qdex.Core.Parser
                 AddMixedContentNames(settings.NameTable);
 
                 settings.IgnoreComments = true;
-                // With IgnoreWhitespace, whitespace-only nodes between tags are dropped, while
-                // preserveWhiteSpace still governs text inside nodes.
-                settings.IgnoreWhitespace = true;
+                // Whitespace-only nodes between tags are kept, like any other text, so
+                // preserveWhiteSpace governs them as it governs text inside nodes.
             }
 
             var label = new QFormattedText();
