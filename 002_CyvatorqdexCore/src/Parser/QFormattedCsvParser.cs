@@ -76,7 +76,7 @@ namespace Cyvator.qdex.Core.Parser
                 if (LineDelimiters.IndexOf(c) >= 0)
                 {
                     // got to the end of a row
-                    if (substrings.Count > 0)
+                    if (substrings.Count > 0 || state == State.ParseToDelimiter)
                         break;
                     else
                     {
