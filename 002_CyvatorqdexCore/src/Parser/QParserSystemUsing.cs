@@ -48,14 +48,14 @@ namespace Cyvator.qdex.Core.Parser
         {
             if (Children != null && Children.Count > 0)
             {
-                // Only port 0 is valid on the outside since the selection exposes a single port;
-                // the error reports one available port.
-                if (port > 0)
+                // Unless all ports are kept, only port 0 is valid on the outside since the selection
+                // exposes a single port; the error reports one available port.
+                if (outputPort != -1 && port > 0)
                 {
                     throw new QException(string.Format(CoreResources.InvalidOutputPort_Port_NumPorts, port, 1));
                 }
-                // The caller's port is replaced by the selected output port of the child.
-                return ((IQModelWire)Children[0]).GetNonvirtualSystem(outputPort, signal, out systemPort, out systemSignal);
+                // The caller's port is replaced by the selected output port of the child, if one is selected.
+                return ((IQModelWire)Children[0]).GetNonvirtualSystem(outputPort == -1 ? port : outputPort, signal, out systemPort, out systemSignal);
             }
             throw new QException("There is no output system because the virtual system is empty.");
         }
@@ -64,12 +64,12 @@ namespace Cyvator.qdex.Core.Parser
         {
             if (Children != null && Children.Count > 0)
             {
-                // Only port 0 or -1 passes; -1 from SetInputSystem is accepted too.
-                if (port > 0)
+                // Unless all ports are kept, only port 0 or -1 passes; -1 from SetInputSystem is accepted too.
+                if (inputPort != -1 && port > 0)
                 {
                     throw new QException(string.Format(CoreResources.InvalidInputPort_Port_NumPorts, port, 1));
                 }
-                ((IQModelWire)Children[0]).SetInputSignal(inputPort, signal, source, sourcePort, sourceSignal);
+                ((IQModelWire)Children[0]).SetInputSignal(inputPort == -1 ? port : inputPort, signal, source, sourcePort, sourceSignal);
                 return;
             }
             throw new QException("There is no input system because the virtual system is empty.");
