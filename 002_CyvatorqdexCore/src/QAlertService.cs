@@ -139,7 +139,8 @@ namespace Cyvator.qdex.Core
 
 			bool showAlert = false;
 
-            lock (sync)
+            sync.Wait ();
+            try
             {
                 if (alertMessages == null)
                 {
@@ -155,6 +156,10 @@ namespace Cyvator.qdex.Core
                     // AlertDismissedHandler.
                     showAlert = alertMessages.Count == 1;
                 }                
+            }
+            finally
+            {
+                sync.Release ();
             }
 
 			if (showAlert)
@@ -312,7 +317,8 @@ namespace Cyvator.qdex.Core
 					notificationTimer.OnTimerExpired += () => {
 						string notificationToTry = null;
 
-						lock(sync)
+						sync.Wait();
+						try
 						{
 							if(notificationMessages.Any())
 							{
@@ -326,6 +332,10 @@ namespace Cyvator.qdex.Core
 
 								notificationToTry = notificationMessages.Peek();
 							}
+						}
+						finally
+						{
+							sync.Release();
 						}
 
 						DisplayNotification(notificationToTry);
