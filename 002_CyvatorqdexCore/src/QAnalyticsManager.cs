@@ -222,12 +222,16 @@ namespace Cyvator.qdex.Core
                 this.uploadIsInProgress = true;
             }
 
-            await DoUploadPendingAnalytics();
-
-            // The flag is cleared outside the lock and not in a finally block. If
-            // DoUploadPendingAnalytics throws, the flag stays true and later calls return without
-            // uploading.
-            this.uploadIsInProgress = false;
+            try
+            {
+                await DoUploadPendingAnalytics();
+            }
+            finally
+            {
+                // The flag is cleared outside the lock, in a finally block, so later calls still
+                // run after DoUploadPendingAnalytics throws.
+                this.uploadIsInProgress = false;
+            }
         }
 
         /// <summary>
@@ -356,7 +360,9 @@ namespace Cyvator.qdex.Core
                     {
                         // The batch is snapshotted so the loop can serialise it while new events
                         // are still being added.
-                        IReadOnlyList<QClientAnalyticsEvent> analyticsToFlush = analyticsQueue.Take(ANALYTICS_ENTRY_THRESHOLD).ToImmutableList();
+                        IReadOnlyList<QClientAnalyticsEvent> analyticsToFlush;
+                        lock (collectionLock)
+                            analyticsToFlush = analyticsQueue.Take(ANALYTICS_ENTRY_THRESHOLD).ToImmutableList();
                         if (!analyticsToFlush.Any())
                             break;
 
