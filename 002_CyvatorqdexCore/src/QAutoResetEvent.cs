@@ -53,12 +53,16 @@ namespace Cyvator.qdex.Core
                     crs.registration = cancelToken.Register(
                         () =>
                         {
+                            bool removed;
                             lock (waitQueue)
                             {
-                                waitQueue.Remove(tcs);
+                                removed = waitQueue.Remove(tcs);
                             }
 
-                            tcs.SetCanceled();
+                            if (removed)
+                            {
+                                tcs.SetCanceled();
+                            }
                         },
                         false);
                 }
