@@ -22,11 +22,15 @@ namespace Cyvator.qdex.Core
 
         public void Set()
         {
-            // Only a 0 to 1 change releases the semaphore, so a second Set cannot push it past its
+            // Only an empty semaphore is released, under a lock, so a second Set cannot push it past its
             // maximum of 1, which would throw.
-            if (Interlocked.Exchange(ref count, 1) == 0)
+            lock (semaphore)
             {
-                semaphore.Release();
+                Interlocked.Exchange(ref count, 1);
+                if (semaphore.CurrentCount == 0)
+                {
+                    semaphore.Release();
+                }
             }
         }
 
@@ -41,8 +45,7 @@ namespace Cyvator.qdex.Core
         public void Wait()
         {
             semaphore.Wait();
-            // The count goes back to 0 after a successful wait, so the next Set releases the
-            // semaphore again.
+            // The count goes back to 0 after a successful wait, as the signal has been taken.
             Interlocked.Exchange(ref count, 0);
         }
 
