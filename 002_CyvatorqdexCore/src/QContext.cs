@@ -42,6 +42,11 @@ namespace Cyvator.qdex.Core
         private static IUnityContainer container = null;
 
         /// <summary>
+        /// True once the container built by the Container getter has all its registrations.
+        /// </summary>
+        private static volatile bool containerRegistered = false;
+
+        /// <summary>
         /// Each service is resolved from the container on first read only. Reading any of these
         /// before a test sets Container builds and keeps the default container.
         /// </summary>
@@ -72,16 +77,17 @@ namespace Cyvator.qdex.Core
         /// </summary>
         public static IUnityContainer Container
         {
-            // Double-checked creation. The outer test skips the lock once the container exists,
+            // Double-checked creation. The outer test skips the lock once the container exists and is registered,
             // and the inner test stops two racing threads from both building and registering one.
             get
             {
-                if (container == null)
+                if (!containerRegistered || container == null)
                 {
                     lock (containerInstanceLock)
                     {
                         if (container == null)
                         {
+                            containerRegistered = false;
                             container = new UnityContainer();
                             // Registration runs before PostInitialize, so a PostInitialize hook
                             // can override or add registrations on the fully populated container.
@@ -89,6 +95,7 @@ namespace Cyvator.qdex.Core
                             // This runs inside the lock. A hook that reads Container again gets
                             // the half-built instance, because the field is already assigned.
                             PostInitialize?.Invoke();
+                            containerRegistered = true;
                         }
                     }
                 }
