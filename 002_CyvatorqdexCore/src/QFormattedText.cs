@@ -382,8 +382,9 @@ namespace Cyvator.qdex.Core
                         if (following > 0)
                         {
                             // The range sits inside one span, so removing 3 from offset 2 of a
-                            // 10-length span leaves one span of 7.
-                            spans[index] = span.Copy(preceding + following);
+                            // 10-length span leaves a head of 2 and a tail of 5.
+                            spans[index] = span.Copy(preceding);
+                            spans.Insert(++index, span.Copy(following));
 
                             // Finished
                             break;
@@ -409,7 +410,7 @@ namespace Cyvator.qdex.Core
                         spans.RemoveAt(index);
                     }
                 }
-                else if (position > start + length)
+                else if (position >= start + length)
                 {
                     // Finished
                     break;
@@ -441,6 +442,12 @@ namespace Cyvator.qdex.Core
 
             // Remove the text and insert the replacement at the original position
             int index = Remove(start, length);
+            if (length == 0)
+            {
+                Insert(start, text);
+                return;
+            }
+
             // Text and spans are inserted at the removal point, keeping characters and span
             // lengths in step.
             this.text.Insert(start, text.Text);
