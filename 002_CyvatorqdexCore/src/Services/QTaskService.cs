@@ -63,7 +63,11 @@ namespace Cyvator.qdex.Core.Services
                         // same key can be added again.
                         lock (QTaskService.instanceLock)
                         {
-                            this.taskMap.Remove(key);
+                            CancellationTokenSource current;
+                            if (this.taskMap.TryGetValue(key, out current) && current == tokenSource)
+                            {
+                                this.taskMap.Remove(key);
+                            }
                         }
                     }
                 }, tokenSource.Token);
@@ -103,11 +107,14 @@ namespace Cyvator.qdex.Core.Services
         /// </summary>
         public CancellationTokenSource GetCancellationTokenSource(String key)
         {
-            if (this.taskMap.ContainsKey(key))
+            lock (QTaskService.instanceLock)
             {
-                return this.taskMap[key];
+                if (this.taskMap.ContainsKey(key))
+                {
+                    return this.taskMap[key];
+                }
+                return null;
             }
-            return null;
         }
 
     }
