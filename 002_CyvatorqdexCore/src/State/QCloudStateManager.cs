@@ -221,6 +221,7 @@ namespace Cyvator.qdex.Core.State
         public override void DeleteAppState()
         {
             currentAppState = null;
+            OnAppStateDeleted?.Invoke(this, EventArgs.Empty);
         }
 
 
@@ -309,13 +310,15 @@ namespace Cyvator.qdex.Core.State
                 var response = await this.httpClient.GetAsync(QHttpEndpoints.ClientAppStateUrl, System.Threading.CancellationToken.None, false);
                 if (response.IsSuccessStatusCode)
                 {
-                    // Marked synced before the body is parsed; if parsing fails the flag stays
-                    // true, later loads return null, and the catch below logs the error.
-                    this.AppStateIsSyncedWithRemote = true;
                     JObject responseJson = JObject.Parse(await response.Content.ReadAsStringAsync());
                     // The server wraps the state as a JSON string under data.StateObject, which is
                     // parsed a second time into QAppState.
-                    return JsonConvert.DeserializeObject<QAppState>(responseJson["data"]["StateObject"].ToString());
+                    QAppState loadedState = JsonConvert.DeserializeObject<QAppState>(responseJson["data"]["StateObject"].ToString());
+                    // Marked synced only once the body is parsed; a null StateObject (no copy on
+                    // the server yet) still counts as synced. If parsing fails the flag stays
+                    // false, later loads try again, and the catch below logs the error.
+                    this.AppStateIsSyncedWithRemote = true;
+                    return loadedState;
                 }
             }
             catch (Exception e)
