@@ -132,10 +132,10 @@ namespace Cyvator.qdex.Core.Views
 
         /// <summary>
         /// Falls back to EntityName when there is no model or its name is empty. If qv is not an
-        /// IQModel, the "as" cast gives null and the property throws.
+        /// IQModel, it also falls back to EntityName.
         /// </summary>
         public string ModelName => 
-            qv == null ? EntityName : (qv as IQModel).Name is var name && !string.IsNullOrEmpty(name) ? name : EntityName;
+            qv == null ? EntityName : (qv as IQModel)?.Name is var name && !string.IsNullOrEmpty(name) ? name : EntityName;
 
         private void HandleUIUpdate()
         {
