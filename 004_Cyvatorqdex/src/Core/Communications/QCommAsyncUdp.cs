@@ -41,7 +41,8 @@ namespace Cyvator.qdex.Core.Communications
 
             var connectArgs = new SocketAsyncEventArgs();
             connectArgs.RemoteEndPoint = new DnsEndPoint(uri.Host, uri.Port, AddressFamily.InterNetwork);
-            connectArgs.UserToken = null;
+            connectArgs.UserToken = new SemaphoreSlim(0);
+            connectArgs.Completed += SignalCompleted;
             readArgs = new SocketAsyncEventArgs();
             readArgs.UserToken = readSemaphore;
             readArgs.Completed += SignalCompleted;
@@ -49,9 +50,13 @@ namespace Cyvator.qdex.Core.Communications
             writeArgs.UserToken = writeSemaphore;
             writeArgs.Completed += SignalCompleted;
             socket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
-            // The connect is started but not awaited and its result is never checked; the method
-            // returns before the endpoint is resolved.
-            socket.ConnectAsync(connectArgs);
+            // The connect is awaited and a failed result is raised as a SocketException.
+            if (socket.ConnectAsync(connectArgs))
+            {
+                await ((SemaphoreSlim)connectArgs.UserToken).WaitAsync(token);
+            }
+            if (connectArgs.SocketError != SocketError.Success)
+                throw new SocketException((int)connectArgs.SocketError);
         }
 
         public void Listen(Uri uri)
