@@ -204,8 +204,8 @@ namespace Cyvator.qdex.Core.Communications {
       }
       try {
         Stream.Write(Buffer, Offset, Size);
-        // The return is Size minus Offset, not Size, whenever Offset is non-zero.
-        return (Size - Offset);
+        // The return is Size, the number of bytes written starting at Offset.
+        return Size;
       }
       catch (IOException) {
         return -557;
