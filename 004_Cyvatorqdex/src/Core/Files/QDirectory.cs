@@ -145,9 +145,10 @@ namespace Cyvator.qdex.Core.Files
     /// </returns>
     public IQDirectoryInfo GetParent(string path)
     {
-      // Directory.GetParent returns null for a root path, and that null is wrapped rather than
-      // returned as null.
-      return new QDirectoryInfo(Directory.GetParent(path));
+      // Directory.GetParent returns null for a root path, and that null is returned as null
+      // rather than wrapped.
+      DirectoryInfo parent = Directory.GetParent(path);
+      return parent == null ? null : new QDirectoryInfo(parent);
     }
 
     /// <summary>
