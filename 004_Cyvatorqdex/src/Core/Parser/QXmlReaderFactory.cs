@@ -22,8 +22,8 @@ namespace Cyvator.qdex.Core.Parser
         /// </summary>
         private int nextSchemaID;
         /// <summary>
-        /// The dictionary is read and written outside the id lock, so registering, unregistering
-        /// and creating readers on different threads at the same time is not covered by that lock.
+        /// The dictionary is read and written only under the id lock, so registering, unregistering
+        /// and creating readers on different threads at the same time is covered by that lock.
         /// </summary>
         private Dictionary<int, XmlSchemaSet> schemas;
 
@@ -57,7 +57,13 @@ namespace Cyvator.qdex.Core.Parser
 
             // An unknown or already unregistered id ends here: debug builds stop at the assert,
             // and release builds throw an XmlException that names the id.
-            if(!schemas.TryGetValue(schemaID, out XmlSchemaSet schemaSet))
+            XmlSchemaSet schemaSet;
+            bool found;
+            lock (this)
+            {
+                found = schemas.TryGetValue(schemaID, out schemaSet);
+            }
+            if(!found)
             {
                 System.Diagnostics.Debug.Assert(false);
                 throw new XmlException(string.Format(CoreResources.SchemaNotFound, schemaID));
@@ -126,9 +132,9 @@ namespace Cyvator.qdex.Core.Parser
             lock (this)
             {
                 schemaID = nextSchemaID++;
+                // The id was unique when it was taken, so Add cannot fail on a duplicate key.
+                schemas.Add(schemaID, schemaSet);
             }
-            // The id was unique when it was taken, so Add cannot fail on a duplicate key.
-            schemas.Add(schemaID, schemaSet);
             return schemaID;
         }
 
@@ -162,8 +168,8 @@ namespace Cyvator.qdex.Core.Parser
             lock (this)
             {
                 schemaID = nextSchemaID++;
+                schemas.Add(schemaID, schemaSet);
             }
-            schemas.Add(schemaID, schemaSet);
             return schemaID;
         }
 
@@ -174,7 +180,10 @@ namespace Cyvator.qdex.Core.Parser
         /// <returns>True if the schema was found and unregistered, else false.</returns>
         public bool UnregisterSchema(int schemaID)
         {
-            return schemas.Remove(schemaID);
+            lock (this)
+            {
+                return schemas.Remove(schemaID);
+            }
         }
 
         /// <summary>
