@@ -40,6 +40,9 @@ namespace Cyvator.qdex.Core.Scripting
 			string dllname = Path.GetFileNameWithoutExtension(typeof(matrix).Assembly.ManifestModule.ToString());
 
 			engine.DoString(@"import ('" + dllname + @"', 'Cyvator.qdex.Core.Numerics');", "chunk");	
+			// Once the numerics namespace is in place, the CLR loading functions are removed from scripts,
+			// and the global lookup that import installed resolves plain names only, not full type names.
+			engine.DoString("import = nil; CLRPackage = nil; luanet = nil; local mt = getmetatable(_G); local index = mt.__index; mt.__index = function(t, name) if type(name) == 'string' and not name:find('.', 1, true) then return index(t, name) end end;", "chunk");
 
 			engine.RegisterLuaDelegateType(typeof(Func<int, int, float>), typeof(MatrixInitializerF));
 			engine.RegisterLuaDelegateType(typeof(Func<int, int, double>), typeof(MatrixInitializer));
