@@ -68,10 +68,10 @@ namespace Cyvator.qdex.Core.Views
             FragmentShader.Dispose();
             FragmentShader = null;
           }
+          // Only when disposing explicitly, since a finalizer thread has no GL context. Also runs
+          // when CompileAttachLink was never called, in which case ID is INVALID_OBJECT_ID.
+          GL.DeleteProgram(ID);
         }
-        // Runs even when finalizing, and also when CompileAttachLink was never called, in which
-        // case ID is INVALID_OBJECT_ID.
-        GL.DeleteProgram(ID);
         disposed = true;
       }
       base.Dispose(disposing); 
