@@ -29,6 +29,7 @@ namespace Cyvator.qdex.Core.Views
         private float offsetYOld;
         private float scaleXOld;
         private float scaleYOld;
+        private float aspectRatioOld;
         // temporary
         private Rectangle frameRect;
         public static Color4 DefaultBackgroundColor = Color4.White;
@@ -747,8 +748,8 @@ namespace Cyvator.qdex.Core.Views
         }
 
         /// <summary>
-        /// The matrix is rebuilt only when the model's offset or scale changed since the last
-        /// frame. A new aspectRatio alone does not rebuild it.
+        /// The matrix is rebuilt only when the model's offset or scale, or the aspectRatio,
+        /// changed since the last frame.
         /// </summary>
         private void ComputeTransform()
         {
@@ -760,7 +761,7 @@ namespace Cyvator.qdex.Core.Views
             scaleX = model.ScaleX.Bounded(1.1754944e-38f, float.MaxValue);
             scaleY = model.ScaleY.Bounded(1.1754944e-38f, float.MaxValue);
             // check for change
-            if (offsetX != offsetXOld || offsetY != offsetYOld || scaleX != scaleXOld || scaleY != scaleYOld)
+            if (offsetX != offsetXOld || offsetY != offsetYOld || scaleX != scaleXOld || scaleY != scaleYOld || aspectRatio != aspectRatioOld)
             {
                 // Translation applies first, then scale, then the projection. Offsets are
                 // therefore in data units before zoom.
@@ -772,6 +773,7 @@ namespace Cyvator.qdex.Core.Views
                 offsetYOld = offsetY;
                 scaleXOld = scaleX;
                 scaleYOld = scaleY;
+                aspectRatioOld = aspectRatio;
             }
         }
     }
