@@ -90,10 +90,10 @@ namespace Cyvator.qdex.Core.Views
                 this.majorGridLinePositions = new float[this.model.Major.Length];
                 this.minorGridLinePositions = new float[this.model.Minor.Length];
 
-                // Two endpoints per line. The major buffer is sized to the model's major length,
-                // but Horizontally and Vertically also write four border endpoints after the major
-                // lines, so that space must fit within this length.
-                this.majorGridLineBuffer = new QPoint[this.model.Major.Length * 2];
+                // Two endpoints per line. The major buffer also holds two extra lines, because
+                // Horizontally and Vertically write four border endpoints after the major
+                // lines.
+                this.majorGridLineBuffer = new QPoint[(this.model.Major.Length + 2) * 2];
                 this.minorGridLineBuffer = new QPoint[this.model.Minor.Length * 2];
 
                 for (int i = 0; i < this.majorGridLineBuffer.Length; i += 2)
