@@ -475,6 +475,12 @@ namespace Cyvator.qdex.Play.Droid.Activities
                 QLog.Write(this, $"No document has been specified for this QDocumentReadingActivity, through {DOCUMENT_RECORD_KEY} or {FILE_URL_KEY} bundle keys.", QLogLevel.Error);
             }
 
+            if (IsFinishing)
+            {
+                document?.Close();
+                return;
+            }
+
             // The field is set only after loading, so it is null during the awaits.
             this.document = document;
 
@@ -862,7 +868,7 @@ namespace Cyvator.qdex.Play.Droid.Activities
         /// </summary>
         public bool OnMenuItemClick(IMenuItem item)
         {
-            if (item.ItemId == Resource.Id.module_menu_button_id)
+            if (item.ItemId == Resource.Id.module_menu_button_id && moduleMenu != null)
             {
                 moduleMenuListAdapter = new ModuleMenuListAdapter();
                 moduleMenu.SetAdapter(moduleMenuListAdapter);
