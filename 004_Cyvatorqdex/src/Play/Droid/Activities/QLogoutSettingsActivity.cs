@@ -113,15 +113,14 @@ namespace Cyvator.qdex.Play.Droid.Activities
         private async void MenuItemTextView_Click(object sender, System.EventArgs e)
         {
             var adapter = logoutOptionsRecyclerView.GetAdapter() as LogoutListAdapter;
-            // KeyAt(0) is read before the size check, so with nothing selected it relies on
-            // SparseBooleanArray's behaviour for an out-of-range index.
-            var selectedIndex = adapter.SelectedItems.KeyAt(0);
-
             // Prevent processing if no item is selected.
             if (adapter.SelectedItems.Size() == 0)
             {
                 return;
             }
+
+            // KeyAt(0) is read after the size check, so an entry is always present.
+            var selectedIndex = adapter.SelectedItems.KeyAt(0);
 
             var logoutOption = adapter.DataSource.Items[selectedIndex].Type;
 
@@ -244,13 +243,13 @@ namespace Cyvator.qdex.Play.Droid.Activities
 
             /// <summary>
             /// The new selection replaces the old one. Both rows are rebound so the previously
-            /// checked radio button clears. On the first selection, KeyAt(0) on the empty array
-            /// gives previousItem.
+            /// checked radio button clears. On the first selection, previousItem is the selected
+            /// row itself.
             /// </summary>
             private void RadioButton_Click(object sender, EventArgs args)
             {
                 var selectedItem = this.AdapterPosition;
-                var previousItem = adapter.SelectedItems.KeyAt(0);
+                var previousItem = adapter.SelectedItems.Size() > 0 ? adapter.SelectedItems.KeyAt(0) : selectedItem;
 
                 adapter.SelectedItems.Clear();
                 adapter.SelectedItems.Put(selectedItem, radioButton.Checked);
