@@ -46,6 +46,7 @@ namespace Cyvator.qdex.Play.Droid.Activities
 
 		protected override void OnCreate (Bundle bundle)
 		{
+			modalType = Intent.GetIntExtra(INTENT_KEY_INT_MODAL_TYPE, ModalType.IMAGE);
 			// This call must come before any calls to SetContentView
 			// because it must precede the creation of the activity window.
 			ApplyModalFragmentEnforcedWindowFeatures();
