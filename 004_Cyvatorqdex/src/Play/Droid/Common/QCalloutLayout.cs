@@ -38,21 +38,25 @@ namespace Cyvator.qdex.Play.Droid.Common
         public QCalloutLayout(Context context)
             : base(context)
         {
+            SetWillNotDraw(false);
         }
 
         public QCalloutLayout(Context context, IAttributeSet attrs)
             : base(context, attrs)
         {
+            SetWillNotDraw(false);
         }
 
         public QCalloutLayout(Context context, IAttributeSet attrs, int defStyleAttr)
             : base(context, attrs, defStyleAttr)
         {
+            SetWillNotDraw(false);
         }
 
         public QCalloutLayout(Context context, IAttributeSet attrs, int defStyleAttr, int defStyleRes)
             : base(context, attrs, defStyleAttr, defStyleRes)
         {
+            SetWillNotDraw(false);
         }
 
         protected QCalloutLayout(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer)
