@@ -102,9 +102,10 @@ namespace Cyvator.qdex.Play.Droid.Common
             // after a visible callout is dismissed.
             if (!IsVisible) { return; }
 
-            // QArrowPopupWindow overrides Dismiss with an empty body, so this call leaves the
-            // arrow on screen; only ForceDismiss in the dialog's destroy handler removes it.
-            arrowWindow.Dismiss();
+            // QArrowPopupWindow overrides Dismiss with an empty body, so ForceDismiss removes the
+            // arrow and the dialog activity is finished along with it.
+            arrowWindow.ForceDismiss();
+            DocumentActivity?.Finish();
             // This restores the document that was current before the callout opened, which Display
             // captured right after starting the dialog.
             QContext.CurrentDocument = parentDocument;
@@ -238,9 +239,8 @@ namespace Cyvator.qdex.Play.Droid.Common
                     if (scrollView.GetChildAt(0) is RelativeLayout contentLayout)
                     {
                         int width = PopupWindowWidth;
-                        // Unlike the plain-text callout, this multiplies the pixel height by
-                        // density before taking 49%, so the cap can exceed the screen height.
-                        int height = (int) (deviceScreenSize.Y * QContext.Device.ScreenDensity * 0.49f);
+                        // The cap is 49% of the screen height in pixels.
+                        int height = (int) (deviceScreenSize.Y * 0.49f);
 
                         int widthSpec = View.MeasureSpec.MakeMeasureSpec(width, MeasureSpecMode.AtMost);
                         int heightSpec = View.MeasureSpec.MakeMeasureSpec(height, MeasureSpecMode.AtMost);
