@@ -175,7 +175,6 @@ namespace Cyvator.qdex.Play.Droid.Pager
         private object sync;
 
         private Func<bool> scrollToViewAction;
-        private QTimerExpiredHandler scrollToViewUpdate;
         /// <summary>
         /// The pager's state changes restart the load delay, so views load only after swiping has
         /// been idle for 500 ms.
@@ -417,6 +416,7 @@ namespace Cyvator.qdex.Play.Droid.Pager
             if (page != null)
             {
                 var count = 0; 
+                QTimerExpiredHandler scrollToViewUpdate = null;
                 scrollToViewUpdate = () =>
                 {
                     count++;
@@ -593,7 +593,11 @@ namespace Cyvator.qdex.Play.Droid.Pager
                         if(fragment != null)
                         {
                             fragment.SetMenuVisibility(false);
+                            fragment.OnPageDisposing += HandlePageDisposing;
+                            fragment.OnPageCreated += HandlePageCreated;
                             fragments.Add(pageNumber, fragment); 
+                            if (fragment.PageView != null)
+                                HandlePageCreated(fragment, EventArgs.Empty);
                         }
                     }
                     else if(key.StartsWith("s", StringComparison.Ordinal))
