@@ -11,7 +11,7 @@ namespace Android.OS
         /// <summary>
         /// The block size the stand-in counts in.
         /// </summary>
-        const long BlockSize = 4096;
+        const long BytesPerBlock = 4096;
 
         readonly DriveInfo drive;
 
@@ -38,12 +38,22 @@ namespace Android.OS
 
         public long AvailableBlocksLong
         {
-            get { return drive.AvailableFreeSpace / BlockSize; }
+            get { return drive.AvailableFreeSpace / BytesPerBlock; }
         }
 
         public long BlockSizeLong
         {
-            get { return BlockSize; }
+            get { return BytesPerBlock; }
+        }
+
+        public int AvailableBlocks
+        {
+            get { return (int)System.Math.Min(AvailableBlocksLong, int.MaxValue); }
+        }
+
+        public int BlockSize
+        {
+            get { return (int)BytesPerBlock; }
         }
     }
 }

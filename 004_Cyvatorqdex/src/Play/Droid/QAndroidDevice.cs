@@ -207,7 +207,7 @@ namespace Cyvator.qdex.Play.Droid
 			{
 				// Bytes divided by 2^30 gives GiB, e.g. 4096-byte blocks times 262144 free blocks
 				// is 1.0.
-				return ((double)statFs.BlockSizeLong * (double)statFs.AvailableBlocksLong) / Math.Pow(2, 30); 
+				return ((double)statFs.BlockSize * (double)statFs.AvailableBlocks) / Math.Pow(2, 30); 
 			}
              
 			// Measures the external storage directory, not internal app storage.
