@@ -261,6 +261,7 @@ namespace Cyvator.qdex.Play.Droid
 		
 		void FinalizeGL ()
 		{
+			EGL14.EglMakeCurrent (display, EGL14.EglNoSurface, EGL14.EglNoSurface, EGL14.EglNoContext);
 			EGL14.EglDestroyContext (display, context);
 			CheckError ();
 			
