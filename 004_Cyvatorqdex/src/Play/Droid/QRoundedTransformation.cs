@@ -136,7 +136,7 @@ namespace Cyvator.qdex.Play.Droid
 					paint.SetShader(null);
 					var halfBorder = (0d + borderSize / 2d);
 					var borderRect = new RectF((float)halfBorder, (float)halfBorder, (float)(width - halfBorder), (float)(height - halfBorder));
-					canvas.DrawRoundRect(borderRect, rad, rad, paint);
+					canvas.DrawPath(RoundedRect(borderRect.Left, borderRect.Top, borderRect.Right, borderRect.Bottom, rad, rad, roundTopLeft, roundTopRight, roundBottomRight, roundBottomLeft), paint);
 				}
 				return output;
 			}
