@@ -22,6 +22,8 @@ namespace Android.Util
         public float Density { get; set; }
 
         public DisplayMetricsDensity DensityDpi { get; set; }
+
+        public int WidthPixels { get; set; }
     }
 
     /// <summary>

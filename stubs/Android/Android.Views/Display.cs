@@ -41,6 +41,7 @@ namespace Android.Views
         {
             outMetrics.DensityDpi = densityDpi;
             outMetrics.Density = (float) densityDpi / DisplayMetrics.DensityDefault;
+            outMetrics.WidthPixels = width;
         }
     }
 

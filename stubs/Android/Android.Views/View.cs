@@ -50,6 +50,8 @@ namespace Android.Views
 
         public Context Context { get; }
 
+        public Resources Resources => Context.Resources;
+
         public virtual int Id { get; set; }
 
         public virtual ViewStates Visibility { get; set; }

@@ -231,14 +231,19 @@ namespace Cyvator.qdex.Play.Droid
 
         /// <summary>
         /// Height comes from width times the ratio, defaulting to 0.75; a width of 800 gives 600. A
-        /// negative MatchParent width gives a negative height.
+        /// negative MatchParent width is replaced by the measured or screen width.
         /// </summary>
         private void ApplyAspectRatio()
         {
             if (nestedScrollView != null && nestedScrollView.LayoutParameters != null)
             {
                 float aspectRatio = Style.GetStyle<float>(QStyleKey.AspectRatio, 0.75f);
-                nestedScrollView.LayoutParameters.Height = (int)(nestedScrollView.LayoutParameters.Width * aspectRatio);
+                int width = nestedScrollView.LayoutParameters.Width;
+                if (width < 0)
+                {
+                    width = nestedScrollView.Width > 0 ? nestedScrollView.Width : nestedScrollView.Resources.DisplayMetrics.WidthPixels;
+                }
+                nestedScrollView.LayoutParameters.Height = (int)(width * aspectRatio);
                 nestedScrollView.RequestLayout();
             }
         }
