@@ -205,7 +205,7 @@ namespace Cyvator.qdex.Play.Droid.Services
         /// Percentage used for the tone pitch: 100 gives 440 Hz, 50 gives 220 Hz. Read on every
         /// buffer, so changes take effect while the tone runs.
         /// </summary>
-        public float PlaybackRate { get; set; }
+        public float PlaybackRate { get; set; } = 100f;
 
         /// <summary>
         /// Starts a 440 Hz sine tone on a background task and returns its ID. The tone runs until
