@@ -191,7 +191,7 @@ namespace Cyvator.qdex.Play.Droid.Services
 
                     if (mediaPlayer != null)
                     {
-                        mediaPlayer.Looping = looping;
+                        mediaPlayer.Looping = looping && !isPlayingSequence;
                     }
                 }
             }
@@ -357,7 +357,7 @@ namespace Cyvator.qdex.Play.Droid.Services
             if (mediaPlayer != null)
             {
                 SetVolume();
-                mediaPlayer.Looping = Looping;
+                mediaPlayer.Looping = Looping && !isPlayingSequence;
 
                 if ((int)(Build.VERSION.SdkInt) >= (int)BuildVersionCodes.M)
                 {
