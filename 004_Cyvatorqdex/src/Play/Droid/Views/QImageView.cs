@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Threading;
 using System.Threading.Tasks;
 
 using Android.Content;
@@ -49,6 +50,8 @@ namespace Cyvator.qdex.Play.Droid.Views
         private Drawable previousBitmap;
         private Android.Graphics.Movie previousGifMovie;
         private bool isDisposed;
+        private readonly object updateImageLock = new object();
+        private int updateImageGeneration;
 
         public event EventHandler OnImageLoaded;
 
@@ -100,6 +103,12 @@ namespace Cyvator.qdex.Play.Droid.Views
             // SetImage does nothing until a real width is set.
             LayoutParameters = new ViewGroup.LayoutParams(0, ViewGroup.LayoutParams.WrapContent);
             return 0;
+        }
+
+        private int GetLayoutWidthOr(int fallbackWidth)
+        {
+            int width = this.GetWidth();
+            return width >= 0 ? width : (this.Width > 0 ? this.Width : fallbackWidth);
         }
 
         private void CreateReferenceToExistingImage()
@@ -180,25 +189,29 @@ namespace Cyvator.qdex.Play.Droid.Views
         {
             // Decoding runs off the UI thread; every view change is marshalled back with
             // RunOnUiThread.
+            int generation = Interlocked.Increment(ref this.updateImageGeneration);
             Task.Run(() =>
             {
-                if (this.isDisposed)
+                lock (this.updateImageLock)
                 {
-                    return;
-                }
+                    if (this.isDisposed || generation != Volatile.Read(ref this.updateImageGeneration))
+                    {
+                        return;
+                    }
 
-                try
-                {
-                    // The current image is remembered before fields are reset, so it can be
-                    // disposed once the new one is set.
-                    CreateReferenceToExistingImage();
+                    try
+                    {
+                        // The current image is remembered before fields are reset, so it can be
+                        // disposed once the new one is set.
+                        CreateReferenceToExistingImage();
 
-                    InitializeFields(imgSrc, altTxt);
-                    SetImage(this.imageSource);
-                }
-                catch (Exception ex)
-                {
-                    QLog.Write(this, "Exception occurred setting image. " + ex.ToString());
+                        InitializeFields(imgSrc, altTxt);
+                        SetImage(this.imageSource);
+                    }
+                    catch (Exception ex)
+                    {
+                        QLog.Write(this, "Exception occurred setting image. " + ex.ToString());
+                    }
                 }
             });
         }
@@ -402,7 +415,7 @@ namespace Cyvator.qdex.Play.Droid.Views
 
                     if (imgSrc.Contains(QViewImageBase.IMAGESOURCE_EXTENSION_GIF))
                     {
-                        scaledWidth = this.GetWidth();
+                        scaledWidth = this.GetLayoutWidthOr(justDecodeBoundsDescriptor.OutWidth);
                         // The GIF is scaled to the view width and keeps its aspect ratio. For a
                         // width of 600 and a 300x200 source, scaledHeight is 400 and both scales
                         // are 2.
@@ -489,7 +502,7 @@ namespace Cyvator.qdex.Play.Droid.Views
 
                         if (imgSrc.Contains(QViewImageBase.IMAGESOURCE_EXTENSION_GIF))
                         {
-                            scaledWidth = this.GetWidth();
+                            scaledWidth = this.GetLayoutWidthOr(justDecodeBoundsDescriptor.OutWidth);
                             // Same scaling as the resource path. For example, a width of 600 and a
                             // 150x100 file give a scaled height of 400 and scales of 4.
                             scaledHeight = (int)((float)scaledWidth * justDecodeBoundsDescriptor.OutHeight / justDecodeBoundsDescriptor.OutWidth);
@@ -662,7 +675,7 @@ namespace Cyvator.qdex.Play.Droid.Views
                     {
                         // Built-in images keep their aspect ratio without upsampling. For example,
                         // a width of 300 and a 100x50 image give a height of 150.
-                        LayoutParameters.Height = (int)(GetWidth() * (float)descriptor.OutHeight / descriptor.OutWidth);
+                        LayoutParameters.Height = (int)(GetLayoutWidthOr(bitmap.Width) * (float)descriptor.OutHeight / descriptor.OutWidth);
                         SetScaleType(ImageView.ScaleType.CenterInside);
                         SetAdjustViewBounds(false);
                         this.ApplyBorder(unchecked((QColor)0xff000000), 1, 0);
@@ -772,7 +785,8 @@ namespace Cyvator.qdex.Play.Droid.Views
         {
             base.OnDraw(canvas);
 
-            if (this.gifMovie != null)
+            var movie = this.gifMovie;
+            if (movie != null)
             {
                 canvas.DrawColor(Color.Transparent);
 
@@ -787,23 +801,23 @@ namespace Cyvator.qdex.Play.Droid.Views
                 // Determine movie time. Loop it.
                 int relTime = 0;
 
-                int duration = this.gifMovie.Duration();
+                int duration = movie.Duration();
 
                 if (duration != 0)
                 {
                     // The animation loops over its duration. A duration of 0 keeps the first
                     // frame.
-                    relTime = (int)((now - startTime) % this.gifMovie.Duration());
+                    relTime = (int)((now - startTime) % movie.Duration());
                 }
 
-                this.gifMovie.SetTime(relTime);
+                movie.SetTime(relTime);
 
                 // The canvas is scaled so the movie, drawn at its own size, fills scaledWidth by
                 // scaledHeight.
                 canvas.Scale(widthScale, heightScale);
 
                 // Draw the movie with scales
-                this.gifMovie.Draw(canvas, 0, 0);
+                movie.Draw(canvas, 0, 0);
 
                 // Invalidating inside OnDraw schedules the next frame, so a GIF redraws
                 // continuously while shown.
