@@ -125,7 +125,11 @@ namespace Cyvator.qdex.Play.Droid.Views
                 // happens once disposed.
                 QAndroidContext.CurrentContext.RunOnUiThread(() =>
                 {
-                    radioButton.Text = text;
+                    var button = radioButton;
+                    if (button != null)
+                    {
+                        button.Text = text;
+                    }
                 });
             }
         }
