@@ -117,6 +117,7 @@ namespace Cyvator.qdex.Play.Droid.Views
             // For each child in the Layout, align the view
             if (Children != null)
             {
+                View previousNative = null;
                 for (int childIndex = 0; childIndex < Children.Count; childIndex++)
                 {
                     IQView child = Children[childIndex];
@@ -163,7 +164,7 @@ namespace Cyvator.qdex.Play.Droid.Views
                     });
                     
                     // Sets the relative position of the child from the previous one
-                    if (childIndex == 0)
+                    if (previousNative == null)
                     {
                         if (orientation == QLayout.Orientation.Horizontal)
                         {
@@ -178,13 +179,12 @@ namespace Cyvator.qdex.Play.Droid.Views
                     {
                         if (orientation == QLayout.Orientation.Horizontal)
                         {
-                            // The previous child is not re-checked here; if its native view was
-                            // null, this line throws.
-                            rlp.AddRule(LayoutRules.RightOf, ((View) Children[childIndex - 1].NativeView).Id);
+                            // The previous child is the last one that had a native view.
+                            rlp.AddRule(LayoutRules.RightOf, previousNative.Id);
                         }
                         else
                         {
-                            rlp.AddRule(LayoutRules.Below, ((View) Children[childIndex - 1].NativeView).Id);
+                            rlp.AddRule(LayoutRules.Below, previousNative.Id);
                         }
                     }
 
@@ -208,6 +208,8 @@ namespace Cyvator.qdex.Play.Droid.Views
                                 break;
                         }
                     }
+
+                    previousNative = childNative;
                 }
             }
 
@@ -279,6 +281,12 @@ namespace Cyvator.qdex.Play.Droid.Views
                         // In a vertical stack an unset ratio stays -1, so that child keeps its
                         // width. An explicit ratio of 1 there gives the full width.
                         portion = 1;
+                    }
+
+                    if (child.NativeView == null)
+                    {
+                        QLog.Write(this, $"Child view {child} has a null native view.");
+                        continue;
                     }
 
                     RelativeLayout.LayoutParams rlp =
