@@ -151,6 +151,7 @@ namespace Cyvator.qdex.Play.Droid.Views
                 return;
 
             int i = 0;
+            View previousView = null;
             for (; i < Children.Count; i++)
             {
                 var child = Children[i];
@@ -216,10 +217,9 @@ namespace Cyvator.qdex.Play.Droid.Views
                         }
                 }
 
-                // Children stack vertically: the first is pinned to the top and each later one
-                // sits below its predecessor. The predecessor must have a native view, or the cast
-                // and Id lookup throw.
-                if (i == 0)
+                // Children stack vertically: the first with a native view is pinned to the top and
+                // each later one sits below the nearest earlier child that has a native view.
+                if (previousView == null)
                 {
                     childLayoutParams.AddRule(LayoutRules.AlignParentTop);
                 }
@@ -227,8 +227,9 @@ namespace Cyvator.qdex.Play.Droid.Views
                 {
                     // AddRule adds to the existing params, so repeated calls keep the rules set
                     // earlier.
-                    childLayoutParams.AddRule(LayoutRules.Below, ((View)Children[i - 1].NativeView).Id);
+                    childLayoutParams.AddRule(LayoutRules.Below, previousView.Id);
                 }
+                previousView = child_View;
 
                 var child_ViewGroup = child as IQViewGroupAndroid;
                 if (child_ViewGroup != null)
