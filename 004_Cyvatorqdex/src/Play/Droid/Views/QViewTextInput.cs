@@ -251,7 +251,7 @@ namespace Cyvator.qdex.Play.Droid.Views
         }
 
         /// <summary>
-        /// Same blocking UI-thread read as GetText, but without the null check inside the callback.
+        /// Same blocking UI-thread read as GetText.
         /// </summary>
         protected override string GetPlaceholderText()
         {
@@ -265,7 +265,11 @@ namespace Cyvator.qdex.Play.Droid.Views
             var s = new SemaphoreSlim(0, 1);
             QAndroidContext.CurrentContext.RunOnUiThread(() =>
             {
-                text = textView.Hint;
+                if (textView != null)
+                {
+                    text = textView.Hint;
+                }
+
                 s.Release();
             });
             s.Wait();
@@ -357,7 +361,7 @@ namespace Cyvator.qdex.Play.Droid.Views
                             // Used only when GetFontEquivalent finds nothing; a font missing from
                             // assets is logged and the current typeface is kept.
                             typeface = Typeface.CreateFromAsset(QAndroidContext.CurrentContext.Assets,
-                                $"fonts/{defaultFontPath}.ttf");
+                                $"fonts/{fontName}.ttf");
                         }
                         catch (Exception ex)
                         {
