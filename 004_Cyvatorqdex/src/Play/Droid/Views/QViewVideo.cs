@@ -353,6 +353,8 @@ namespace Cyvator.qdex.Play.Droid.Views
                 // again; releasing them is left to Dispose.
                 this.videoPlayer.StopPlayback();
             }
+            this.videoPrepared = false;
+            this.videoSource = null;
             base.Unload();
         }
 
