@@ -135,6 +135,10 @@ namespace Cyvator.qdex.Play.Droid.Views
 				// dictionary.
 				QWebModalFragment.headers["Authorization"] = QHttpEnvironment.HttpHeaderAuthorizationValue;
 			}
+			else
+			{
+				QWebModalFragment.headers.Remove("Authorization");
+			}
 
 			webView.LoadUrl(this.GetUrl(), QWebModalFragment.headers);
 		}
