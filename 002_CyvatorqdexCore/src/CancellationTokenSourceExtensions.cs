@@ -35,8 +35,11 @@ namespace Cyvator.qdex.Core
             if (cts != null && cts.IsCancellationRequested)
             {
                 // The task is removed before the state is restored, so the task service no longer
-                // lists it when the exception is thrown.
-                QContext.TaskService.RemoveTask(taskKey);
+                // lists it when the exception is thrown; a newer task under the same key is kept.
+                if (QContext.TaskService.GetCancellationTokenSource(taskKey) == cts)
+                {
+                    QContext.TaskService.RemoveTask(taskKey);
+                }
 
                 QLearningModule linkedModule = null;
                 // taskKey must be a GUID string, because it doubles as the module ID; any other
