@@ -498,7 +498,12 @@ namespace Cyvator.qdex.Core.Numerics
     /// </summary>
     public override int GetHashCode()
     {
-      return base.GetHashCode();
+      // The element hashes are summed, because dense and sparse storage enumerate in different
+      // orders but compare equal.
+      int hash = value.RowCount * 31 + value.ColumnCount;
+      foreach (double element in value.Enumerate())
+        hash = unchecked(hash + element.GetHashCode());
+      return hash;
     }
 
     /// <summary>

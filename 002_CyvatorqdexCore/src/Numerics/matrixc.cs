@@ -470,12 +470,14 @@ namespace Cyvator.qdex.Core.Numerics {
         }
 
         /// <summary>
-        /// Equality compares the elements, but the hash comes from the reference. Two matrices that
-        /// compare equal can therefore hash differently, so they should not be used as dictionary
-        /// keys.
+        /// The element hashes are summed, because dense and sparse storage enumerate in different
+        /// orders but compare equal.
         /// </summary>
         public override int GetHashCode() {
-            return base.GetHashCode();
+            int hash = value.RowCount * 31 + value.ColumnCount;
+            foreach (var element in value.Enumerate())
+                hash = unchecked(hash + element.GetHashCode());
+            return hash;
         }
         public static matrixc operator +(matrixc lhs, matrixc rhs) {
             return new matrixc(lhs.value + rhs.value);

@@ -685,9 +685,12 @@ namespace Cyvator.qdex.Core.Numerics
 
         public override int GetHashCode()
         {
-            // The hash is the reference hash, while == compares contents. Equal matrices can
-            // therefore hash differently, and using matrixf as a dictionary key goes by reference.
-            return base.GetHashCode();
+            // The element hashes are summed, because dense and sparse storage enumerate in
+            // different orders but compare equal.
+            int hash = value.RowCount * 31 + value.ColumnCount;
+            foreach (float element in value.Enumerate())
+                hash = unchecked(hash + element.GetHashCode());
+            return hash;
         }
 
         public static matrixf operator +(matrixf lhs, matrixf rhs)

@@ -244,11 +244,16 @@ namespace Cyvator.qdex.Core.Numerics
         }
 
         /// <summary>
-        /// The hash is per instance while equality is by content, as for vectorf and vectorc.
+        /// The hash is taken from the elements, matching equality by content, dense or sparse.
         /// </summary>
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            int hash = value.Count;
+            foreach (double element in value)
+            {
+                hash = unchecked(hash * 31 + element.GetHashCode());
+            }
+            return hash;
         }
 
         public static vector operator +(vector lhs, vector rhs)

@@ -219,9 +219,13 @@ namespace Cyvator.qdex.Core.Numerics
         }
         public override int GetHashCode()
         {
-            // Uses reference hashing while equality is by value, so equal vectors may hash
-            // differently.
-            return base.GetHashCode();
+            // Taken from the elements, matching equality by value, dense or sparse.
+            int hash = value.Count;
+            foreach (Complex element in value)
+            {
+                hash = unchecked(hash * 31 + element.GetHashCode());
+            }
+            return hash;
         }
 #endregion
 #region Arithmetic operators
