@@ -381,9 +381,16 @@ namespace Cyvator.qdex.Core.Models
             if (array == null) {
                 array = new QPoint[Points.Capacity];
             }
-            // Works on a snapshot so the scan sees a fixed set of points and count.
-            Points.CopyTo(array, 0);
-            int count = Points.Count;
+            // Works on a snapshot so the scan sees a fixed set of points and count, both taken
+            // under the buffer's lock.
+            int count;
+            Points.Lock();
+            try {
+                count = Points.Count;
+                Points.CopyUnlockedTo(array, 0);
+            } finally {
+                Points.Unlock();
+            }
 
             xRange = default(QAxisRange);
             yRange = default(QAxisRange);
