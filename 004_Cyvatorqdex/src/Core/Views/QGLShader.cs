@@ -79,8 +79,12 @@ namespace Cyvator.qdex.Core.Views
     {
       if (!disposed)
       {
-        // Deletes even when finalizing or never compiled, with ID then INVALID_OBJECT_ID.
-        GL.DeleteShader(ID);
+        // Deletes only when disposing explicitly, since a finalizer thread has no GL context; a
+        // shader never compiled has ID INVALID_OBJECT_ID.
+        if (disposing)
+        {
+          GL.DeleteShader(ID);
+        }
         disposed = true;
       }
       base.Dispose(disposing); 
