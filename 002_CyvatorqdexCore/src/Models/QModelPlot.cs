@@ -91,6 +91,8 @@ namespace Cyvator.qdex.Core.Models
 		public override void StyleChanged()
 		{
 			aspectRatio = ((IQStyleSetReader)Style).GetStyle(QStyleKey.AspectRatio, DefaultAspectRatio);
+			// ScaleX depends on the ratio, so the next ComputeTransformParameters rebuilds it.
+			minXOld = float.NaN;
 			base.StyleChanged();
 		}
 
@@ -604,8 +606,8 @@ namespace Cyvator.qdex.Core.Models
 				maxY = (float)YAxis.Max;
 			}
 
-			// The transform is recomputed only when the visible bounds change. A change of aspect
-			// ratio alone does not refresh ScaleX until the bounds move.
+			// The transform is recomputed only when the visible bounds change, or after
+			// StyleChanged, which may change the aspect ratio.
 			if (minX != minXOld || minY != minYOld || maxX != maxXOld || maxY != maxYOld) {
 				// Maps the range to [-1,1] on Y and to [-aspectRatio, aspectRatio] on X. For
 				// example, X 0..10 at 0.75 gives offset -5 and scale 0.15.
