@@ -220,6 +220,7 @@ namespace Cyvator.qdex.Play.Droid.Views
 
             if (Children != null)
             {
+                View previousView = null;
                 for (int i = 0; i < Children.Count; i++)
                 {
                     IQView child = Children[i];
@@ -320,15 +321,14 @@ namespace Cyvator.qdex.Play.Droid.Views
                         relativeContainer.AddView(footerContainer);
                         footerContainer.LayoutParameters = footerContainerLayout;
 
-                        if (i == 0)
+                        if (previousView == null)
                         {
                             footerContainerLayout.AddRule(LayoutRules.AlignParentTop);
                         }
                         else
                         {
-                            // The previous child's native view must be non-null here. A child
-                            // skipped above because its view was null would make this throw.
-                            footerContainerLayout.AddRule(LayoutRules.Below, ((View)Children[i - 1].NativeView).Id);
+                            // The previous child is the last one that had a native view.
+                            footerContainerLayout.AddRule(LayoutRules.Below, previousView.Id);
                         }
 
                         LinearLayout.LayoutParams childLayoutParams = new LinearLayout.LayoutParams(layoutParams);
@@ -338,14 +338,15 @@ namespace Cyvator.qdex.Play.Droid.Views
 
                         footerContainer.AddView(childView);
                     }
-                    else if (i == 0)
+                    else if (previousView == null)
                     {
                         layoutParams.AddRule(LayoutRules.AlignParentTop);
                     }
                     else
                     {
-                        layoutParams.AddRule(LayoutRules.Below, ((View)Children[i - 1].NativeView).Id);
+                        layoutParams.AddRule(LayoutRules.Below, previousView.Id);
                     }
+                    previousView = childView;
                 }
             }
         }
