@@ -129,7 +129,11 @@ namespace Cyvator.qdex.Play.Droid.Views
             {
                 QAndroidContext.CurrentContext.RunOnUiThread(() =>
                 {
-                    checkBox.Text = text;
+                    var box = checkBox;
+                    if (box != null)
+                    {
+                        box.Text = text;
+                    }
                 });
             }
         }
