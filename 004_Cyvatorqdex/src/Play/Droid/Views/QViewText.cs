@@ -445,7 +445,7 @@ namespace Cyvator.qdex.Play.Droid.Views
                 {
                     try
                     {
-                        t = Typeface.CreateFromAsset(QAndroidContext.CurrentContext.Assets, "fonts/" + formatting.Font + ".ttf");
+                        t = Typeface.CreateFromAsset(QAndroidContext.CurrentContext.Assets, "fonts/" + System.IO.Path.GetFileNameWithoutExtension(formatting.Font) + ".ttf");
                     }
                     catch (System.Exception e)
                     {
