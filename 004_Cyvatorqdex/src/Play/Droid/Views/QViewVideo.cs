@@ -419,7 +419,7 @@ namespace Cyvator.qdex.Play.Droid.Views
                 // px wide container gets a height of 562. A zero video width gives infinity or
                 // NaN.
                 aspectRatio = ((float)player.VideoHeight) / ((float)player.VideoWidth);
-                videoContainer.LayoutParameters.Height = (int)(videoContainer.LayoutParameters.Width * aspectRatio);
+                UpdateChildrenWidths();
                 int duration = player.Duration;
                 seeker.Max = duration;
                 // The prepared flag is set before UpdateVideoState, because every play, pause and
@@ -477,8 +477,14 @@ namespace Cyvator.qdex.Play.Droid.Views
         public void UpdateChildrenWidths()
         {
             // Keeps the height proportional to the width, using the default ratio of 0.75 until
-            // the video is prepared.
-            videoContainer.LayoutParameters.Height = (int)(videoContainer.LayoutParameters.Width * aspectRatio);
+            // the video is prepared. A negative MatchParent or WrapContent width is replaced by the
+            // measured or screen width.
+            int width = videoContainer.LayoutParameters.Width;
+            if (width < 0)
+            {
+                width = videoContainer.Width > 0 ? videoContainer.Width : videoContainer.Resources.DisplayMetrics.WidthPixels;
+            }
+            videoContainer.LayoutParameters.Height = (int)(width * aspectRatio);
         }
 
         /// <summary>
