@@ -63,6 +63,26 @@ namespace Cyvatorqdex.Tests
             }
         }
 
+        [Fact]
+        public async Task TheCurrentLogOfASessionWithoutACrashIsUploadedAndDeleted()
+        {
+            using (var server = QdexServerProcess.Start())
+            {
+                QTestApp.Start(server);
+                QHttpEndpoints.LogsUrl = server.Url;
+                // No crash in this session: the app never wrote a pending list.
+                File.Delete(Path.Combine(QContext.FileManager.TemporaryDirectory, "pending_logs.txt"));
+                var session = (IQDiagnosticsManager)Activator.CreateInstance(QContext.DiagnosticsManager.GetType(), true);
+                session.LogToFile("the session without a crash");
+                var name = session.SessionID.ToString().ToUpperInvariant() + ".log";
+
+                await session.UploadCurrentLogFileAsync();
+
+                Assert.Contains("the session without a crash", File.ReadAllText(Path.Combine(server.DataDirectory, "logs", name)));
+                Assert.False(File.Exists(Path.Combine(QContext.FileManager.TemporaryDirectory, name)));
+            }
+        }
+
         /// <summary>
         /// As the switch on the account options screen saves it.
         /// </summary>

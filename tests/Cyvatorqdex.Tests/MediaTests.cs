@@ -97,6 +97,19 @@ namespace Cyvatorqdex.Tests
         }
 
         [Fact]
+        public void ReadingsMailedToATableOfRecipientsGoToTheMailApp()
+        {
+            // With only the table of recipients given, the copy tables keep their default.
+            ReadChangedModule("'teacher@school.example', 'lab@school.example'", "{'teacher@school.example'}", host =>
+            {
+                host.Send("swipe left");
+                host.Send("swipe left");
+                host.Send("wait \"Mail the readings\"");
+                Assert.Contains("email [\"teacher@school.example\"] cc [] bcc [] subject \"Sensor readings\"", host.Send("tap \"Mail the readings\""));
+            });
+        }
+
+        [Fact]
         public void VideoPlaysAndPausesOnTaps()
         {
             using (var host = OpenModule())

@@ -35,6 +35,18 @@ namespace Cyvatorqdex.Tests
         }
 
         [Fact]
+        public void FloatRandomsWithoutARangeLieBetweenZeroAndOne()
+        {
+            vectorf v = vectorf.random(1000);
+            Assert.InRange(v.min(), 0f, 1f);
+            Assert.InRange(v.max(), 0f, 1f);
+            foreach (float x in matrixf.random(30, 30).ToArray())
+            {
+                Assert.InRange(x, 0f, 1f);
+            }
+        }
+
+        [Fact]
         public void ComplexVectorFromPartsOfDifferentLengthsIsRejected()
         {
             var e = Assert.Throws<ArgumentException>(() => new vectorc(new vector(1.0, 2.0), new vector(1.0)));

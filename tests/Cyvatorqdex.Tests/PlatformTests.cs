@@ -150,6 +150,61 @@ namespace Cyvatorqdex.Tests
         }
 
         [Fact]
+        public void DemultiplexerWithAnOutputCountSplitsTheSimulationsVectorOverItsProbes()
+        {
+            QDocumentRoot root = QTestPage.LoadDocumentFromXml(Data("demux.xml"));
+            var simulation = Descendants(root.Model).OfType<QModelSimulation>().Single();
+            var series = Descendants(root.Model).OfType<QModelDataSeriesPoint>().ToDictionary(s => s.Name);
+
+            simulation.Start();
+            Assert.True(SpinWait.SpinUntil(() => simulation.IsStopped(), 10000));
+            // outputs="2" with two probes: the first element reaches the first probe, the second the second.
+            foreach (var (name, value) in new[] { ("first", 1.5f), ("second", -2f) })
+            {
+                var points = new QPoint[series[name].Points.Count];
+                series[name].Points.CopyTo(points, 0);
+                Assert.NotEmpty(points);
+                Assert.All(points, point => Assert.Equal(value, point.Y));
+            }
+            root.Close();
+        }
+
+        [Fact]
+        public void SolverAtAThirdOfTheSimulationRateStartsAndSamples()
+        {
+            QDocumentRoot root = QTestPage.LoadDocumentFromXml(Data("rates.xml"));
+            var simulation = Descendants(root.Model).OfType<QModelSimulation>().Single();
+            var series = Descendants(root.Model).OfType<QModelDataSeriesPoint>().Single();
+
+            // A solver period of 0.3 over a base of 0.1, whose quotient is 2.9999999999999996 in doubles.
+            simulation.Start();
+            Assert.True(SpinWait.SpinUntil(() => simulation.IsStopped() && series.Points.Count > 0, 10000));
+            var points = new QPoint[series.Points.Count];
+            series.Points.CopyTo(points, 0);
+            Assert.All(points, point => Assert.Equal(2f, point.Y));
+            root.Close();
+        }
+
+        [Fact]
+        public void IntegratorWithAnUnwiredResetInputIntegratesItsInput()
+        {
+            QDocumentRoot root = QTestPage.LoadDocumentFromXml(Data("unwired.xml"));
+            var simulation = Descendants(root.Model).OfType<QModelSimulation>().Single();
+            var series = Descendants(root.Model).OfType<QModelDataSeriesPoint>().Single();
+
+            simulation.Start();
+            Assert.True(SpinWait.SpinUntil(() => simulation.IsStopped() && series.Points.Count > 40, 10000));
+            var points = new QPoint[series.Points.Count];
+            series.Points.CopyTo(points, 0);
+            // The reset input reads 0, so the output is the integral of 1: the time itself.
+            foreach (var point in points)
+            {
+                Assert.Equal(point.X, point.Y, 1);
+            }
+            root.Close();
+        }
+
+        [Fact]
         public async Task AsyncTcpDriverListensAndAcceptsAPeer()
         {
             var port = QTestApp.FreeLoopbackPort();
@@ -168,6 +223,75 @@ namespace Cyvatorqdex.Tests
                 accepted.Close();
             }
             listening.Close();
+        }
+
+        [Fact]
+        public void OldStreamFlushesMoreThanItsSendBufferAndSwapsShortsToBigEndian()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            var stream = new QOldStream();
+            // A send buffer of 4 bytes, so the 6 bytes of three shorts go out in more than one piece.
+            Assert.True(stream.Connect(new Uri("tcpip://127.0.0.1:" + port), false, 4, 8192));
+            using (var peer = listener.AcceptTcpClient())
+            {
+                stream.SetSwapBytes(true);
+                Assert.Equal(3, stream.SendShorts(new short[] { 0x0102, 0x0304, 0x0506 }));
+                Assert.True(stream.Flush());
+                var bytes = new byte[6];
+                for (var read = 0; read < 6; )
+                {
+                    read += peer.GetStream().Read(bytes, read, 6 - read);
+                }
+                Assert.Equal(new byte[] { 1, 2, 3, 4, 5, 6 }, bytes);
+
+                peer.GetStream().Write(bytes, 0, 6);
+                var shorts = new short[3];
+                Assert.Equal(3, stream.ReceiveShortArray(shorts));
+                Assert.Equal(new short[] { 0x0102, 0x0304, 0x0506 }, shorts);
+            }
+            stream.Close();
+            listener.Stop();
+        }
+
+        [Fact]
+        public async Task DownloadGoesToTheFileItsPathNamesOrUnderItsNameIntoTheDocumentsFolder()
+        {
+            QTestApp.StartWithoutServer();
+            var url = "http://127.0.0.1:" + QTestApp.FreeLoopbackPort() + "/";
+            var listener = new HttpListener();
+            listener.Prefixes.Add(url);
+            listener.Start();
+            var body = System.Text.Encoding.UTF8.GetBytes("1,2,3");
+            var served = Task.Run(async () =>
+            {
+                for (var i = 0; i < 2; i++)
+                {
+                    var context = await listener.GetContextAsync();
+                    context.Response.ContentType = "text/csv";
+                    context.Response.AddHeader("Content-Disposition", "attachment; filename=served.csv");
+                    await context.Response.OutputStream.WriteAsync(body, 0, body.Length);
+                    context.Response.Close();
+                }
+            });
+            var documents = QContext.FileManager.GetFullPath("/documents", out bool isRoot);
+            using (var client = QContext.Container.Resolve<IQRestClient>())
+            using (var responses = new System.Collections.Concurrent.BlockingCollection<QRestResponse>())
+            {
+                client.AddDownloadCallback(responses.Add);
+
+                client.Download(url + "readings", "downloads/readings.csv", true);
+                Assert.True(responses.TryTake(out QRestResponse toFile, 20000));
+                Assert.Equal("1,2,3", File.ReadAllText(Path.Combine(documents, "downloads", "readings.csv")));
+
+                // With no path, the file keeps the name the server gives it, in the documents folder.
+                client.Download(url + "readings", "", true);
+                Assert.True(responses.TryTake(out QRestResponse toFolder, 20000));
+                Assert.Equal("1,2,3", File.ReadAllText(Path.Combine(documents, "served.csv")));
+            }
+            await served;
+            listener.Stop();
         }
 
         private static IEnumerable<IQModel> Descendants(IQModelGroup group)

@@ -111,6 +111,8 @@ namespace Cyvatorqdex.Tests
                     var screen = host.Send("tap \"A Broken Module\"");
                     Assert.Contains("activity QDocumentReadingActivity", screen);
                     Assert.Contains("'A Broken Module' contains errors and could not be opened.", screen);
+                    // No document, so no module menu yet: picking it leaves the alert as it is.
+                    Assert.Contains("could not be opened.", host.Send("menu \"Text Size\""));
                     Assert.Contains("could not be opened.", host.Send("tap OK"));
                     screen = host.Send("tap OK");
                     Assert.Contains("activity QLibraryActivity", screen);
