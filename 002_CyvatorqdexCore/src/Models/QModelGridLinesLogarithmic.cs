@@ -78,7 +78,8 @@ namespace Cyvator.qdex.Core.Models
                 double expDiff = (hiExp - loExp);
                 int majorGridSteps = 0;
 
-                // If no step size is stored, or the stored one yields too many lines or none, compute a new step size.
+                // If no step size is stored, or the stored one yields no lines or more than Major holds
+                // with the two extra end lines, compute a new step size.
                 if (stepSize == 0.0)
                 {
                     majorGridSteps = ComputeNumGridSteps(loExp, hiExp, out stepSize);
@@ -86,7 +87,7 @@ namespace Cyvator.qdex.Core.Models
                 else
                 {
                     majorGridSteps = (int)(expDiff / stepSize);
-                    if (majorGridSteps > MaximumMajorLines || majorGridSteps < 1)
+                    if (majorGridSteps > MaximumMajorLines - 2 || majorGridSteps < 1)
                     {
                         majorGridSteps = ComputeNumGridSteps(loExp, hiExp, out stepSize);
                     }
