@@ -306,7 +306,7 @@ namespace Cyvator.qdex.Core.Parser
                 }
                 // Same rule as for points: more colors than the buffer holds replaces it with one
                 // sized to the new data.
-                if (colorData.count > sp.Colors.Count)
+                if (colorData.count > sp.Colors.Capacity)
                 {
                     // Expand the circular buffer
                     sp.Colors = new QCircularBufferColor(colorData.count);
