@@ -388,7 +388,6 @@ namespace Cyvator.qdex.Core.Parser
                 var settings = new XmlReaderSettings();
                 settings.IgnoreProcessingInstructions = true;
                 settings.IgnoreComments = true;
-                settings.IgnoreWhitespace = true;
                 settings.CloseInput = closeInput;
                 // Sharing the parser's name table means element names from included files are
                 // atomized into the same table as the main document.
@@ -410,7 +409,6 @@ namespace Cyvator.qdex.Core.Parser
                 var settings = new XmlReaderSettings();
                 settings.IgnoreProcessingInstructions = true;
                 settings.IgnoreComments = true;
-                settings.IgnoreWhitespace = true;
                 settings.CloseInput = closeInput;
                 settings.NameTable = nameTable;
                 return XmlReader.Create(documentReader, settings);
