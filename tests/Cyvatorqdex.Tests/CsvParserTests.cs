@@ -23,6 +23,19 @@ namespace Cyvatorqdex.Tests
         }
 
         [Fact]
+        public void InlineTableRowsOfOneUnquotedFieldAreSplitAtTheRowDelimiter()
+        {
+            var text = new QFormattedText();
+            text.Append("Force;10;20");
+            var parser = new QFormattedCsvParser(text);
+
+            Assert.Equal(new[] { "Force" }, Array.ConvertAll(parser.ReadFields(), f => f.Text));
+            Assert.Equal(new[] { "10" }, Array.ConvertAll(parser.ReadFields(), f => f.Text));
+            Assert.Equal(new[] { "20" }, Array.ConvertAll(parser.ReadFields(), f => f.Text));
+            Assert.Empty(parser.ReadFields());
+        }
+
+        [Fact]
         public void QuoteInsideAFieldIsReportedWithItsLineAndColumn()
         {
             var parser = new QCsvParser("1,2\n3,4x\"5\n");

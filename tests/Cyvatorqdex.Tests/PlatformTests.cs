@@ -76,6 +76,55 @@ namespace Cyvatorqdex.Tests
         }
 
         [Fact]
+        public void ImageWithAnEndTagInAParagraphIsRead()
+        {
+            var file = Path.Combine(Path.GetTempPath(), "image-end-tag.xml");
+            File.WriteAllText(file, File.ReadAllText(Data("document.xml").LocalPath).Replace("<b>lever</b>", "<b>lever</b><image src=\"lever.png\"></image>"));
+
+            QDocumentRoot root = QContext.Container.Resolve<IQParser>().Parse(new Uri(file));
+            var paragraph = Descendants(root.Model).OfType<QModelText>().First(t => t.Text.StartsWith("A lever"));
+            Assert.Equal("A lever_ turns a small force into a large one.", paragraph.Text);
+            File.Delete(file);
+        }
+
+        [Fact]
+        public void FormattedTextKeepsTheSpaceBetweenTwoFormattedWords()
+        {
+            var text = new QModelText();
+            text.FormattedText = "<b>Force</b> <i>F</i>";
+            Assert.Equal("Force F", text.Text);
+            text.SetFormattedText("<b>Force</b> <i>F</i>", true);
+            Assert.Equal("Force F", text.Text);
+        }
+
+        [Fact]
+        public void SeriesKeepsItsCapacityWhenItsDataHasFewerRows()
+        {
+            var file = Path.Combine(Path.GetTempPath(), "series-data.xml");
+            File.WriteAllText(file, File.ReadAllText(Data("simulation.xml").LocalPath)
+                .Replace("<series name=\"out\" capacity=\"200\"/>", "<series name=\"out\" capacity=\"200\"><data>0 0; 0 0</data></series>"));
+
+            QDocumentRoot root = QTestPage.LoadDocumentFromXml(new Uri(file));
+            var series = Descendants(root.Model).OfType<QModelDataSeriesPoint>().Single();
+            Assert.Equal(200, series.Points.Capacity);
+            root.Close();
+            File.Delete(file);
+        }
+
+        [Fact]
+        public void LogarithmicGridLinesOfAnAxisGrownToSixteenDecadesFitTheirArray()
+        {
+            var gridLines = new QModelGridLinesLogarithmic(null);
+            gridLines.Calculate(1, 1e4);
+            gridLines.Calculate(1, 1e16);
+
+            var major = new float[QModelGridLines.MaximumMajorLines];
+            int count = 0;
+            gridLines.CopyMajor(major, ref count);
+            Assert.InRange(count, 1, QModelGridLines.MaximumMajorLines);
+        }
+
+        [Fact]
         public void DocumentScriptStartsASimulationWhoseProbeFillsThePlotSeries()
         {
             QDocumentRoot root = QTestPage.LoadDocumentFromXml(Data("simulation.xml"));
