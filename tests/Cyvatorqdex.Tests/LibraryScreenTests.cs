@@ -12,7 +12,7 @@ using Xunit.Abstractions;
 namespace Cyvatorqdex.Tests
 {
     /// <summary>
-    /// The library screen on the phone (issue 7, jobs 1 and 2): the server's groups and modules, the
+    /// The library screen on the phone: the server's groups and modules, the
     /// library's menu, a module's download and details, and the feedback cell.
     /// </summary>
     [Collection("Platform")]

@@ -12,7 +12,7 @@ using static Cyvatorqdex.Tests.AccountScreenTests;
 namespace Cyvatorqdex.Tests
 {
     /// <summary>
-    /// Reading a module on the phone (issue 7, jobs 3 and 4): the reader's pages and menu, and the
+    /// Reading a module on the phone: the reader's pages and menu, and the
     /// controls of the server's "A Tour of the Controls" module.
     /// </summary>
     [Collection("Platform")]
@@ -84,7 +84,8 @@ namespace Cyvatorqdex.Tests
                 Assert.Contains("activity QLibraryActivity", screen);
                 Assert.Contains("module_name \"A Tour of the Controls\"", screen);
 
-                // The closing note of issue 7 shows this session as it printed.
+                // When QDEX_READING_SESSION names a file, the transcript of this session is
+                // written there, so the session can be read as it printed.
                 var sessionFile = Environment.GetEnvironmentVariable(SessionFile);
                 if (!string.IsNullOrEmpty(sessionFile))
                 {

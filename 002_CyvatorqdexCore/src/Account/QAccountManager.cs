@@ -345,8 +345,8 @@ namespace Cyvator.qdex.Core.Account
                     // if it does not deserialize, the resulting exception is shown through the
                     // catch block below.
                     var data = response.Content.ReadAsStringAsync().Result;
-                    var resposeModel = JsonConvert.DeserializeObject<QAuthenticationErrorResponseModel>(data);
-                    throw new Exception(resposeModel.ErrorDescription);
+                    var responseModel = JsonConvert.DeserializeObject<QAuthenticationErrorResponseModel>(data);
+                    throw new Exception(responseModel.ErrorDescription);
                 }
             }
             catch (Exception e)
@@ -379,14 +379,14 @@ namespace Cyvator.qdex.Core.Account
                     var response = await httpClient.PostAsync(QHttpEndpoints.ApiAuthenticationUrl, content, false);
                     if (response.StatusCode == HttpStatusCode.OK)
                     {
-                        var reponseModel = JsonConvert.DeserializeObject<QAccessTokenResponseModel>(await response.Content.ReadAsStringAsync());
-                        StoreToken(reponseModel);
+                        var responseModel = JsonConvert.DeserializeObject<QAccessTokenResponseModel>(await response.Content.ReadAsStringAsync());
+                        StoreToken(responseModel);
 
                         // Consent flags from the token response are copied into the app state so
                         // they persist along with it.
                         var appState = stateManager.Value.CurrentAppState;
-                        appState.IsDataConsentGiven = reponseModel.IsDataConsentGiven;
-                        appState.IsEmailConsentGiven = reponseModel.IsEmailConsentGiven;
+                        appState.IsDataConsentGiven = responseModel.IsDataConsentGiven;
+                        appState.IsEmailConsentGiven = responseModel.IsEmailConsentGiven;
                         stateManager.Value.SaveAppState(appState);
 
                         NotifyUserLoggedIn(true);
@@ -398,10 +398,10 @@ namespace Cyvator.qdex.Core.Account
                         // so they hear about it even if parsing throws.
                         NotifyUserLoggedIn(false);
                         var data = response.Content.ReadAsStringAsync().Result;
-                        QAuthenticationErrorResponseModel resposeModel = null;
+                        QAuthenticationErrorResponseModel responseModel = null;
                         try
                         {
-                            resposeModel = JsonConvert.DeserializeObject<QAuthenticationErrorResponseModel>(data);
+                            responseModel = JsonConvert.DeserializeObject<QAuthenticationErrorResponseModel>(data);
                         }
                         catch (Exception deserializeException)
                         {
@@ -410,10 +410,10 @@ namespace Cyvator.qdex.Core.Account
                             // being unavailable rather than showing the parse error.
                             throw new QException(CoreResources.ServerUnavailableMessage);
                         }
-                        // If the body parses but is the JSON literal null, resposeModel is null
+                        // If the body parses but is the JSON literal null, responseModel is null
                         // and this line throws a NullReferenceException, which the catch below
                         // shows as a message.
-                        throw new Exception(resposeModel.ErrorDescription);
+                        throw new Exception(responseModel.ErrorDescription);
                     }
                 }
             }
@@ -696,17 +696,17 @@ namespace Cyvator.qdex.Core.Account
                     else
                     {
                         var data = response.Content.ReadAsStringAsync().Result;
-                        QAuthenticationErrorResponseModel resposeModel = null;
+                        QAuthenticationErrorResponseModel responseModel = null;
                         try
                         {
-                            resposeModel = JsonConvert.DeserializeObject<QAuthenticationErrorResponseModel>(data);
+                            responseModel = JsonConvert.DeserializeObject<QAuthenticationErrorResponseModel>(data);
                         }
                         catch (Exception deserializeException)
                         {
                             QLog.Write(this, deserializeException.Message, QLogLevel.Information);
                             throw new QException(CoreResources.ServerUnavailableMessage);
                         }
-                        throw new Exception(resposeModel.ErrorDescription);
+                        throw new Exception(responseModel.ErrorDescription);
                     }
                 }
             }
@@ -748,17 +748,17 @@ namespace Cyvator.qdex.Core.Account
                     else
                     {
                         var data = response.Content.ReadAsStringAsync().Result;
-                        QAuthenticationErrorResponseModel resposeModel = null;
+                        QAuthenticationErrorResponseModel responseModel = null;
                         try
                         {
-                            resposeModel = JsonConvert.DeserializeObject<QAuthenticationErrorResponseModel>(data);
+                            responseModel = JsonConvert.DeserializeObject<QAuthenticationErrorResponseModel>(data);
                         }
                         catch (Exception deserializeException)
                         {
                             QLog.Write(this, deserializeException.Message, QLogLevel.Information);
                             throw new QException(CoreResources.ServerUnavailableMessage);
                         }
-                        throw new Exception(resposeModel.ErrorDescription);
+                        throw new Exception(responseModel.ErrorDescription);
                     }
                 }
             }

@@ -84,11 +84,11 @@ namespace Cyvator.qdex.Core.Bindings
             if (ea.AttributeType == typeof(QBindingEventAttribute))
             {
                 var name = QBindingAttributeHelper.GetBindingEventName(ea);
-                var delegat = FindCorrespondingDelegate(name, methods);
+                var delegateMethod = FindCorrespondingDelegate(name, methods);
 
-                if (delegat != null)
+                if (delegateMethod != null)
                 {
-                    var tuple = new Tuple<EventInfo, MethodInfo>(e, delegat);
+                    var tuple = new Tuple<EventInfo, MethodInfo>(e, delegateMethod);
                     switch (QBindingAttributeHelper.GetBindingDirection<QBindingEventAttribute>(ea))
                     {
                         case QBindingDirection.ModelToView:

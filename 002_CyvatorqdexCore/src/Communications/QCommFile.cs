@@ -103,10 +103,10 @@ namespace Cyvator.qdex.Core.Communications
                 }
             }
             
-            bool fromBook;
-            // The local path is resolved through the file manager. The fromBook result is not
+            bool isRoot;
+            // The local path is resolved through the file manager. The isRoot result is not
             // used.
-            string filepath = QContext.FileManager.GetFullPath(uri.LocalPath, out fromBook);
+            string filepath = QContext.FileManager.GetFullPath(uri.LocalPath, out isRoot);
             file = files.Value.Open(filepath, mode, access, share);
         }
 

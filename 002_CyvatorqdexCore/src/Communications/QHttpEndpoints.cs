@@ -19,7 +19,7 @@ namespace Cyvator.qdex.Core.Communications
 
         private static readonly string LOGS_URL_DEFAULT = REPO_URL_PRODUCTION;
         private static readonly string REGISTRATION_RELATIVE_URL_DEFAULT = "api/v2/account/register";
-        private static readonly string AUTHENTICATON_RELATIVE_URL_DEFAULT = "Play/Login";
+        private static readonly string AUTHENTICATION_RELATIVE_URL_DEFAULT = "Play/Login";
         private static readonly string API_VIEW_PROFILE_RELATIVE_URL_DEFAULT = "api/v2/account/info";
         private static readonly string API_UPDATE_PROFILE_RELATIVE_URL_DEFAULT = "api/v2/account/update";
         private static readonly string API_CHANGE_PASSWORD_RELATIVE_URL_DEFAULT = "api/v2/account/change_password";
@@ -64,7 +64,7 @@ namespace Cyvator.qdex.Core.Communications
         public static string RegistrationRelativeUrl { get; set; } = REGISTRATION_RELATIVE_URL_DEFAULT;
         public static string RegistrationUrl => RepoUrl + RegistrationRelativeUrl;
 
-        public static string AuthenticationRelativeUrl { get; set; } = AUTHENTICATON_RELATIVE_URL_DEFAULT;
+        public static string AuthenticationRelativeUrl { get; set; } = AUTHENTICATION_RELATIVE_URL_DEFAULT;
         public static string AuthenticationUrl => RepoUrl + AuthenticationRelativeUrl;
 
         public static string ApiAuthenticationRelativeUrl { get; set; } = API_AUTHENTICATION_RELATIVE_URL_DEFAULT;

@@ -23,21 +23,21 @@ namespace Cyvator.qdex.Core.Data
 
         public IEnumerator<QColor> GetEnumerator()
         {
-            return new MatrixtoColorEnumerator(data);
+            return new MatrixToColorEnumerator(data);
         }
 
         IEnumerator IEnumerable.GetEnumerator()
         {
-            return new MatrixtoColorEnumerator(data);
+            return new MatrixToColorEnumerator(data);
         }
 
-        private class MatrixtoColorEnumerator : IEnumerator<QColor>
+        private class MatrixToColorEnumerator : IEnumerator<QColor>
         {
             private int position;
             private matrixf data;
 
 
-            public MatrixtoColorEnumerator(matrixf data)
+            public MatrixToColorEnumerator(matrixf data)
             {
                 this.data = data;
                 this.position = 0;

@@ -22,21 +22,21 @@ namespace Cyvator.qdex.Core.Data
 
         public IEnumerator<QPoint> GetEnumerator()
         {
-            return new MatrixtoPointEnumerator(data);
+            return new MatrixToPointEnumerator(data);
         }
 
         IEnumerator IEnumerable.GetEnumerator()
         {
-            return new MatrixtoPointEnumerator(data);
+            return new MatrixToPointEnumerator(data);
         }
 
-        private class MatrixtoPointEnumerator : IEnumerator<QPoint>
+        private class MatrixToPointEnumerator : IEnumerator<QPoint>
         {
             private int position;
             private matrixf data;
 
 
-            public MatrixtoPointEnumerator(matrixf data)
+            public MatrixToPointEnumerator(matrixf data)
             {
                 this.data = data;
                 this.position = 0;

@@ -314,9 +314,9 @@ namespace Cyvator.qdex.Core.Numerics
             // non-negative. With count 4 and shift -5: -5 % 4 = -1, plus 4 = 3, so result[0] =
             // value[3]. With shift 1, result[0] = value[1].
             shift = shift % value.Count + value.Count;
-            colors fuzzyvec = new colors(value.Count);
-            for (int i = 0; i < value.Count; i++) fuzzyvec.value[i] = value[(i + shift) % value.Count];
-            return fuzzyvec;
+            colors shifted = new colors(value.Count);
+            for (int i = 0; i < value.Count; i++) shifted.value[i] = value[(i + shift) % value.Count];
+            return shifted;
         }
         /// <summary>
         /// Method to permute a colour vector.

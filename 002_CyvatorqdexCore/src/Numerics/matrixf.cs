@@ -5,8 +5,6 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 
-using Complexf = System.Numerics.Complex;
-
 namespace Cyvator.qdex.Core.Numerics
 {
     /// <summary>

@@ -13,13 +13,12 @@ namespace Cyvator.qdex.Core.Parser
   {
 
     /// <summary>
-    /// The parameter is spelled preserveWhitspace; named arguments must match that spelling
-    /// exactly.
+    /// Parses a string of inline text into formatted text.
     /// </summary>
-    QFormattedText Parse( IQModel model, string text, bool preserveWhitspace = false, QValidationEventHandler validationCallback = null );
+    QFormattedText Parse( IQModel model, string text, bool preserveWhitespace = false, QValidationEventHandler validationCallback = null );
     /// <summary>
     /// Reads from an XmlReader subtree instead of a string, and also takes a list of dynamic spans.
     /// </summary>
-    QFormattedText PreParse( XmlReader subtreeReader, IList<QFormattedDynamicSpan> dynamicSpans, bool preserveWhitspace = false, QValidationEventHandler validationCallback = null );
+    QFormattedText PreParse( XmlReader subtreeReader, IList<QFormattedDynamicSpan> dynamicSpans, bool preserveWhitespace = false, QValidationEventHandler validationCallback = null );
   }
 }

@@ -16,7 +16,7 @@ namespace Cyvator.qdex.Core.Services {
     /// </summary>
     void GetImageCacheForImageSource( string imageSource );
     void GetImageCacheForImageSource( string imageSource, Action<string, IQImageClientResponse<string>> completionHandler );
-    void GetImageDataForImageSource( string imageSource, Action<string, IQImageClientResponse<byte[]>> completionHanlder );
+    void GetImageDataForImageSource( string imageSource, Action<string, IQImageClientResponse<byte[]>> completionHandler );
 
   }
 

@@ -265,8 +265,8 @@ namespace Cyvator.qdex.Core.Services
         /// the <see cref="OnImageSourceDetermined"/> action will invoke an error.
         /// </summary>
         /// <param name="imageSource">The image source in HTTP/HTTPS format.</param>
-        /// <param name="completionHanlder">The completion callback where the path to the cached image is sent back to the caller.</param>
-        public void GetImageCacheForImageSource(string imageSource, Action<string, IQImageClientResponse<string>> completionHanlder)
+        /// <param name="completionHandler">The completion callback where the path to the cached image is sent back to the caller.</param>
+        public void GetImageCacheForImageSource(string imageSource, Action<string, IQImageClientResponse<string>> completionHandler)
         {
             // Determine if we have a valid image source.
             if (imageSource == null)
@@ -275,7 +275,7 @@ namespace Cyvator.qdex.Core.Services
                 var imageClientResponse = new QImageClientResponse<string>(value: null, error: imageSourceError);
                 // The handler is invoked without a null check, so a null handler throws
                 // NullReferenceException here in the caller's thread.
-                completionHanlder.Invoke(imageSource, imageClientResponse);
+                completionHandler.Invoke(imageSource, imageClientResponse);
                 return;
             }
             
@@ -284,7 +284,7 @@ namespace Cyvator.qdex.Core.Services
             {
                 var imageSourceError = new QException(this, "GetImageCacheForImageSource should only be called for web-based image sources.");
                 var imageClientResponse = new QImageClientResponse<string>(value: null, error: imageSourceError);
-                completionHanlder.Invoke(imageSource, imageClientResponse);
+                completionHandler.Invoke(imageSource, imageClientResponse);
                 return;
             }
 
@@ -339,7 +339,7 @@ namespace Cyvator.qdex.Core.Services
 
                 // An exception thrown by the handler is not caught inside the task, so it goes
                 // unobserved.
-                completionHanlder.Invoke(imageSource, imageClientResponse);
+                completionHandler.Invoke(imageSource, imageClientResponse);
             });
         }
 
@@ -347,8 +347,8 @@ namespace Cyvator.qdex.Core.Services
         /// Downloads the image data from the specified image source if it exists.
         /// </summary>
         /// <param name="imageSource">The image source data in HTTP/HTTPS format.</param>
-        /// <param name="completionHanlder">The completion callback where the image data is sent back to the caller.</param>
-        public void GetImageDataForImageSource(string imageSource, Action<string, IQImageClientResponse<byte[]>> completionHanlder)
+        /// <param name="completionHandler">The completion callback where the image data is sent back to the caller.</param>
+        public void GetImageDataForImageSource(string imageSource, Action<string, IQImageClientResponse<byte[]>> completionHandler)
         {
             // Determine if we have a valid image source.
             if (imageSource == null)
@@ -357,7 +357,7 @@ namespace Cyvator.qdex.Core.Services
                 // NullReferenceException in the caller's thread.
                 var imageSourceError = new ArgumentNullException("imageSource");
                 var imageClientResponse = new QImageClientResponse<byte[]>(value: null, error: imageSourceError);
-                completionHanlder.Invoke(imageSource, imageClientResponse);
+                completionHandler.Invoke(imageSource, imageClientResponse);
                 return;
             }
 
@@ -366,7 +366,7 @@ namespace Cyvator.qdex.Core.Services
             {
                 var imageSourceError = new QException(this, "GetImageDataForImageSource should only be called for web-based image sources.");
                 var imageClientResponse = new QImageClientResponse<byte[]>(value: null, error: imageSourceError);
-                completionHanlder.Invoke(imageSource, imageClientResponse);
+                completionHandler.Invoke(imageSource, imageClientResponse);
                 return;
             }
 
@@ -398,7 +398,7 @@ namespace Cyvator.qdex.Core.Services
                 }
 
                 // Exactly one callback is made for each valid call, on a thread-pool thread.
-                completionHanlder.Invoke(imageSource, imageClientResponse);
+                completionHandler.Invoke(imageSource, imageClientResponse);
             });
         }
     }

@@ -161,9 +161,9 @@ namespace Cyvator.qdex.Core.State
 					// an empty old file becomes "[]".
 					StringBuilder formattedLessonRecords = new StringBuilder("[");
 					string[] oldLessonRecords = file.ReadAllLines(FullOldLocalLearningModulesFilePath);
-					foreach (string oldLesonRecord in oldLessonRecords)
+					foreach (string oldLessonRecord in oldLessonRecords)
 					{
-						formattedLessonRecords.Append(oldLesonRecord + ",");
+						formattedLessonRecords.Append(oldLessonRecord + ",");
 					}
 					formattedLessonRecords.Append("]");
 					// The new file is written before the old one is deleted. If the write throws,

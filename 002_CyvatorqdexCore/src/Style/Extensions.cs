@@ -556,11 +556,11 @@ namespace Cyvator.qdex.Core.Style
             this.value = this.value + increment;
             // When the value reaches 0, Log10 gives negative infinity. The int cast then does not
             // give a real digit count, and the comparison below keeps the old width.
-            int msdsearch = (int)(System.Math.Log10(System.Math.Abs(value))) + 1;
+            int digitCount = (int)(System.Math.Log10(System.Math.Abs(value))) + 1;
             // The width only grows, so zero-padded numbers keep one width even after the counter
             // goes down.
-            if (msdsearch > this.maximumDigits)
-                this.maximumDigits = msdsearch;
+            if (digitCount > this.maximumDigits)
+                this.maximumDigits = digitCount;
         }
     }
 

@@ -11,7 +11,7 @@ namespace Cyvator.qdex.Core.Views
 {
     public abstract class QView : QBindable, IQView
     {
-        protected IQBindable qv;
+        protected IQBindable boundModel;
 
         /// <summary>
         /// Static, so the first view's lookup result is shared by all views. If no helper is
@@ -32,7 +32,7 @@ namespace Cyvator.qdex.Core.Views
 
         protected QView(IQBindable model)
         {
-            qv = model;
+            boundModel = model;
 
             if (helper == null)
             {
@@ -94,10 +94,10 @@ namespace Cyvator.qdex.Core.Views
                 QContext.UIUpdateTimer.RemoveUIUpdateDelegateForPager(QContext.ViewPager, HandleUIUpdate);
             }
 
-            if (qv != null)
+            if (boundModel != null)
             {
-                QViewFactory.UnbindView(this, qv);
-                qv = null;
+                QViewFactory.UnbindView(this, boundModel);
+                boundModel = null;
             }
 
             Dispose();
@@ -110,7 +110,7 @@ namespace Cyvator.qdex.Core.Views
         }
 
         /// <summary>
-        /// qv is cleared only when a native view existed; Unload clears it itself before calling
+        /// boundModel is cleared only when a native view existed; Unload clears it itself before calling
         /// this.
         /// </summary>
         protected virtual void Dispose(bool disposing)
@@ -121,7 +121,7 @@ namespace Cyvator.qdex.Core.Views
                 {
                     NativeView.Dispose();
                     NativeView = null;
-                    qv = null;
+                    boundModel = null;
                 }
             }
         }
@@ -131,11 +131,11 @@ namespace Cyvator.qdex.Core.Views
         public bool StyleNeedsUpdate { get; protected set; }
 
         /// <summary>
-        /// Falls back to EntityName when there is no model or its name is empty. If qv is not an
+        /// Falls back to EntityName when there is no model or its name is empty. If boundModel is not an
         /// IQModel, it also falls back to EntityName.
         /// </summary>
         public string ModelName => 
-            qv == null ? EntityName : (qv as IQModel)?.Name is var name && !string.IsNullOrEmpty(name) ? name : EntityName;
+            boundModel == null ? EntityName : (boundModel as IQModel)?.Name is var name && !string.IsNullOrEmpty(name) ? name : EntityName;
 
         private void HandleUIUpdate()
         {
@@ -164,7 +164,7 @@ namespace Cyvator.qdex.Core.Views
 
         public virtual IQView FindView(IQBindable model)
         {
-            if (model == qv)
+            if (model == boundModel)
                 return this;
             return null;
         }

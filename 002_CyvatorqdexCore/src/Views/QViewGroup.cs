@@ -91,7 +91,7 @@ namespace Cyvator.qdex.Core.Views
         /// </summary>
         public override IQView FindView(IQBindable model)
         {
-            if (qv == model)
+            if (boundModel == model)
             {
                 return this;
             }

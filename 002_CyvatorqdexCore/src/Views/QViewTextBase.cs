@@ -133,12 +133,12 @@ namespace Cyvator.qdex.Core.Views
 						formatting.Styles |= QFormattingStyle.Italic;	
 
 				string fontName;
-				bool gotFonName = Style.TryGetStyle<string>(QStyleKey.FontName, out fontName);
+				bool gotFontName = Style.TryGetStyle<string>(QStyleKey.FontName, out fontName);
 				// A name that is only an extension, such as ".ttf", has an empty base name and is
 				// not used as a font.
 				string noExtName = Path.GetFileNameWithoutExtension (fontName);
 				
-				if (gotFonName && !string.IsNullOrEmpty(fontName) && !string.IsNullOrEmpty (noExtName))
+				if (gotFontName && !string.IsNullOrEmpty(fontName) && !string.IsNullOrEmpty (noExtName))
 				{
 					formatting.Font = fontName;			
 					formatting.Styles |= QFormattingStyle.Font;				

@@ -33,14 +33,14 @@ namespace Cyvator.qdex.Core {
 
       resolvingRepoDnsInProgress = false;
 
-      CanResolveRepoHostname();
+      ResolveRepoHostname();
     }
 
     /// <summary>
     /// The flag under the lock lets only one resolution run; overlapping timer and network-change
     /// calls return at once.
     /// </summary>
-    private static void CanResolveRepoHostname() {
+    private static void ResolveRepoHostname() {
       lock (resolvingDnsLock) {
         if (resolvingRepoDnsInProgress) {
           return;
@@ -77,13 +77,13 @@ namespace Cyvator.qdex.Core {
     }
 
     private static void DnsResolverTimer_OnTimerExpired() {
-      CanResolveRepoHostname();
+      ResolveRepoHostname();
     }
 
     private static void NetworkChange_NetworkAvailabilityChanged(object sender, NetworkAvailabilityEventArgs e) {
       // The timer is stopped so a tick does not fire during the immediate recheck.
       dnsResolverTimer.Stop();
-      CanResolveRepoHostname();
+      ResolveRepoHostname();
       dnsResolverTimer.Start();
     }
   }

@@ -69,15 +69,15 @@ namespace Cyvator.qdex.Core
 
                 // The timer is not stopped when the page goes away, so every time the property is
                 // read another ticking timer is created.
-                QTimer doberTimer = new QTimer() { MillisecondsDueTime = 500, Recurring=true };
-                doberTimer.OnTimerExpired += () =>
+                QTimer elapsedTimeTimer = new QTimer() { MillisecondsDueTime = 500, Recurring=true };
+                elapsedTimeTimer.OnTimerExpired += () =>
                 {
                     // Each tick adds 0.5 s. After 3 ticks the text reads "t = 1.50 s". A click
                     // resets the value to 0, but the label only changes at the next tick.
                     time += 0.5F;
                     buttonModel2.Text = $"t = {time:F2} s";
                 };
-                doberTimer.Start();
+                elapsedTimeTimer.Start();
 
                 buttonModel2.OnClick += () => { time = 0.0F; };
 
@@ -644,13 +644,13 @@ namespace Cyvator.qdex.Core
 
                     // The schema is registered again on every click. The returned id is passed to
                     // Create to choose validation.
-                    int shemaId = readerFactory.RegisterSchema("resource://qdex.Core/Cyvator.qdex.Core.Parser.Resources.QDocument.xsd");
+                    int schemaId = readerFactory.RegisterSchema("resource://qdex.Core/Cyvator.qdex.Core.Parser.Resources.QDocument.xsd");
 
                     // Time VB.NET XmlReader
                     timer.Tic();
                     using (var stream = resolver.GetStream(url))
                     {
-                        var reader = readerFactory.Create(stream, shemaId);
+                        var reader = readerFactory.Create(stream, schemaId);
                         // Only the cost of reading is measured. The reader itself is not disposed.
                         while (reader.Read())
                             ;
@@ -1186,15 +1186,15 @@ namespace Cyvator.qdex.Core
                 cellList.Add(cellr2_2);
                 cellList.Add(cellr2_3);
 
-                QTimer doiterTimer = new QTimer();
+                QTimer highlightTimer = new QTimer();
                 QModelTableData prev = cellr1_1;
-                doiterTimer.MillisecondsDueTime = 1000;
-                doiterTimer.Recurring = true;
+                highlightTimer.MillisecondsDueTime = 1000;
+                highlightTimer.Recurring = true;
                 // WaitForCallbackCompletion is set so that ticks do not overlap, because a tick
                 // both reads and writes prev.
-                doiterTimer.WaitForCallbackCompletion = true;
+                highlightTimer.WaitForCallbackCompletion = true;
                 int index = -1;
-                doiterTimer.OnTimerExpired += () =>
+                highlightTimer.OnTimerExpired += () =>
                 {
                     prev.Style.SetStyle(QStyleKey.ForegroundColor, (QColor)0);
                     // The index starts at -1, so the first tick highlights index 0 and later ticks
@@ -1204,7 +1204,7 @@ namespace Cyvator.qdex.Core
                     prev = cellList[index];
                     prev.Style.SetStyle(QStyleKey.ForegroundColor, unchecked((QColor)0xFFFFFF00));
                 };
-                doiterTimer.Start();
+                highlightTimer.Start();
                 return pageObject;
             }
         }

@@ -1,5 +1,4 @@
 using OpenTK.Graphics.ES20;
-using Cyvator;
 using Cyvator.qdex.Core;
 
 namespace Cyvator.qdex.Core.Views

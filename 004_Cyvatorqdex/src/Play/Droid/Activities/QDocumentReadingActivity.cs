@@ -21,7 +21,6 @@ using Android.Content.Res;
 using Android.Widget;
 using Android.Graphics;
 using Android.Support.V7.Widget;
-using Contr = Cyvator.qdex.Core.QContext;
 using Android.Support.V4.App;
 using Cyvator.qdex.Core.Services;
 using Orientation = Android.Content.Res.Orientation;
@@ -831,26 +830,26 @@ namespace Cyvator.qdex.Play.Droid.Activities
 
                 // The bands are: 0–45 and 316–359 portrait, 46–135 landscape, 136–225 portrait,
                 // 226–315 landscape. For example, 100 maps to landscape.
-                Orientation newOrientaion = Orientation.Undefined;
+                Orientation newOrientation = Orientation.Undefined;
                 if (orientation <= 45)
-                    newOrientaion = Orientation.Portrait;
+                    newOrientation = Orientation.Portrait;
                 else if (orientation <= 135)
-                    newOrientaion = Orientation.Landscape;
+                    newOrientation = Orientation.Landscape;
                 else if (orientation <= 225)
-                    newOrientaion = Orientation.Portrait;
+                    newOrientation = Orientation.Portrait;
                 else if (orientation <= 315)
-                    newOrientaion = Orientation.Landscape;
+                    newOrientation = Orientation.Landscape;
                 else
-                    newOrientaion = Orientation.Portrait; // (orientation <= 360°)
+                    newOrientation = Orientation.Portrait; // (orientation <= 360°)
 
                 // lastOrientation starts at the enum's default, so the first known reading is
                 // reported if it differs from that default.
-                if(newOrientaion != lastOrientation)
+                if(newOrientation != lastOrientation)
                 {
-                    lastOrientation = newOrientaion;
+                    lastOrientation = newOrientation;
                     if (DocumentReadingActivity != null)
                     {
-                        DocumentReadingActivity.DeviceOrientationChanged(newOrientaion);
+                        DocumentReadingActivity.DeviceOrientationChanged(newOrientation);
                     }
                 }
             }

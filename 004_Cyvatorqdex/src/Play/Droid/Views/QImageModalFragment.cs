@@ -344,7 +344,7 @@ namespace Cyvator.qdex.Play.Droid.Views
 				return (float)Math.Sqrt(x * x + y * y);
 			}
 
-			private float DispDistance()
+			private float DisplayDiagonal()
 			{
 				return (float)Math.Sqrt(containerWidth * containerWidth + containerHeight * containerHeight);
 			}
@@ -389,7 +389,7 @@ namespace Cyvator.qdex.Play.Droid.Views
 							// Change in finger distance relative to the screen diagonal, plus one,
 							// squared. For example, diagonal 1000 and a 50 px spread gives 1.05² ≈
 							// 1.10.
-							value = (distance - previousDistance) / this.DispDistance();
+							value = (distance - previousDistance) / this.DisplayDiagonal();
 							previousDistance = distance;
 							value++;
 

@@ -388,18 +388,18 @@ namespace Cyvator.qdex.Play.Droid.Views
                 var range = maxValue - minValue;
                 var engExp = QViewAxisBase.GetCommonEngineeringExponent(minValue, maxValue);
                 var factor = 0.0;
-                var nextMinPosition__ = 0.0f;
-                var nextMaxPosition__ = 0.0f;
+                var nextMinPosition = 0.0f;
+                var nextMaxPosition = 0.0f;
 
                 switch (dimension)
                 {
                     case QAxisDimension.X:
                         y = paint.OffsetVerticalCenterLine(canvas.Height / 2.0f);
-                        nextMinPosition__ = Single.MinValue;
-                        nextMaxPosition__ = canvas.Width;
+                        nextMinPosition = Single.MinValue;
+                        nextMaxPosition = canvas.Width;
 
                         // The note is drawn at the right end, exponent first, and the labels must
-                        // then end before it (nextMaxPosition__).
+                        // then end before it (nextMaxPosition).
                         if (engExp != 0 || model.Type == QAxisType.Logarithmic)
                         {
                             var align = paint.TextAlign;
@@ -414,7 +414,7 @@ namespace Cyvator.qdex.Play.Droid.Views
                             expWidth = paint.MeasureText(mul10);
                             x -= expWidth;
                             canvas.DrawText(mul10, x, y, paint);
-                            nextMaxPosition__ = x;
+                            nextMaxPosition = x;
                             paint.TextAlign = align;
                         }
 
@@ -446,15 +446,15 @@ namespace Cyvator.qdex.Play.Droid.Views
                                 }
                                 var label = position.ToString("G4");
                                 var labelWidth = paint.MeasureText(label);
-                                var minPosition__ = (x - labelWidth / 2.0f);
-                                var maxPosition__ = (x + labelWidth / 2.0f);
+                                var minPosition = (x - labelWidth / 2.0f);
+                                var maxPosition = (x + labelWidth / 2.0f);
 
                                 // A label is drawn only if it clears the previous drawn label and
                                 // the note. The next label must then start after this one ends.
-                                if (minPosition__ > nextMinPosition__ && maxPosition__ < nextMaxPosition__)
+                                if (minPosition > nextMinPosition && maxPosition < nextMaxPosition)
                                 {
                                     canvas.DrawText(label, x, y, paint);
-                                    nextMinPosition__ = maxPosition__;
+                                    nextMinPosition = maxPosition;
                                 }
                             }
                         }
@@ -464,11 +464,11 @@ namespace Cyvator.qdex.Play.Droid.Views
                         // The right edge is inset by a "." width so right-aligned numbers leave
                         // room.
                         x = canvas.Width - paint.MeasureText(".");
-                        // The vertical axis runs top-down in screen terms. nextMinPosition__ is
-                        // the lowest y still free, and nextMaxPosition__ is the bottom of the note
+                        // The vertical axis runs top-down in screen terms. nextMinPosition is
+                        // the lowest y still free, and nextMaxPosition is the bottom of the note
                         // at the top.
-                        nextMinPosition__ = Single.MaxValue;
-                        nextMaxPosition__ = Single.MinValue;
+                        nextMinPosition = Single.MaxValue;
+                        nextMaxPosition = Single.MinValue;
 
                         if (engExp != 0 || model.Type == QAxisType.Logarithmic)
                         {
@@ -482,7 +482,7 @@ namespace Cyvator.qdex.Play.Droid.Views
                             canvas.DrawText(mul10, 0, y, paint);
                             var exp = model.Type == QAxisType.Logarithmic ? "x" : $"{engExp}";
                             canvas.DrawText(exp, (1 + bounds.Width()), y - superscriptOffset, superscriptPaint);
-                            nextMaxPosition__ = y - paint.Ascent();
+                            nextMaxPosition = y - paint.Ascent();
                             paint.TextAlign = align;
                         }
 
@@ -509,11 +509,11 @@ namespace Cyvator.qdex.Play.Droid.Views
                                     position = Math.Round(position * factor, 3);
                                 }
                                 var label = position.ToString("G4");
-                                if (y < nextMinPosition__ && y > nextMaxPosition__)
+                                if (y < nextMinPosition && y > nextMaxPosition)
                                 {
                                     canvas.DrawText(label, x, y, paint);
                                     // The next label must sit at least a full line above this one.
-                                    nextMinPosition__ = y - paint.LineHeight;
+                                    nextMinPosition = y - paint.LineHeight;
                                 }
                             }
                         }

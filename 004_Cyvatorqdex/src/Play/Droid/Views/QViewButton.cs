@@ -9,7 +9,7 @@ using Cyvator.qdex.Core.Models;
 using Cyvator.qdex.Core.Style;
 using Cyvator.qdex.Play.Droid.Activities;
 using Unity;
-using view = Cyvator.qdex.Core.Bindings;
+using bindings = Cyvator.qdex.Core.Bindings;
 
 namespace Cyvator.qdex.Play.Droid.Views
 {
@@ -35,7 +35,7 @@ namespace Cyvator.qdex.Play.Droid.Views
     #region Constructors
 
     [Unity.InjectionConstructorAttribute]
-    public QViewButton(view.IQButton model) : base(model)
+    public QViewButton(bindings.IQButton model) : base(model)
     {
       // If the model is not an IQModelButton this is null and Initialize fails reading Name.
       this.modelButton = model as IQModelButton;
@@ -113,10 +113,10 @@ namespace Cyvator.qdex.Play.Droid.Views
           float borderSize;
           if (this.Style.TryGetStyle(QStyleKey.BorderColor, out borderColor) && this.Style.TryGetStyle(QStyleKey.BorderThickness, out borderSize))
           {
-            bool cornerRadius;
-            // When SquareBorder is missing, cornerRadius stays false and square corners are used.
-            cornerRadius = !this.Style.GetStyle(QStyleKey.SquareBorder, true);
-            this.button.ApplyBorder(borderColor, borderSize, cornerRadius ? QViewButton.DefaultCornerRadius : 0);
+            bool roundedCorners;
+            // When SquareBorder is missing, roundedCorners stays false and square corners are used.
+            roundedCorners = !this.Style.GetStyle(QStyleKey.SquareBorder, true);
+            this.button.ApplyBorder(borderColor, borderSize, roundedCorners ? QViewButton.DefaultCornerRadius : 0);
           }
 
           // font size, in android your point size is negative for some reason.

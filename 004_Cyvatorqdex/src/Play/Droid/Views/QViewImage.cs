@@ -7,7 +7,7 @@ using Cyvator.qdex.Core.Models;
 using Cyvator.qdex.Core.Style;
 using Cyvator.qdex.Play.Droid.Activities;
 using Unity;
-using view = Cyvator.qdex.Core.Bindings;
+using bindings = Cyvator.qdex.Core.Bindings;
 
 namespace Cyvator.qdex.Play.Droid.Views
 {
@@ -27,7 +27,7 @@ namespace Cyvator.qdex.Play.Droid.Views
     #region Constructors
 
     [Unity.InjectionConstructorAttribute]
-    public QViewImage(view.IQImage model) : base(model)
+    public QViewImage(bindings.IQImage model) : base(model)
     {
       this.width = 0;
       // Only when inspect is enabled does a tap open the full-screen modal; Tap() runs on every

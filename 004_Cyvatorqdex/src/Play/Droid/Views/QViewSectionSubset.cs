@@ -24,7 +24,7 @@ namespace Cyvator.qdex.Play.Droid.Views
         ///<inheritdoc/>
         public override IQView FindView(IQBindable model)
         {
-            var modelSectionSubset = this.qv as IQModelSectionSubset;
+            var modelSectionSubset = this.boundModel as IQModelSectionSubset;
             // A subset also answers for its section, so looking up the section resolves to this
             // view; the model must be an IQModelSectionSubset, or this throws.
             if (ReferenceEquals(model,modelSectionSubset.Section))

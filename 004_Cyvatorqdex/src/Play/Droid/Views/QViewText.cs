@@ -311,7 +311,7 @@ namespace Cyvator.qdex.Play.Droid.Views
                 QAndroidContext.CurrentModuleCallout.OnCalloutFinishedRotating += CurrentModuleCallout_OnCalloutFinishedRotating;
             }
 
-            textView.ContentDescription = ((IQModel)(qv as IQModelText))?.Name; //sets the accessibility label
+            textView.ContentDescription = ((IQModel)(boundModel as IQModelText))?.Name; //sets the accessibility label
         }
 
         private void CurrentModuleCallout_OnCalloutFinishedRotating(object sender, EventArgs e)
@@ -528,7 +528,7 @@ namespace Cyvator.qdex.Play.Droid.Views
         {
             if (formatting.Styles.HasFlag(QFormattingStyle.Link))
             {
-                var linkSpan = new QClickableSpan(qv, formatting.Url, ModelName);
+                var linkSpan = new QClickableSpan(boundModel, formatting.Url, ModelName);
                 textView.SetSpan(linkSpan, start, end, 0);
 
                 // Links with this prefix open an inline callout, so the callout text is attached

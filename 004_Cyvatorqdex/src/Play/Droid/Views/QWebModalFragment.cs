@@ -170,15 +170,15 @@ namespace Cyvator.qdex.Play.Droid.Views
 			{
 				if (this.containingActivity != null)
 				{
-					AppCompatActivity appActivty = this.containingActivity as AppCompatActivity;
+					AppCompatActivity appActivity = this.containingActivity as AppCompatActivity;
 
-					if (appActivty == null)
+					if (appActivity == null)
 					{
 						this.containingActivity.Title = Title;
 					}
 					else
 					{
-						appActivty.SupportActionBar.Title = Title;
+						appActivity.SupportActionBar.Title = Title;
 					}
 				}
 			}
