@@ -274,8 +274,7 @@ namespace Cyvator.qdex.Core
 
         private String GetFullAnalyticsFilePath(String analyticsFileName)
         {
-            String fullPath = System.IO.Path.Combine(FullAnalyticsFolderPath, analyticsFileName);
-            return fullPath;
+            return System.IO.Path.Combine(FullAnalyticsFolderPath, analyticsFileName);
         }
 
         /// <summary>

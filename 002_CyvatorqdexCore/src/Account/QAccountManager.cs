@@ -206,7 +206,7 @@ namespace Cyvator.qdex.Core.Account
             // ExpiresIn is a count of seconds from now, so the absolute expiry is fixed at the
             // moment the token is stored. For example, ExpiresIn 3600 stored at 10:00:00 UTC gives
             // ExpiresUtc 11:00:00 UTC.
-            accessTokenModel.ExpiresUtc = DateTime.UtcNow.AddSeconds((double)accessTokenModel.ExpiresIn); // Note: In seconds
+            accessTokenModel.ExpiresUtc = DateTime.UtcNow.AddSeconds(accessTokenModel.ExpiresIn); // Note: In seconds
             // The token is saved to storage before the in-memory copy is replaced, so a restart
             // after this line restores the new token in the constructor.
             tokenStorage.Save(accessTokenModel, ACCESS_TOKEN_RESPONSE_KEY);
@@ -527,8 +527,7 @@ namespace Cyvator.qdex.Core.Account
                 if (response.StatusCode == HttpStatusCode.OK)
                 {
                     var data = await response.Content.ReadAsStringAsync();
-                    var accountDetailsResponse = JsonConvert.DeserializeObject<QAccountDetailsResponse>(data);
-                    return accountDetailsResponse;
+                    return JsonConvert.DeserializeObject<QAccountDetailsResponse>(data);
                 }
             }
             catch (Exception e)

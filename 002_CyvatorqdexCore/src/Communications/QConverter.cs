@@ -92,8 +92,7 @@ namespace Cyvator.qdex.Core.Communications
 
             public override byte[] ConvertToBytes(sbyte Value, bool Swap)
             {
-                byte[] convertedArray = new byte[1] { (byte)Value };
-                return convertedArray;
+                return new byte[1] { (byte)Value };
             }
         }
 

@@ -831,7 +831,7 @@ namespace Cyvator.qdex.Core.Communications
 
                                     // map this to the rest response
                                     restResponse = CreateRestResponse(httpResponse, httpResponse?.Content?.Headers);
-                                    ((QRestResponse)restResponse).LocalFilePath = Path.Combine(relativeDownloadPath, filename);
+                                    restResponse.LocalFilePath = Path.Combine(relativeDownloadPath, filename);
 
                                     // if cancelled, then will throw Operation Cancelled Exception
                                     cts.ThrowIfCancellationRequested();
@@ -865,17 +865,17 @@ namespace Cyvator.qdex.Core.Communications
                                 else
                                 {
                                     // the file exists and was not overwritten
-                                    ((QRestResponse)restResponse).Status = "error";
-                                    ((QRestResponse)restResponse).Message = CoreResources.FilesExistConflict;
+                                    restResponse.Status = "error";
+                                    restResponse.Message = CoreResources.FilesExistConflict;
 
                                     // clear out the local paths, and the outcome of the operation was a failure.
-                                    if (((QRestResponse)restResponse).IsMultipart)
+                                    if (restResponse.IsMultipart)
                                     {
-                                        ((IList<QRestResponse>)((QRestResponse)restResponse).Result).ForEach(x => { x.LocalFilePath = null; });
+                                        ((IList<QRestResponse>)restResponse.Result).ForEach(x => { x.LocalFilePath = null; });
                                     }
                                     else
                                     {
-                                        ((QRestResponse)restResponse).LocalFilePath = null;
+                                        restResponse.LocalFilePath = null;
                                     }
                                 }
                             }
@@ -927,7 +927,7 @@ namespace Cyvator.qdex.Core.Communications
                         lock (syncLock)
                         {
                             // when complete, fire the completed fn (if any)
-                            DownloadCompleted?.Invoke(restResponse as QRestResponse);
+                            DownloadCompleted?.Invoke(restResponse);
 
                             // remove the task id from the list
                             taskIds.Remove(taskId);
@@ -943,7 +943,7 @@ namespace Cyvator.qdex.Core.Communications
                         lock (syncLock)
                         {
                             // when complete, fire the completed fn (if any)
-                            DownloadCompleted?.Invoke(restResponse as QRestResponse);
+                            DownloadCompleted?.Invoke(restResponse);
 
                             // remove the task id from the list
                             taskIds.Remove(taskId);
@@ -1543,7 +1543,7 @@ namespace Cyvator.qdex.Core.Communications
                     // Text that cannot be deserialized is reported with status 417 and the raw
                     // HttpContent as the result, while the status word still comes from the HTTP
                     // code.
-                    response = CreateRestResponse(httpResponse, (object)httpContent);
+                    response = CreateRestResponse(httpResponse, httpContent);
                     response.StatusCode = 417;
                     response.Message = CoreResources.InvalidJsonResponse;
                 }

@@ -82,10 +82,9 @@ namespace Cyvator.qdex.Core.Diagnostics
     /// </summary>
     private void RemoveLogFileEntry(string pendingLog)
     {
-      string lineToRemove = pendingLog;
       if (!file.Exists(pendingLogsFilePath))
         return;
-      var currentPendingLogs = file.ReadLines(pendingLogsFilePath).Where(l => l != lineToRemove).ToList();
+      var currentPendingLogs = file.ReadLines(pendingLogsFilePath).Where(l => l != pendingLog).ToList();
       file.WriteAllLines(pendingLogsFilePath, currentPendingLogs);
     }
 

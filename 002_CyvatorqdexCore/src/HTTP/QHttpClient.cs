@@ -38,7 +38,7 @@ namespace Cyvator.qdex.Core.HTTP
             else
             {
                 // Requests give up after 30 seconds.
-                httpClient = new HttpClient() { Timeout = TimeSpan.FromMilliseconds(30000) };
+                httpClient = new HttpClient() { Timeout = TimeSpan.FromMilliseconds(DefaultTimeout) };
                 Authentication = QHttpAuthentication.None;
             }
         }
@@ -65,7 +65,7 @@ namespace Cyvator.qdex.Core.HTTP
             DefaultRequestHeaders.Add("X-Cyvator-Application", "qdex Play");
             DefaultRequestHeaders.Add("X-Cyvator-Version", QContext.Version.ToString());
 
-            httpClient.Timeout = TimeSpan.FromMilliseconds(30000);
+            httpClient.Timeout = TimeSpan.FromMilliseconds(DefaultTimeout);
 
             Authentication = QHttpAuthentication.None;
         }

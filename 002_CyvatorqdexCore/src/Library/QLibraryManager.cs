@@ -65,8 +65,7 @@ namespace Cyvator.qdex.Core.Library
             .Where(r => r.StartsWith(DocumentEmbeddedResourceIdentifier, StringComparison.OrdinalIgnoreCase))
             .Select(r =>
             {
-                r = Path.GetFileNameWithoutExtension(r.Substring(DocumentEmbeddedResourceIdentifier.Length));
-                return r;
+                return Path.GetFileNameWithoutExtension(r.Substring(DocumentEmbeddedResourceIdentifier.Length));
             })
             .ToList()
             .AsReadOnly();

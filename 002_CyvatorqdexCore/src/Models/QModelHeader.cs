@@ -47,7 +47,7 @@ namespace Cyvator.qdex.Core.Models
             {
                 // The shared mapping lets each cloned reference point to models in the cloned tree
                 // rather than the original one.
-                QParserReference referenceClone = (QParserReference) reference.DeepClone(modelMapping);
+                QParserReference referenceClone = reference.DeepClone(modelMapping);
                 References.Add(referenceClone);
             }
         }

@@ -68,7 +68,7 @@ namespace Cyvator.qdex.Core.Models
 			};
 			// The aspect ratio comes from style and is read again in StyleChanged, so a style edit
 			// changes the X scale on the next transform.
-			aspectRatio = ((IQStyleSetReader)Style).GetStyle(QStyleKey.AspectRatio, DefaultAspectRatio);
+			aspectRatio = Style.GetStyle(QStyleKey.AspectRatio, DefaultAspectRatio);
 
 			titleChangedAction = () => { OnTitleChanged?.Invoke(title); };
 			subtitleChangedAction = () => { OnSubtitleChanged?.Invoke(subtitle); };
@@ -90,7 +90,7 @@ namespace Cyvator.qdex.Core.Models
 
 		public override void StyleChanged()
 		{
-			aspectRatio = ((IQStyleSetReader)Style).GetStyle(QStyleKey.AspectRatio, DefaultAspectRatio);
+			aspectRatio = Style.GetStyle(QStyleKey.AspectRatio, DefaultAspectRatio);
 			// ScaleX depends on the ratio, so the next ComputeTransformParameters rebuilds it.
 			minXOld = float.NaN;
 			base.StyleChanged();

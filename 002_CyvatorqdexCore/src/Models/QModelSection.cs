@@ -15,7 +15,7 @@ namespace Cyvator.qdex.Core.Models
             get
             {
                 return Title != null ?
-                    ((IQModelText)Title).Text :
+                    Title.Text :
                     base.ReferenceString;
             }
         }

@@ -815,7 +815,7 @@ namespace Cyvator.qdex.Core.Models
         /// <summary>
         /// Intializes the parameters needed to initialize the simulation object..
         /// </summary>
-        public QModelSimulation(double duration = -1, double period = 0.02, bool asynchronousSimulationMode = false)
+        public QModelSimulation(double duration = QSimulation.DURATION_INFINITE, double period = QSimulation.DEFAULT_PERIOD, bool asynchronousSimulationMode = QSimulation.DEFAULT_ASYNCHRONOUS_MODE)
         {
             Initialize(duration, period, asynchronousSimulationMode);
         }
@@ -823,7 +823,7 @@ namespace Cyvator.qdex.Core.Models
         /// <summary>
         /// Intializes the parameters needed to initialize the simulation object..
         /// </summary>
-        public QModelSimulation(IQModel parent, double duration = -1, double period = 0.02, bool asynchronousSimulationMode = false)
+        public QModelSimulation(IQModel parent, double duration = QSimulation.DURATION_INFINITE, double period = QSimulation.DEFAULT_PERIOD, bool asynchronousSimulationMode = QSimulation.DEFAULT_ASYNCHRONOUS_MODE)
             : base(parent)
         {          
             Initialize(duration, period, asynchronousSimulationMode);

@@ -358,7 +358,7 @@ namespace Cyvator.qdex.Core.Models
             }
             // Reference comparison gives at most one QSourceSystem per source system, however many
             // wires come from it.
-            QSourceSystem ps = Predecessors.Find(s => (object)s.System == (object)realSourceSys);
+            QSourceSystem ps = Predecessors.Find(s => s.System == realSourceSys);
 
             // If not, create a new one
             if (ps == null)

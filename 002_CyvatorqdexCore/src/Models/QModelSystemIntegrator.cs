@@ -114,8 +114,7 @@ namespace Cyvator.qdex.Core.Models
             for (int i = 0; i < inputLength; i++)
             {
                 var signal = GetInputPort(0);
-                double val = (signal != null ? signal[i].Value : 0);
-                Xdot[i] = val;
+                Xdot[i] = (signal != null ? signal[i].Value : 0);
             }
         }
 
@@ -278,8 +277,7 @@ namespace Cyvator.qdex.Core.Models
             {
                 if (this.initialConditions != null && this.initialConditions.Length > 0)
                 {
-                    double val = i < this.initialConditions.Length ? this.initialConditions[i] : this.initialConditions[this.initialConditions.Length - 1];
-                    X[i] = val;
+                    X[i] = i < this.initialConditions.Length ? this.initialConditions[i] : this.initialConditions[this.initialConditions.Length - 1];
                 }
             }
         }

@@ -381,7 +381,7 @@ namespace Cyvator.qdex.Core.Models
                 {
                     // Reference comparison: an equal but distinct instance still counts as a
                     // change.
-                    if ((object) value != fullText)
+                    if (value != fullText)
                     {
                         fullText = value;
                         enqueueEvent = true;
@@ -417,7 +417,7 @@ namespace Cyvator.qdex.Core.Models
                 {
                     // Reference comparison, so assigning a new instance with equal content still
                     // rebuilds FullText.
-                    if ((object) value != preText)
+                    if (value != preText)
                     {
                         preText = value;
                         SetFullText();
@@ -448,7 +448,7 @@ namespace Cyvator.qdex.Core.Models
                 AcquireWriteLock();
                 try
                 {
-                    if ((object) value != postText)
+                    if (value != postText)
                     {
                         postText = value;
                         SetFullText();

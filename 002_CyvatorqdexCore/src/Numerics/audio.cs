@@ -57,8 +57,7 @@ namespace Cyvator.qdex.Core.Numerics
         /// <param name="settings">Audio stream settings.</param>
         public static IQAudioStreamId play(IQAudioClip audioClipId, QAudioStreamSettings settings = null)
         {
-            // The clip is cast to IQAudioClipId, so a clip of another kind throws an invalid cast.
-            return QContext.AudioService.Play((IQAudioClipId)audioClipId, settings);
+            return QContext.AudioService.Play(audioClipId, settings);
         }
 
         /// <summary>

@@ -211,7 +211,7 @@ namespace Cyvator.qdex.Core.Numerics
         public override bool Equals(object obj)
         {
             // If parameter is null return false.
-            if ((object)obj == null || !(obj is vectorc))
+            if (obj == null || !(obj is vectorc))
             {
                 return false;
             }

@@ -1051,7 +1051,7 @@ namespace Cyvator.qdex.Core.Parser
                 if (durationString != null)
                 {
                     // define <simulation duration="10">
-                    model.Duration = ValidateDouble(durationString, -1.0);
+                    model.Duration = ValidateDouble(durationString, QSimulation.DURATION_INFINITE);
                 }
 
                 // validate simulation period attribute (optional)
@@ -1059,7 +1059,7 @@ namespace Cyvator.qdex.Core.Parser
                 if (periodString != null)
                 {
                     // define <simulation period="0.1">
-                    model.Period = ValidateDouble(periodString, 0.02);
+                    model.Period = ValidateDouble(periodString, QSimulation.DEFAULT_PERIOD);
                 }
 
                 // validate simulation async attribute (optional)

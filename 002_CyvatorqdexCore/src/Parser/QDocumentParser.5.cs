@@ -477,8 +477,7 @@ namespace Cyvator.qdex.Core.Parser
 
             private void ParsePlaceholder()
             {
-                var value = ParseTextContent();
-                ((IQModelTextInput)parentModel).PlaceholderText = value;
+                ((IQModelTextInput)parentModel).PlaceholderText = ParseTextContent();
             }
 
             private bool ParseTextInputChild(string name, string endTag)

@@ -476,7 +476,7 @@ namespace Cyvator.qdex.Core.Parser
                 {
                     // Picks one of six rotating series styles from the number of series already on
                     // the plot, e.g. the eighth series (Count 7) gets Series2.
-                    idx = plot.DataSeries.Count % 6;
+                    idx = plot.DataSeries.Count % NumPredefinedSeriesStyles;
                 }
                 // This relies on Series1 and the five keys after it being consecutive values in
                 // QStyleKey.
@@ -937,7 +937,7 @@ namespace Cyvator.qdex.Core.Parser
                         series.Style.AddLinkToStyles(QStyleKey.Series);
                         // The same modulo-6 cycle as ParseSeries, so the seventh series (index 6)
                         // shares the Series1 style.
-                        series.Style.AddLinkToStyles((QStyleKey)((uint)QStyleKey.Series1 + (i % 6)));
+                        series.Style.AddLinkToStyles((QStyleKey)((uint)QStyleKey.Series1 + (i % NumPredefinedSeriesStyles)));
                         plot.AddChild(series);
                     }
                 }

@@ -147,7 +147,7 @@ namespace Cyvator.qdex.Core.Parser
                 var model = new QModelSection(parent, depth);
 
                 model.Style.AddLinkToStyles(QStyleKey.Sections, false);
-                if (model.Level <= 6)
+                if (model.Level <= NumPredefinedSectionLevelStyles)
                     model.Style.AddLinkToStyles((QStyleKey)((uint)QStyleKey.Sections + model.Level), false);
 
                 ParseStandardAttributes(model);

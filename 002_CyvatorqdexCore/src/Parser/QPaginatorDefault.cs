@@ -194,7 +194,7 @@ namespace Cyvator.qdex.Core.Parser
 
             // Check if anything in the parent chain is hidden.
             // Abort if nothing is found between the access point and the root
-            for (root = accessPoint; (root != null) && (root != (IQModel)page); root = root.Parent)
+            for (root = accessPoint; (root != null) && (root != page); root = root.Parent)
             {
                 if (root.Style.GetStyle(QStyleKey.Visibility, QVisibility.Visible) != QVisibility.Visible)
                 {

@@ -440,7 +440,7 @@ namespace Cyvator.qdex.Core.Style
             // Every counter declared on the linked set is reset here, as a cascading QCounterValue
             // starting at its InitialValue. Each link therefore starts a new counting scope for
             // the sets below it.
-            if (((IQStyleSetReader)linked).TryGetLocalStyle(QStyleKey.Counters, out IList<QCounter> countersAll))
+            if (linked.TryGetLocalStyle(QStyleKey.Counters, out IList<QCounter> countersAll))
             {
                 foreach (QCounter counterItem in countersAll)
                 {
@@ -450,12 +450,12 @@ namespace Cyvator.qdex.Core.Style
             // Increments are applied only when there is a parent. The counter is read from the
             // parent chain, so a reset declared on this same set cannot be the one it increments.
             if (ParentStyle != null
-                && ((IQStyleSetReader)linked).TryGetLocalStyle(QStyleKey.CounterIncrements, out IList<QCounterIncrement> incrementsAll))
+                && linked.TryGetLocalStyle(QStyleKey.CounterIncrements, out IList<QCounterIncrement> incrementsAll))
             {
                 foreach (QCounterIncrement incrementItem in incrementsAll)
                 {
                     // A counter that no ancestor holds is skipped without any error.
-                    if (((IQStyleSetReader)ParentStyle).TryGetStyle(incrementItem.Key, out QCounterValue value))
+                    if (ParentStyle.TryGetStyle(incrementItem.Key, out QCounterValue value))
                     {
                         // The shared QCounterValue is changed in place. Every set that holds it
                         // sees the new value, so sibling nodes number 1, 2, 3 and so on.

@@ -202,7 +202,7 @@ namespace Cyvator.qdex.Core.Views
             }
 
             //use relative font size to change font size progressively
-            sbyte fontDeltaStep = ((IQStateManager)QLocalStateManager.Instance).CurrentAppState.ModuleFontSizeScaleFactor;
+            sbyte fontDeltaStep = QLocalStateManager.Instance.CurrentAppState.ModuleFontSizeScaleFactor;
             // Each step compounds by 10%. Example: with -18 and +2 steps, -18 × 1.1 × 1.1 =
             // -21.78; with -2 steps, -18 × 0.9 × 0.9 = -14.58. Steps are not symmetric: +1 then -1
             // gives 0.99 of the original size.

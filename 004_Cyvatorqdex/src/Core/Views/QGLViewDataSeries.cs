@@ -389,7 +389,7 @@ namespace Cyvator.qdex.Core.Views
             this.thickness = QGLConstants.NominalLineThickness * Math.Abs(thicknessMultiple);
             // Points are drawn 8 times the line thickness. For example, a density of 2 with a
             // multiple of 1.5 gives a line of 3 and points of 24.
-            this.pointThickness = QGLConstants.NominalLineThickness * Math.Abs(thicknessMultiple) * 8f;
+            this.pointThickness = QGLConstants.NominalLineThickness * Math.Abs(thicknessMultiple) * POINT_THICKNESS_MULTIPLIER;
 
             QColor color;
 

@@ -100,7 +100,7 @@ namespace Cyvator.qdex.Core.Views
         /// A single opaque white RGBA pixel. Multiplying a color by it leaves the color unchanged.
         /// </summary>
         private static byte[] EMPTY_TEXTURE = new byte[] { 
-                    (byte)0xFF, (byte)0xFF, (byte)0xFF, (byte)0xFF
+                    0xFF, 0xFF, 0xFF, 0xFF
             };
 
         private class QGLDefaultTexture : IQViewTexture

@@ -90,7 +90,7 @@ namespace Cyvator.qdex.Play.Droid
 					var dialog = builder.Show();
 					var ok = dialog.GetButton((int)DialogButtonType.Positive);
 
-					((TextView)ok).SetTextColor(Android.Graphics.Color.Red);
+					ok.SetTextColor(Android.Graphics.Color.Red);
 				}
 				else
 				{

@@ -173,7 +173,7 @@ namespace Cyvator.qdex.Play.Droid
             else if (menuItem.Title == QLibraryMenu.SettingsItemTitleFeedback)
             {
                 var feedbackIntent = new Intent(this, typeof(QModalActivity));
-                feedbackIntent.PutExtra(QModalActivity.INTENT_KEY_INT_MODAL_TYPE, (int)QModalActivity.ModalType.WEB);
+                feedbackIntent.PutExtra(QModalActivity.INTENT_KEY_INT_MODAL_TYPE, QModalActivity.ModalType.WEB);
                 feedbackIntent.PutExtra(QModalActivity.INTENT_KEY_STRING_MODAL_DESCRIPTOR, CoreResources.FeedbackUrl);
                 StartActivity(feedbackIntent);
             }

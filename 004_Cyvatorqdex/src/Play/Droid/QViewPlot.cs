@@ -74,9 +74,9 @@ namespace Cyvator.qdex.Play.Droid
         {
             this.titleView = new TextView(QAndroidContext.CurrentContext)
             {
-                Text = ((IQTitle)model).Title,
+                Text = model.Title,
                 Gravity = GravityFlags.CenterHorizontal,
-                Visibility = GetTextVisibility(((IQTitle)model).Title)
+                Visibility = GetTextVisibility(model.Title)
             };
 
             this.subtitleView = new TextView(QAndroidContext.CurrentContext)
@@ -161,7 +161,7 @@ namespace Cyvator.qdex.Play.Droid
         {
             if (this.titleView != null)
             {
-                this.titleView.Text = ((IQTitle)model).Title;
+                this.titleView.Text = model.Title;
                 // Visibility follows the text, so a null or empty title collapses to Gone and
                 // takes no room in the layout.
                 this.titleView.Visibility = GetTextVisibility(this.titleView.Text);

@@ -237,7 +237,7 @@ namespace Cyvator.qdex.Play.Droid
         {
             if (nestedScrollView != null && nestedScrollView.LayoutParameters != null)
             {
-                float aspectRatio = Style.GetStyle<float>(QStyleKey.AspectRatio, 0.75f);
+                float aspectRatio = Style.GetStyle<float>(QStyleKey.AspectRatio, Cyvator.qdex.Core.Models.QModelWeb.DefaultAspectRatio);
                 int width = nestedScrollView.LayoutParameters.Width;
                 if (width < 0)
                 {

@@ -76,7 +76,7 @@ namespace Cyvator.qdex.Play.Droid
 						var mColor = constantState.Class.GetDeclaredField("mColor");
 						mColor.Accessible = true;
 
-						var androidColor = (int)((Android.Content.Res.ColorStateList)mColor.Get(constantState)).DefaultColor;
+						var androidColor = ((Android.Content.Res.ColorStateList)mColor.Get(constantState)).DefaultColor;
 						// Rebuilds the colour from its components, preserving its alpha.
 						var colorWithAlpha = Android.Graphics.Color.Argb(Android.Graphics.Color.GetAlphaComponent(androidColor), 
 																		 Android.Graphics.Color.GetRedComponent(androidColor), 

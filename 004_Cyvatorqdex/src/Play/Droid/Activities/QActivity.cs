@@ -87,7 +87,7 @@ namespace Cyvator.qdex.Play.Droid.Activities
 					// Weighted brightness above 186 asks for dark status icons. Pure white gives
 					// 255 and gets the flag; mid grey (128,128,128) gives 128 and keeps light
 					// icons.
-					if ((0.299 * (double)baseRed + 0.587 * (double)baseGreen + 0.114 * (double)baseBlue) > 186)
+					if ((0.299 * baseRed + 0.587 * baseGreen + 0.114 * baseBlue) > 186)
 					{
 						v.SystemUiVisibility = (StatusBarVisibility)SystemUiFlags.LightStatusBar;
 					}

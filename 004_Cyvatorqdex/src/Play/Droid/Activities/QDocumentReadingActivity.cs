@@ -84,7 +84,7 @@ namespace Cyvator.qdex.Play.Droid.Activities
             {
                 analyticsManager = QContext.AnalyticsManager;
                 stateManager = QLocalStateManager.Instance;
-                fontSizeScaleFactor = (sbyte)stateManager.CurrentAppState.ModuleFontSizeScaleFactor;
+                fontSizeScaleFactor = stateManager.CurrentAppState.ModuleFontSizeScaleFactor;
             }
 
             public override Java.Lang.Object GetItem(int position)

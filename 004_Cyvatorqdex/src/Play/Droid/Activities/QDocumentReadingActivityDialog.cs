@@ -56,7 +56,7 @@ namespace Cyvator.qdex.Play.Droid.Activities
       // shown in the trailing comment.
       decorView.Post(() =>
       {
-        View view = ((ViewGroup)((ViewGroup)decorView.FindViewById<FrameLayout>(Resource.Id.toolbar_container_id)).GetChildAt(0)).GetChildAt(0); // toolbar_container_id > ViewPager > ScrollView.
+        View view = ((ViewGroup)decorView.FindViewById<FrameLayout>(Resource.Id.toolbar_container_id).GetChildAt(0)).GetChildAt(0); // toolbar_container_id > ViewPager > ScrollView.
         ((View)view.GetTag(Resource.Id.module_loading_text_id)).Visibility = ViewStates.Invisible;
         ((View)view.GetTag(Resource.Id.module_loading_image_id)).Visibility = ViewStates.Gone;
         ((View)view.GetTag(Resource.Id.module_loading_progress_bar_id)).Visibility = ViewStates.Visible;

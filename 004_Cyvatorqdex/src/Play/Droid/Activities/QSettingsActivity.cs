@@ -862,7 +862,7 @@ namespace Cyvator.qdex.Play.Droid.Activities
 				QTopLevelSettingsOptionItem optionItem = optionsSnapshot.OptionsList[e.GroupPosition].OptionItems[e.ChildPosition];
 
 				Intent intent = new Intent(this, typeof(QModalActivity));
-				intent.PutExtra(QModalActivity.INTENT_KEY_INT_MODAL_TYPE, (int)QModalActivity.ModalType.WEB);
+				intent.PutExtra(QModalActivity.INTENT_KEY_INT_MODAL_TYPE, QModalActivity.ModalType.WEB);
 				intent.PutExtra(QModalActivity.INTENT_KEY_STRING_MODAL_DESCRIPTOR, optionItem.Destination.ToString());
 				QAndroidContext.CurrentContext.StartActivity(intent);
 			}

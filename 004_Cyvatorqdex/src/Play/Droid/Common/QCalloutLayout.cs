@@ -31,8 +31,8 @@ namespace Cyvator.qdex.Play.Droid.Common
         static QCalloutLayout()
         {
             var density = QContext.Device.ScreenDensity;
-            CalloutTriangleWidth = (int)(16 * density + 0.5);
-            CalloutTriangleHeight = (int)(16 * density + 0.5);
+            CalloutTriangleWidth = (int)(CalloutTriangleBaseSize * density + 0.5);
+            CalloutTriangleHeight = (int)(CalloutTriangleBaseSize * density + 0.5);
         }
 
         public QCalloutLayout(Context context)

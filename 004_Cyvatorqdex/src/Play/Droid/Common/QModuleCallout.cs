@@ -195,7 +195,7 @@ namespace Cyvator.qdex.Play.Droid.Common
 
                 // The result is 575 dp capped at 90% of screen width; at density 3 on a 1080 px
                 // screen that is min(1725.5, 972) = 972 px.
-                PopupWindowWidth = (int)Math.Min(PopupWindowBaseWidth * density + 0.5, deviceScreenSize.X * 0.9f);
+                PopupWindowWidth = (int)Math.Min(PopupWindowBaseWidth * density + 0.5, deviceScreenSize.X * MAX_CALLOUT_WIDTH_FACTOR);
 
                 // The first guess is to place the callout above when the target's middle is in the
                 // lower half of the screen; it is checked again below once the real height is
@@ -223,7 +223,7 @@ namespace Cyvator.qdex.Play.Droid.Common
 
                 if (DocumentActivity != null)
                 {
-                    var parentLayout = (FrameLayout)DocumentActivity.Window.DecorView.FindViewById<FrameLayout>(Resource.Id.toolbar_container_id);
+                    var parentLayout = DocumentActivity.Window.DecorView.FindViewById<FrameLayout>(Resource.Id.toolbar_container_id);
 
                     // While the dialog's pager or scroll view is not laid out yet, the dialog is
                     // given the loading size and measuring is skipped.
@@ -240,7 +240,7 @@ namespace Cyvator.qdex.Play.Droid.Common
                     {
                         int width = PopupWindowWidth;
                         // The cap is 49% of the screen height in pixels.
-                        int height = (int) (deviceScreenSize.Y * 0.49f);
+                        int height = (int) (deviceScreenSize.Y * MAX_CALLOUT_HEIGHT_FACTOR);
 
                         int widthSpec = View.MeasureSpec.MakeMeasureSpec(width, MeasureSpecMode.AtMost);
                         int heightSpec = View.MeasureSpec.MakeMeasureSpec(height, MeasureSpecMode.AtMost);

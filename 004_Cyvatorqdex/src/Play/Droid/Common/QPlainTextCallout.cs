@@ -156,8 +156,8 @@ namespace Cyvator.qdex.Play.Droid.Common
 
                 // The width is capped at 90% of the screen and the height at 49%, so the above and
                 // below placements cannot both overflow.
-                int maxWidth = (int)(deviceScreenSize.X * 0.9f);
-                int maxHeight = (int)(deviceScreenSize.Y * 0.49f);
+                int maxWidth = (int)(deviceScreenSize.X * MAX_CALLOUT_WIDTH_FACTOR);
+                int maxHeight = (int)(deviceScreenSize.Y * MAX_CALLOUT_HEIGHT_FACTOR);
 
                 int widthSpec = View.MeasureSpec.MakeMeasureSpec(maxWidth, MeasureSpecMode.AtMost);
                 int heightSpec = View.MeasureSpec.MakeMeasureSpec(maxHeight, MeasureSpecMode.AtMost);
@@ -168,7 +168,7 @@ namespace Cyvator.qdex.Play.Droid.Common
                 int heightMeasurement = calloutTextContent.MeasuredHeight;
 
                 int popupWidth =
-                    widthMeasurement > maxWidth ? maxWidth : (int)Math.Max(125f, widthMeasurement);
+                    widthMeasurement > maxWidth ? maxWidth : (int)Math.Max(MIN_CALLOUT_WIDTH, widthMeasurement);
 
                 bool makePopupMaxHeight = heightMeasurement > maxHeight;
 
@@ -180,7 +180,7 @@ namespace Cyvator.qdex.Play.Droid.Common
                 }
                 else
                 {
-                    popupHeight += (int)Math.Max(44f, heightMeasurement);
+                    popupHeight += (int)Math.Max(MIN_CALLOUT_HEIGHT, heightMeasurement);
                 }
 
                 // some weird low-level adjustment here doesn't account for anything above the root app view

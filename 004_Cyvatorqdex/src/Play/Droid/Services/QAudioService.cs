@@ -62,7 +62,7 @@ namespace Cyvator.qdex.Play.Droid.Services
                         soundPoolBuilder.SetAudioAttributes(attributesBuilder.Build());
                         // At most 16 sounds play at once on both paths; beyond that SoundPool
                         // drops streams by priority.
-                        soundPoolBuilder.SetMaxStreams(16);
+                        soundPoolBuilder.SetMaxStreams(NumChannels);
                         SoundPool = soundPoolBuilder.Build();
                     }
                 }
@@ -70,7 +70,7 @@ namespace Cyvator.qdex.Play.Droid.Services
             else
             {
                 // Android 4.x
-                SoundPool = new SoundPool(16, Stream.Music, 0);
+                SoundPool = new SoundPool(NumChannels, Stream.Music, 0);
             }
         }
 

@@ -212,7 +212,7 @@ namespace Cyvator.qdex.Play.Droid.Views
                 else
                 {
                     var modalIntent = new Intent(QAndroidContext.CurrentContext, typeof(QModalActivity));
-                    modalIntent.PutExtra(QModalActivity.INTENT_KEY_INT_MODAL_TYPE, (int)QModalActivity.ModalType.WEB);
+                    modalIntent.PutExtra(QModalActivity.INTENT_KEY_INT_MODAL_TYPE, QModalActivity.ModalType.WEB);
                     modalIntent.PutExtra(QModalActivity.INTENT_KEY_STRING_MODAL_DESCRIPTOR, new Url(clickURL).Value);
                     QAndroidContext.CurrentContext.StartActivity(modalIntent);
                 }

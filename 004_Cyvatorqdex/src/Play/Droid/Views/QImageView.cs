@@ -419,9 +419,9 @@ namespace Cyvator.qdex.Play.Droid.Views
                         // The GIF is scaled to the view width and keeps its aspect ratio. For a
                         // width of 600 and a 300x200 source, scaledHeight is 400 and both scales
                         // are 2.
-                        scaledHeight = (int)((float)scaledWidth * justDecodeBoundsDescriptor.OutHeight / justDecodeBoundsDescriptor.OutWidth);
-                        widthScale = (float)scaledWidth / justDecodeBoundsDescriptor.OutWidth;
-                        heightScale = (float)scaledHeight / justDecodeBoundsDescriptor.OutHeight;
+                        scaledHeight = (int)(scaledWidth * justDecodeBoundsDescriptor.OutHeight / justDecodeBoundsDescriptor.OutWidth);
+                        widthScale = scaledWidth / justDecodeBoundsDescriptor.OutWidth;
+                        heightScale = scaledHeight / justDecodeBoundsDescriptor.OutHeight;
 
                         using (Stream stream = QAndroidContext.CurrentContext.Resources.OpenRawResource(resourceId))
                         {
@@ -505,9 +505,9 @@ namespace Cyvator.qdex.Play.Droid.Views
                             scaledWidth = this.GetLayoutWidthOr(justDecodeBoundsDescriptor.OutWidth);
                             // Same scaling as the resource path. For example, a width of 600 and a
                             // 150x100 file give a scaled height of 400 and scales of 4.
-                            scaledHeight = (int)((float)scaledWidth * justDecodeBoundsDescriptor.OutHeight / justDecodeBoundsDescriptor.OutWidth);
-                            widthScale = (float)scaledWidth / justDecodeBoundsDescriptor.OutWidth;
-                            heightScale = (float)scaledHeight / justDecodeBoundsDescriptor.OutHeight;
+                            scaledHeight = (int)(scaledWidth * justDecodeBoundsDescriptor.OutHeight / justDecodeBoundsDescriptor.OutWidth);
+                            widthScale = scaledWidth / justDecodeBoundsDescriptor.OutWidth;
+                            heightScale = scaledHeight / justDecodeBoundsDescriptor.OutHeight;
 
                             using (FileStream stream = File.OpenRead(uri.LocalPath))
                             {

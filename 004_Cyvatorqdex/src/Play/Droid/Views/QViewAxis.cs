@@ -47,7 +47,7 @@ namespace Cyvator.qdex.Play.Droid.Views
                 case QAxisDimension.X:
                     nativeTitle = new QNativeTitle(QAndroidContext.CurrentContext)
                     {
-                        Text = ((Cyvator.qdex.Core.Bindings.IQTitle)model).Title,
+                        Text = model.Title,
                     };
                     NativeTitle.TextAlignment = TextAlignment.Center;
                     NativeTitle.Gravity = GravityFlags.CenterHorizontal;
@@ -57,7 +57,7 @@ namespace Cyvator.qdex.Play.Droid.Views
                     // bottom-to-top along the axis height.
                     nativeTitle = new QNativeRotatedTitle(QAndroidContext.CurrentContext)
                     {
-                        Text = ((Cyvator.qdex.Core.Bindings.IQTitle)model).Title,
+                        Text = model.Title,
                     };
                     NativeTitle.TextAlignment = TextAlignment.Center;
                     NativeTitle.Gravity = GravityFlags.CenterVertical;
@@ -90,14 +90,14 @@ namespace Cyvator.qdex.Play.Droid.Views
             // Without a major grid the labels collapse, taking no space, instead of following the
             // axis visibility.
             NativeAxis.Visibility = majorGrid ? visibility : ViewStates.Gone;
-            ((View)NativeTitle).Visibility = String.IsNullOrEmpty(NativeTitle.Text) ? ViewStates.Gone : visibility;
+            NativeTitle.Visibility = String.IsNullOrEmpty(NativeTitle.Text) ? ViewStates.Gone : visibility;
         }
 
         protected override void Hide(Boolean majorGrid)
         {
             visibility = ViewStates.Invisible;
             NativeAxis.Visibility = majorGrid ? visibility : ViewStates.Gone;
-            ((View)NativeTitle).Visibility = visibility;
+            NativeTitle.Visibility = visibility;
         }
 
         protected override void Collapse()
@@ -105,7 +105,7 @@ namespace Cyvator.qdex.Play.Droid.Views
             // Collapse also hides an empty-title axis; title and labels both take no space.
             visibility = ViewStates.Gone;
             NativeAxis.Visibility = visibility;
-            ((View)NativeTitle).Visibility = visibility;
+            NativeTitle.Visibility = visibility;
         }
 
         protected override void UpdateProperties()
@@ -113,8 +113,8 @@ namespace Cyvator.qdex.Play.Droid.Views
             if (nativeTitle != null)
             {
                 // An empty or null title is collapsed rather than left as a blank line of space.
-                nativeTitle.Text = ((Cyvator.qdex.Core.Bindings.IQTitle)model).Title;
-                ((View)NativeTitle).Visibility = String.IsNullOrEmpty(NativeTitle.Text) ? ViewStates.Gone : visibility;
+                nativeTitle.Text = model.Title;
+                NativeTitle.Visibility = String.IsNullOrEmpty(NativeTitle.Text) ? ViewStates.Gone : visibility;
             }
         }
 

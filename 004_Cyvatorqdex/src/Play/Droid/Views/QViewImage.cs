@@ -52,7 +52,7 @@ namespace Cyvator.qdex.Play.Droid.Views
           });
 
           var modalIntent = new Android.Content.Intent(QAndroidContext.CurrentContext, typeof(QModalActivity));
-          modalIntent.PutExtra(QModalActivity.INTENT_KEY_INT_MODAL_TYPE, (int)QModalActivity.ModalType.IMAGE);
+          modalIntent.PutExtra(QModalActivity.INTENT_KEY_INT_MODAL_TYPE, QModalActivity.ModalType.IMAGE);
           modalIntent.PutExtra(QModalActivity.INTENT_KEY_STRING_MODAL_DESCRIPTOR, this.GetImageSource());
           QAndroidContext.CurrentContext.StartActivity(modalIntent);
 

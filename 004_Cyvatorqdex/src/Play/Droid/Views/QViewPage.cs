@@ -79,10 +79,10 @@ namespace Cyvator.qdex.Play.Droid.Views
 
             RelativeLayout relativeLayout = new RelativeLayout(QAndroidContext.CurrentContext);
             relativeLayout.LayoutParameters = new ViewGroup.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.MatchParent);
-            ((ViewGroup)scroll).AddView(relativeLayout);
+            scroll.AddView(relativeLayout);
 
             splashLoadingAnimation = new QImageView("loading_animation.gif", "Loading page..");
-            ((ViewGroup)relativeLayout).AddView(splashLoadingAnimation);
+            relativeLayout.AddView(splashLoadingAnimation);
 
             // 210 by 210 pixels: a 200 pixel image plus 10 pixels of slack.
             RelativeLayout.LayoutParams lp = new RelativeLayout.LayoutParams(200 + 10, 200 + 10);
@@ -102,7 +102,7 @@ namespace Cyvator.qdex.Play.Droid.Views
             lp.AddRule(LayoutRules.CenterHorizontal);
             loading.LayoutParameters = lp;
 
-            ((ViewGroup)relativeLayout).AddView(loading);
+            relativeLayout.AddView(loading);
 
             // The progress bar is tinted and then hidden; it stays Gone until something reached
             // through its tag makes it visible.
@@ -121,7 +121,7 @@ namespace Cyvator.qdex.Play.Droid.Views
             relativeLayoutParams.AddRule(LayoutRules.CenterVertical);
             progressBar.LayoutParameters = relativeLayoutParams;
 
-            ((ViewGroup)relativeLayout).AddView(progressBar);
+            relativeLayout.AddView(progressBar);
             NativeView = scroll;
 
             // If the current context is not a reading activity, the cast yields null and the
@@ -395,7 +395,7 @@ namespace Cyvator.qdex.Play.Droid.Views
 
             foreach (IQView child in Children)
             {
-                IQStylish childStyle = (IQStylish)child;
+                IQStylish childStyle = child;
                 childStyle.StyleChanged();
             }
         }

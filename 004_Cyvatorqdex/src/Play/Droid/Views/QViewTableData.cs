@@ -127,7 +127,7 @@ namespace Cyvator.qdex.Play.Droid.Views
                 cellContainer.AddView(child_View);
 
                 var relativeLayoutParams = new RelativeLayout.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.WrapContent);
-                var margin = (int)((QView)this).MarginDipToPx(MarginFixedSize);
+                var margin = (int)this.MarginDipToPx(MarginFixedSize);
                 relativeLayoutParams.SetMargins(margin, margin, margin, margin);
                 child_View.LayoutParameters = relativeLayoutParams;
 
@@ -161,7 +161,7 @@ namespace Cyvator.qdex.Play.Droid.Views
 
                 var childLayoutParams = (RelativeLayout.LayoutParams)child_View.LayoutParameters;
 
-                var margin = (int)((QView)this).MarginDipToPx(MarginFixedSize);
+                var margin = (int)this.MarginDipToPx(MarginFixedSize);
 
                 // Width is a fraction of the cell width. A negative value means wrap content,
                 // since -2 is WrapContent.

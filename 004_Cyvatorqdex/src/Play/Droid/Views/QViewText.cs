@@ -58,7 +58,7 @@ namespace Cyvator.qdex.Play.Droid.Views
                 });
 
                 Intent intent = new Intent(QAndroidContext.CurrentContext, typeof(QModalActivity));
-                intent.PutExtra(QModalActivity.INTENT_KEY_INT_MODAL_TYPE, (int)QModalActivity.ModalType.IMAGE);
+                intent.PutExtra(QModalActivity.INTENT_KEY_INT_MODAL_TYPE, QModalActivity.ModalType.IMAGE);
                 intent.PutExtra(QModalActivity.INTENT_KEY_STRING_MODAL_DESCRIPTOR, imageSource);
                 QAndroidContext.CurrentContext.StartActivity(intent);
             }

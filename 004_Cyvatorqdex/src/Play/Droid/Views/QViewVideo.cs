@@ -37,7 +37,7 @@ namespace Cyvator.qdex.Play.Droid.Views
 
         private string videoSource;
         private bool videoPrepared;
-        private float aspectRatio = 0.75f;
+        private float aspectRatio = DEFAULT_ASPECT_RATIO;
 
         private IQAnalyticsManager analyticsManager;
         /// <summary>
