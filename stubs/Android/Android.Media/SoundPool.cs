@@ -49,7 +49,8 @@ namespace Android.Media
         /// </summary>
         public Task<int> LoadAsync(string path, int priority)
         {
-            return Task.Run(() =>
+            // As on Android, LoadComplete comes after the load has handed back the sample's id.
+            Task<int> load = Task.Run(() =>
             {
                 MediaSource source;
                 try
@@ -68,18 +69,37 @@ namespace Android.Media
                 {
                     return 0;
                 }
-                return Add(source);
+                return Store(source);
             });
+            load.ContinueWith(done =>
+            {
+                if (done.Result != 0)
+                {
+                    RaiseLoadComplete(done.Result);
+                }
+            }, TaskContinuationOptions.OnlyOnRanToCompletion);
+            return load;
         }
 
         int Add(MediaSource source)
         {
-            int sampleId;
+            int sampleId = Store(source);
+            RaiseLoadComplete(sampleId);
+            return sampleId;
+        }
+
+        int Store(MediaSource source)
+        {
             lock (sync)
             {
-                sampleId = nextSampleId++;
+                int sampleId = nextSampleId++;
                 samples[sampleId] = source;
+                return sampleId;
             }
+        }
+
+        void RaiseLoadComplete(int sampleId)
+        {
             Looper.MainLooper.Enqueue(() =>
             {
                 EventHandler<LoadCompleteEventArgs> handler = LoadComplete;
@@ -88,7 +108,6 @@ namespace Android.Media
                     handler(this, new LoadCompleteEventArgs(sampleId));
                 }
             }, 0);
-            return sampleId;
         }
 
         public bool Unload(int soundID)
