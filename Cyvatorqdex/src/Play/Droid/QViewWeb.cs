@@ -238,12 +238,7 @@ namespace Cyvator.qdex.Play.Droid
             if (nestedScrollView != null && nestedScrollView.LayoutParameters != null)
             {
                 float aspectRatio = Style.GetStyle<float>(QStyleKey.AspectRatio, Cyvator.qdex.Core.Models.QModelWeb.DefaultAspectRatio);
-                int width = nestedScrollView.LayoutParameters.Width;
-                if (width < 0)
-                {
-                    width = nestedScrollView.Width > 0 ? nestedScrollView.Width : nestedScrollView.Resources.DisplayMetrics.WidthPixels;
-                }
-                nestedScrollView.LayoutParameters.Height = (int)(width * aspectRatio);
+                nestedScrollView.LayoutParameters.Height = (int)(nestedScrollView.GetLayoutWidth() * aspectRatio);
                 nestedScrollView.RequestLayout();
             }
         }

@@ -52,6 +52,20 @@ namespace Cyvator.qdex.Play.Droid
 			return result;
 		}
 
+		/// <summary>
+		/// The view's layout width; a negative MatchParent or WrapContent width is replaced by the
+		/// measured width, or by the screen width before the view is measured.
+		/// </summary>
+		public static int GetLayoutWidth(this View view)
+		{
+			int width = view.LayoutParameters.Width;
+			if (width < 0)
+			{
+				width = view.Width > 0 ? view.Width : view.Resources.DisplayMetrics.WidthPixels;
+			}
+			return width;
+		}
+
 		public static void ApplyBorder(this View view, QColor color, float thickness, float radius = 0.0f)
 		{
 			if (view != null)

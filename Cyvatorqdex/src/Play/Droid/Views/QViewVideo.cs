@@ -479,12 +479,7 @@ namespace Cyvator.qdex.Play.Droid.Views
             // Keeps the height proportional to the width, using the default ratio of 0.75 until
             // the video is prepared. A negative MatchParent or WrapContent width is replaced by the
             // measured or screen width.
-            int width = videoContainer.LayoutParameters.Width;
-            if (width < 0)
-            {
-                width = videoContainer.Width > 0 ? videoContainer.Width : videoContainer.Resources.DisplayMetrics.WidthPixels;
-            }
-            videoContainer.LayoutParameters.Height = (int)(width * aspectRatio);
+            videoContainer.LayoutParameters.Height = (int)(videoContainer.GetLayoutWidth() * aspectRatio);
         }
 
         /// <summary>
