@@ -132,8 +132,7 @@ namespace Cyvatorqdex.Tests
             var series = Descendants(root.Model).OfType<QModelDataSeriesPoint>().Single();
 
             Assert.True(SpinWait.SpinUntil(() => simulation.IsStopped() && series.Points.Count > 40, 10000));
-            var points = new QPoint[series.Points.Count];
-            series.Points.CopyTo(points, 0);
+            var points = series.Points.ToArray();
             foreach (var point in points)
             {
                 Assert.Equal(2 * Math.Sin(2 * Math.PI * point.X), point.Y, 3);
@@ -186,8 +185,7 @@ namespace Cyvatorqdex.Tests
 
             foreach (var series in Descendants(root.Model).OfType<QModelDataSeriesPoint>())
             {
-                var points = new QPoint[series.Points.Count];
-                series.Points.CopyTo(points, 0);
+                var points = series.Points.ToArray();
                 // The signal holds each value for a step at least, and reads 0 before the first.
                 var received = points.Select(p => (double)p.Y).Where(y => y != 0).Distinct();
                 Assert.Equal(sent, received);
@@ -210,8 +208,7 @@ namespace Cyvatorqdex.Tests
             // outputs="2" with two probes: the first element reaches the first probe, the second the second.
             foreach (var (name, value) in new[] { ("first", 1.5f), ("second", -2f) })
             {
-                var points = new QPoint[series[name].Points.Count];
-                series[name].Points.CopyTo(points, 0);
+                var points = series[name].Points.ToArray();
                 Assert.NotEmpty(points);
                 Assert.All(points, point => Assert.Equal(value, point.Y));
             }
@@ -228,8 +225,7 @@ namespace Cyvatorqdex.Tests
             // A solver period of 0.3 over a base of 0.1, whose quotient is 2.9999999999999996 in doubles.
             simulation.Start();
             Assert.True(SpinWait.SpinUntil(() => simulation.IsStopped() && series.Points.Count > 0, 10000));
-            var points = new QPoint[series.Points.Count];
-            series.Points.CopyTo(points, 0);
+            var points = series.Points.ToArray();
             Assert.All(points, point => Assert.Equal(2f, point.Y));
             root.Close();
         }
@@ -243,8 +239,7 @@ namespace Cyvatorqdex.Tests
 
             simulation.Start();
             Assert.True(SpinWait.SpinUntil(() => simulation.IsStopped() && series.Points.Count > 40, 10000));
-            var points = new QPoint[series.Points.Count];
-            series.Points.CopyTo(points, 0);
+            var points = series.Points.ToArray();
             // The reset input reads 0, so the output is the integral of 1: the time itself.
             foreach (var point in points)
             {
