@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Text;
@@ -44,6 +45,14 @@ namespace Cyvatorqdex.Tests
                     Assert.Equal("Ada", (await accounts.GetAccountDetails()).FirstName);
                     Assert.Equal("LoggedIn", await client.GetStringAsync("login_status/"));
                     Assert.Equal(token.AccessToken, JsonConvert.DeserializeObject<QAccessTokenResponseModel>(await client.GetStringAsync("access_token/")).AccessToken);
+                    // The server answers on the loopback alone: another device on the network reaches no route.
+                    foreach (var address in System.Net.NetworkInformation.NetworkInterface.GetAllNetworkInterfaces().SelectMany(x => x.GetIPProperties().UnicastAddresses.Select(a => a.Address)))
+                    {
+                        if (address.AddressFamily == System.Net.Sockets.AddressFamily.InterNetwork && !IPAddress.IsLoopback(address))
+                        {
+                            await Assert.ThrowsAsync<HttpRequestException>(() => client.GetStringAsync("http://" + address + ":" + QApiServer.port + "/access_token/"));
+                        }
+                    }
 
                     posted = await client.PostAsync("display_notification/", new StringContent("Sent through the debug API", Encoding.UTF8, "text/plain"));
                     Assert.Equal(HttpStatusCode.OK, posted.StatusCode);

@@ -340,7 +340,7 @@ namespace Cyvator.qdex.Play.Core.Services.Classes
             return
                 from x in System.Net.NetworkInformation.NetworkInterface.GetAllNetworkInterfaces()
                 from y in x.GetIPProperties().UnicastAddresses.Select(a => a.Address)
-                where y.AddressFamily == System.Net.Sockets.AddressFamily.InterNetwork
+                where y.AddressFamily == System.Net.Sockets.AddressFamily.InterNetwork && System.Net.IPAddress.IsLoopback(y)
                 select y.ToString();
         }
 
