@@ -2,6 +2,8 @@ using System;
 using System.Threading.Tasks;
 using Cyvator.qdex.Core;
 using Cyvator.qdex.Core.Account;
+using Cyvator.qdex.Core.Communications;
+using Cyvator.qdex.Core.Services;
 using Unity;
 using Xunit;
 
@@ -83,6 +85,48 @@ namespace Cyvatorqdex.Tests
 
                 // The server no longer knows the token: signing out here is forced, for the tests after.
                 await accounts.Logout(QLogoutOption.CurrentSession, false, true);
+            }
+        }
+
+        [Fact]
+        public async Task TheSignInGoesWithImagesFromTheRepositoryAloneNotToOtherHosts()
+        {
+            using (var server = QdexServerProcess.Start())
+            {
+                QTestApp.Start(server);
+                Assert.True(await QContext.AccountManager.Login(PasswordLogin("author@company.example", "author-password")));
+                var other = "http://127.0.0.1:" + QTestApp.FreeLoopbackPort() + "/";
+                var listener = new System.Net.HttpListener();
+                listener.Prefixes.Add(other);
+                listener.Start();
+                var signIns = new System.Collections.Concurrent.ConcurrentQueue<string>();
+                var served = Task.Run(async () =>
+                {
+                    for (var i = 0; i < 2; i++)
+                    {
+                        var context = await listener.GetContextAsync();
+                        signIns.Enqueue(context.Request.Headers["Authorization"] ?? "none");
+                        context.Response.Close();
+                    }
+                });
+                var images = QContext.Container.Resolve<IQImageClient>();
+                using (var done = new System.Collections.Concurrent.BlockingCollection<string>())
+                {
+                    // An image from the repository, then one from another host, through each of the
+                    // image client's two ways of fetching.
+                    images.GetImageCacheForImageSource(QHttpEndpoints.RepoUrl + "images/a.png", (source, response) => done.Add(source));
+                    Assert.True(done.TryTake(out _, 20000));
+                    images.GetImageCacheForImageSource(other + "b.png", (source, response) => done.Add(source));
+                    Assert.True(done.TryTake(out _, 20000));
+                    images.GetImageDataForImageSource(QHttpEndpoints.RepoUrl + "images/a.png", (source, response) => done.Add(source));
+                    Assert.True(done.TryTake(out _, 20000));
+                    images.GetImageDataForImageSource(other + "c.png", (source, response) => done.Add(source));
+                    Assert.True(done.TryTake(out _, 20000));
+                }
+                await served;
+                listener.Stop();
+                Assert.Equal(new[] { "none", "none" }, signIns);
+                await QContext.AccountManager.Logout(QLogoutOption.CurrentSession, false);
             }
         }
 

@@ -14,9 +14,15 @@ namespace Cyvator.qdex.Core.Services
     internal class QFileDownloadClient : IQFileDownloadClient
     {
         /// <summary>
-        /// Use this http client to make the HTTP requests.
+        /// Use this http client to make the HTTP requests that go without the sign-in.
         /// </summary>
         private IQHttpClient httpClient;
+
+        /// <summary>
+        /// The http client of the requests that go with the sign-in. The sign-in stays on this client
+        /// alone, so concurrent requests don't change each other's and no other host is sent it.
+        /// </summary>
+        private IQHttpClient signedInHttpClient;
 
         /// <summary>
         /// A helper object used to make IO file system operations.
@@ -36,6 +42,8 @@ namespace Cyvator.qdex.Core.Services
             // The dependencies are resolved from the container when the object is constructed. The
             // registrations must therefore exist before the first instance is created.
             httpClient = QContext.Container.Resolve<IQHttpClient>();
+            signedInHttpClient = QContext.Container.Resolve<IQHttpClient>();
+            signedInHttpClient.Authentication = QHttpAuthentication.Bearer;
             file = QContext.Container.Resolve<IQFile>();
             directory = QContext.Container.Resolve<IQDirectory>();
         }
@@ -65,10 +73,10 @@ namespace Cyvator.qdex.Core.Services
             try
             {
                 // Setup for calling out to the HTTP client.
-                httpClient.Authentication = requiresAuthentication ? QHttpAuthentication.Bearer : QHttpAuthentication.None;
+                var requestHttpClient = requiresAuthentication ? signedInHttpClient : httpClient;
 
                 // Make the HTTP request and await the response.
-                HttpResponseMessage response = await httpClient.GetAsync(requestUri, HttpCompletionOption.ResponseHeadersRead, System.Threading.CancellationToken.None, true);
+                HttpResponseMessage response = await requestHttpClient.GetAsync(requestUri, HttpCompletionOption.ResponseHeadersRead, System.Threading.CancellationToken.None, true);
                 // Ensure a successful response from the request. If not, an exception will be thrown.
                 VerifyHttpResponseStatusCodeSuccess(response);
 

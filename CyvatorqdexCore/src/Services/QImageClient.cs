@@ -48,9 +48,15 @@ namespace Cyvator.qdex.Core.Services
         public event Action<string, IQImageClientResponse<string>> OnImageSourceDetermined;
 
         /// <summary>
-        /// Use this http client to make the HTTP requests.
+        /// Use this http client to make the HTTP requests that go without the sign-in.
         /// </summary>
         private IQHttpClient httpClient;
+
+        /// <summary>
+        /// The http client of the requests that go with the sign-in. The sign-in stays on this client
+        /// alone, so concurrent requests don't change each other's and no other host is sent it.
+        /// </summary>
+        private IQHttpClient signedInHttpClient;
 
         /// <summary>
         /// A helper object used to make file downloads.
@@ -79,6 +85,8 @@ namespace Cyvator.qdex.Core.Services
 
             fileDownloadClient = QContext.Container.Resolve<IQFileDownloadClient>();
             httpClient = QContext.Container.Resolve<IQHttpClient>();
+            signedInHttpClient = QContext.Container.Resolve<IQHttpClient>();
+            signedInHttpClient.Authentication = QHttpAuthentication.Bearer;
         }
 
         /// <summary>
@@ -378,12 +386,11 @@ namespace Cyvator.qdex.Core.Services
 
                 try
                 {
-                    // Authentication is set on the shared httpClient just before the request. A
-                    // concurrent call on the same client could change it before GetAsync reads it.
-                    httpClient.Authentication = imageSource.Contains(QHttpEndpoints.RepoUrl) ? QHttpAuthentication.Bearer : QHttpAuthentication.None;
+                    // Only requests to the repository go with the sign-in.
+                    var requestHttpClient = imageSource.Contains(QHttpEndpoints.RepoUrl) ? signedInHttpClient : httpClient;
 
                     // Make the HTTP request and await the response.
-                    HttpResponseMessage response = await httpClient.GetAsync(imageSource, HttpCompletionOption.ResponseHeadersRead, System.Threading.CancellationToken.None, true);
+                    HttpResponseMessage response = await requestHttpClient.GetAsync(imageSource, HttpCompletionOption.ResponseHeadersRead, System.Threading.CancellationToken.None, true);
                     // Ensure a successful response from the request. If not, an exception will be thrown.
                     VerifyHttpResponseStatusCodeSuccess(response);
 
