@@ -171,60 +171,55 @@ namespace Cyvator.qdex.Play.Droid.Activities
 
             var adapter = viewPager.Adapter as AccountDetailsPagerAdapter;
 
-            try
+            // The save is awaited on the UI thread, so the spinner shows while the request runs.
+            RunOnUiThread(async () =>
             {
-                if (position == 0)
+                try
                 {
-
-                    AnalyticsManager.Enqueue(new QClientAnalyticsEvent()
+                    if (position == 0)
                     {
-                        ViewName = viewName,
-                        Action = QAnalyticsEventAction.Save.ToString(),
-                        Entity = QAnalyticsEventEntity.Account.ToString(),
-                    });
+
+                        AnalyticsManager.Enqueue(new QClientAnalyticsEvent()
+                        {
+                            ViewName = viewName,
+                            Action = QAnalyticsEventAction.Save.ToString(),
+                            Entity = QAnalyticsEventEntity.Account.ToString(),
+                        });
 
 
 
-                    var fragment = adapter.GetFragment(position) as AccountDetailsUpdateNamePageFragment;
+                        var fragment = adapter.GetFragment(position) as AccountDetailsUpdateNamePageFragment;
 
-                    // Wait blocks the UI thread for up to 60 000 ms; on timeout it returns false
-                    // and the outcome is not checked, so the spinner is removed while the call may
-                    // still be running.
-                    Task.Run(async () =>
-                    {
                         // The activity closes only through the success callback; on failure it
                         // stays open with the entered values.
                         await QContext.AccountManager.UpdateAccountDetails(fragment.GetUpdateAccountDetails(), UpdateAccountDetails_OnSuccess);
-                    }).Wait(60000);
-                }
-                else
-                {
-
-                    AnalyticsManager.Enqueue(new QClientAnalyticsEvent()
+                    }
+                    else
                     {
-                        ViewName = viewName,
-                        Action = QAnalyticsEventAction.Change.ToString(),
-                        Entity = QAnalyticsEventEntity.Account.ToString(),
-                    });
 
-                    var fragment = adapter.GetFragment(position) as AccountDetailsChangePasswordPageFragment;
+                        AnalyticsManager.Enqueue(new QClientAnalyticsEvent()
+                        {
+                            ViewName = viewName,
+                            Action = QAnalyticsEventAction.Change.ToString(),
+                            Entity = QAnalyticsEventEntity.Account.ToString(),
+                        });
 
-                    Task.Run(async () =>
-                    {
+                        var fragment = adapter.GetFragment(position) as AccountDetailsChangePasswordPageFragment;
+
                         await QContext.AccountManager.ChangePassword(fragment.GetChangePasswordDetails(), UpdateAccountDetails_OnSuccess);
-                    }).Wait(60000);
+                    }
                 }
-            }
-            catch (Exception e)
-            {
-                QLog.LogException(this, e, QLogLevel.Information);
-            }
-            finally
-            {
-                // Runs on every path so the done item never keeps showing the spinner.
-                StopLoadingAnimation();
-                item.SetActionView(null);
-            }
+                catch (Exception e)
+                {
+                    QLog.LogException(this, e, QLogLevel.Information);
+                }
+                finally
+                {
+                    // Runs on every path so the done item never keeps showing the spinner.
+                    StopLoadingAnimation();
+                    item.SetActionView(null);
+                }
+            });
 
 
             return true;
