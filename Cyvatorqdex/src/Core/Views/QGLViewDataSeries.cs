@@ -352,7 +352,7 @@ namespace Cyvator.qdex.Core.Views
 
         /// <summary>
         /// Frees the GL buffers and resets the slots to INVALID_OBJECT_ID, so the next Draw
-        /// regenerates them.
+        /// regenerates them. The texture manager is kept, so that Draw can take its texture again.
         /// </summary>
         public void UninitializeGL()
         {
@@ -365,8 +365,6 @@ namespace Cyvator.qdex.Core.Views
             {
                 vertexBufferObjects[i] = INVALID_OBJECT_ID;
             }
-
-            textureManager = null;
         }
 
         public override void Load()
