@@ -45,6 +45,20 @@ namespace Android.Media
         }
 
         /// <summary>
+        /// Stops playing.
+        /// </summary>
+        public void Stop()
+        {
+        }
+
+        /// <summary>
+        /// Frees the track's audio resources.
+        /// </summary>
+        public void Release()
+        {
+        }
+
+        /// <summary>
         /// Takes sizeInShorts samples from offsetInShorts; gives how many it took.
         /// </summary>
         public int Write(short[] audioData, int offsetInShorts, int sizeInShorts)

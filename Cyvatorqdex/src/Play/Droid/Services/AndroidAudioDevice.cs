@@ -26,6 +26,15 @@ namespace Cyvator.qdex.Play.Droid.Services
             track.Write(buffer, 0, samples.Length);
         }
 
+        /// <summary>
+        /// Stops the track and frees it; the device can't be written to afterwards.
+        /// </summary>
+        public void release()
+        {
+            track.Stop();
+            track.Release();
+        }
+
         private void fillBuffer(float[] samples)
         {
             // Grows but never shrinks the reusable buffer.

@@ -209,7 +209,8 @@ namespace Cyvator.qdex.Play.Droid.Services
 
         /// <summary>
         /// Starts a 440 Hz sine tone on a background task and returns its ID. The tone runs until
-        /// the task service cancels that ID; if no cancellation source exists it never stops.
+        /// the task service cancels that ID, then its audio track is stopped and released; if no
+        /// cancellation source exists it never stops.
         /// </summary>
         public override string PlayTone(int numSamples, Action action, params object[] args)
         {
@@ -242,6 +243,8 @@ namespace Cyvator.qdex.Play.Droid.Services
                     audioDevice.writeSamples(samples);
                     Thread.Sleep(1);
                 }
+
+                audioDevice.release();
             });
 
             return toneId;
