@@ -209,8 +209,9 @@ namespace Cyvator.qdex.Play.Droid.Services
 
         /// <summary>
         /// Starts a 440 Hz sine tone on a background task and returns its ID. The tone runs until
-        /// the task service cancels that ID, then its audio track is stopped and released; if no
-        /// cancellation source exists it never stops.
+        /// the task service cancels that ID, then its audio track is stopped and released. A tone
+        /// whose ID was cancelled before its task looked up the cancellation source finds none, and
+        /// ends at once.
         /// </summary>
         public override string PlayTone(int numSamples, Action action, params object[] args)
         {
@@ -225,7 +226,7 @@ namespace Cyvator.qdex.Play.Droid.Services
 
                 var cts = taskService.GetCancellationTokenSource(toneId);
 
-                while (cts == null || !cts.IsCancellationRequested)
+                while (cts != null && !cts.IsCancellationRequested)
                 {
                     // With PlaybackRate 100: 440 * 1 = 440 Hz; step per sample = 2π * 440 / 44100
                     // ≈ 0.0627 radians.
