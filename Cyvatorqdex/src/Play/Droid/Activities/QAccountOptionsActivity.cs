@@ -125,11 +125,12 @@ namespace Cyvator.qdex.Play.Droid.Activities
                 QOptionItem item = DataSource.Sections[groupPosition].Items[childPosition];
 
                 // Values and CheckedChange handlers are attached only when a row is first
-                // inflated. A recycled convertView keeps the handler and title from the row it was
-                // built for, so this depends on rows not being recycled between option types.
-                if (convertView == null)
+                // inflated, so a recycled convertView built for another option type is not reused:
+                // it would keep that option's title, value and handler.
+                if (convertView == null || convertView.Tag?.ToString() != item.Type.ToString())
                 {
                     convertView = (context.GetSystemService(Activity.LayoutInflaterService) as LayoutInflater).Inflate(Resource.Layout.settings_list_switch_cell, null);
+                    convertView.Tag = item.Type.ToString();
 
                     optionsSwitch = convertView.FindViewById<Switch>(Resource.Id.settings_list_cell_switch);
                     optionsTitle = convertView.FindViewById<TextView>(Resource.Id.settings_list_cell_title);
@@ -222,10 +223,10 @@ namespace Cyvator.qdex.Play.Droid.Activities
                     convertView = (context.GetSystemService(Activity.LayoutInflaterService) as LayoutInflater).Inflate(Resource.Layout.settings_list_header, null);
 
                     ((ExpandableListView)parent).ExpandGroup(groupPosition);
-
-                    TextView title = convertView.FindViewById<TextView>(Resource.Id.settings_list_header_title);
-                    title.Text = item.SectionTitle;
                 }
+
+                TextView title = convertView.FindViewById<TextView>(Resource.Id.settings_list_header_title);
+                title.Text = item.SectionTitle;
 
                 return convertView;
             }

@@ -128,8 +128,9 @@ namespace Cyvator.qdex.Play.Droid.Activities
 				View view = convertView;
 
 				// The special switch and button layouts are chosen only when a new view is
-				// inflated. A recycled convertView keeps whichever layout it was first given.
-				if (view == null)
+				// inflated, so a recycled convertView built for another row is not reused: it would
+				// keep that row's layout and handlers.
+				if (view == null || view.Tag?.ToString() != title)
 				{
 					LayoutInflater inflater = context.GetSystemService(Context.LayoutInflaterService) as LayoutInflater;
 
@@ -265,6 +266,8 @@ namespace Cyvator.qdex.Play.Droid.Activities
 					}
 					else
 						view = inflater.Inflate(Resource.Layout.settings_list_cell, null);
+
+					view.Tag = title;
 				}
 
 				TextView cellTitle = view.FindViewById<TextView>(Resource.Id.settings_list_cell_title);
