@@ -280,18 +280,23 @@ namespace Cyvator.qdex.Play.Droid.Activities
             /// </summary>
             private void SendAnonymousUsage_CheckedChange(object sender, CompoundButton.CheckedChangeEventArgs e)
             {
-                // Check to see if it should be enabled or not.
+                // Check to see if it should be enabled or not. A mobile-data row not yet inflated
+                // is set by UpdateMobileDataRow when it is drawn.
                 if (e.IsChecked)
                 {
-                    // If anonymous usage is toggled before the Sharing rows exist,
-                    // uploadUsingMobileDataSwitch is still null and these lines throw.
-                    uploadUsingMobileDataSwitch.Enabled = true;
-                    uploadUsingMobileDataText.SetTextColor(QColor.Black.ToColor());
+                    if (uploadUsingMobileDataSwitch != null)
+                    {
+                        uploadUsingMobileDataSwitch.Enabled = true;
+                        uploadUsingMobileDataText.SetTextColor(QColor.Black.ToColor());
+                    }
                 }
                 else
                 {
-                    uploadUsingMobileDataSwitch.Enabled = false;
-                    uploadUsingMobileDataText.SetTextColor(QColor.Gray.ToColor());
+                    if (uploadUsingMobileDataSwitch != null)
+                    {
+                        uploadUsingMobileDataSwitch.Enabled = false;
+                        uploadUsingMobileDataText.SetTextColor(QColor.Gray.ToColor());
+                    }
 
                     // Flush all analytics to file just before disabling them all.
                     QContext.Container.Resolve<IQAnalyticsManager>().FlushAnalyticsToFile();
@@ -306,7 +311,7 @@ namespace Cyvator.qdex.Play.Droid.Activities
                 var appState = QContext.StateManager.CurrentAppState;
 
                 appState.SendAnonymousUsageData = e.IsChecked;
-                appState.UploadAnalyticsOverMobileConnection = uploadUsingMobileDataSwitch.Checked;
+                appState.UploadAnalyticsOverMobileConnection = uploadUsingMobileDataSwitch?.Checked ?? appState.UploadAnalyticsOverMobileConnection;
 
                 QContext.StateManager.SaveAppState(appState);
             }
