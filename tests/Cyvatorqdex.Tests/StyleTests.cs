@@ -73,5 +73,15 @@ namespace Cyvatorqdex.Tests
             // Without a validation callback the same element stops the parse.
             Assert.Throws<QParserException>(() => new StyleElementReader().Read("<foreground color=\"300 0 0\"/>", new QStyleSet()));
         }
+
+        [Fact]
+        public void StylesAreReadAndWrittenByNameInAnyCase()
+        {
+            // Scripts name styles in their own case, e.g. 'bold', and numbers name keys too.
+            var styleSet = new QStyleSet();
+            styleSet.SetStyle(QStyleKey.Bold, true);
+            Assert.Equal(true, styleSet["bold"]);
+            Assert.Equal(true, styleSet["3"]);
+        }
     }
 }

@@ -538,11 +538,10 @@ namespace Cyvator.qdex.Core.Style
                 if (Enum.TryParse(name, ignoreCase: true, out QStyleKey value)
                     && value > QStyleKey.None && value < QStyleKey.SENTINEL)
                 {
-                    // GetRuntimeField uses the string exactly as given, while Enum.TryParse
-                    // ignores case. A name in different case parses, but no field is found, so the
-                    // next call throws NullReferenceException.
+                    // The field is looked up by the parsed key's own name, so a name in any case
+                    // or a number finds it.
                     QStyleType type = typeof(QStyleKey)
-                        .GetRuntimeField(name)
+                        .GetRuntimeField(value.ToString())
                         .GetCustomAttribute<QStyleType>();
                     if (type == null)
                     {
