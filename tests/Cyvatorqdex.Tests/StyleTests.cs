@@ -82,6 +82,11 @@ namespace Cyvatorqdex.Tests
             styleSet.SetStyle(QStyleKey.Bold, true);
             Assert.Equal(true, styleSet["bold"]);
             Assert.Equal(true, styleSet["3"]);
+
+            styleSet["fontSize"] = 12.0;
+            styleSet["9"] = "tomato";
+            Assert.Equal(12.0f, styleSet.GetStyle(QStyleKey.FontSize, 0.0f));
+            Assert.Equal(QColor.Tomato, styleSet.GetStyle(QStyleKey.ForegroundColor, QColor.Black));
         }
     }
 }

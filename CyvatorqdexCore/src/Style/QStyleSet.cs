@@ -601,7 +601,7 @@ namespace Cyvator.qdex.Core.Style
                     && key > QStyleKey.None && key < QStyleKey.SENTINEL)
                 {
                     QStyleType type = typeof(QStyleKey)
-                        .GetRuntimeField(name)
+                        .GetRuntimeField(key.ToString())
                         .GetCustomAttribute<QStyleType>();
                     if (type == null)
                     {
