@@ -88,5 +88,18 @@ namespace Cyvatorqdex.Tests
             Assert.Equal(12.0f, styleSet.GetStyle(QStyleKey.FontSize, 0.0f));
             Assert.Equal(QColor.Tomato, styleSet.GetStyle(QStyleKey.ForegroundColor, QColor.Black));
         }
+
+        [Fact]
+        public void NullStyleReadsBackAsNull()
+        {
+            var parent = new QStyleSet();
+            parent.SetStyle<IQStyleSet>(QStyleKey.UserDefined, new QStyleSet(), false);
+            var styleSet = new QStyleSet(parent);
+            styleSet.SetStyle<IQStyleSet>(QStyleKey.UserDefined, null);
+
+            // The null hides the parent's value, as any local value does.
+            Assert.Null(styleSet.GetStyle<IQStyleSet>(QStyleKey.UserDefined));
+            Assert.Throws<System.InvalidCastException>(() => styleSet.GetStyle<float>(QStyleKey.UserDefined));
+        }
     }
 }

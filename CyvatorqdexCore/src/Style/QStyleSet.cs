@@ -115,20 +115,18 @@ namespace Cyvator.qdex.Core.Style
                 // sets below are still checked, so a value from a linked set can show through.
                 if (!recursive || !style.NonCascading)
                 {
-                    if (style.Value is T)
+                    // A stored null reads back as null for any T that can hold it.
+                    if (style.Value is T || style.Value == null && default(T) == null)
                     {
                         value = (T)style.Value;
                         return true;
                     }
 
-                    // A null stored value fails the "is T" test and reaches this line, where
-                    // style.Value.GetType() throws NullReferenceException instead of
-                    // InvalidCastException.
                     throw new InvalidCastException(
                         string.Format(
                             CoreResources.InvalidStyleType,
                             typeof(T).Name,
-                            style.Value.GetType().Name
+                            style.Value?.GetType().Name ?? "null"
                         )
                     );
                 }
