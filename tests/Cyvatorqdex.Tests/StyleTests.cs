@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Xml;
 using Cyvator.qdex.Core;
+using Cyvator.qdex.Core.Models;
 using Cyvator.qdex.Core.Parser;
 using Cyvator.qdex.Core.Style;
 using Xunit;
@@ -100,6 +101,24 @@ namespace Cyvatorqdex.Tests
             // The null hides the parent's value, as any local value does.
             Assert.Null(styleSet.GetStyle<IQStyleSet>(QStyleKey.UserDefined));
             Assert.Throws<System.InvalidCastException>(() => styleSet.GetStyle<float>(QStyleKey.UserDefined));
+        }
+
+        [Fact]
+        public void DeepCloneKeepsItsOwnLinks()
+        {
+            var linked = new QStyleSet();
+            linked.SetStyle(QStyleKey.Bold, true);
+            var original = new QStyleSet();
+            original.AddLinkToStyles(linked);
+            var clone = new QStyleSet();
+            clone.DeepCloneMembers(new Dictionary<IQModel, IQModel>(), original);
+            Assert.True(clone.GetStyle(QStyleKey.Bold, false));
+
+            var italic = new QStyleSet();
+            italic.SetStyle(QStyleKey.Italic, true);
+            clone.AddLinkToStyles(italic);
+            Assert.True(clone.GetStyle(QStyleKey.Italic, false));
+            Assert.False(original.GetStyle(QStyleKey.Italic, false));
         }
     }
 }

@@ -794,9 +794,9 @@ namespace Cyvator.qdex.Core.Style
                     }
                 }
             }
-            // The linked list itself is shared, not copied. Adding a link to either set also
-            // changes the other.
-            linkedStyles = original.linkedStyles;
+            // The linked sets are shared, but the list is copied, so a link added to either set
+            // later does not change the other.
+            linkedStyles = original.linkedStyles == null ? null : new List<IQStyleSet>(original.linkedStyles);
         }
         #endregion
     }
