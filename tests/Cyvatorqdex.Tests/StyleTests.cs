@@ -91,6 +91,20 @@ namespace Cyvatorqdex.Tests
         }
 
         [Fact]
+        public void ScriptsSetStylesWithWholeNumbers()
+        {
+            // Lua hands a whole number over as a long, not a double.
+            var styleSet = new QStyleSet();
+            using (var lua = new NLua.Lua())
+            {
+                lua["style"] = styleSet;
+                lua.DoString("style.fontSize = 12; style.bold = 1");
+            }
+            Assert.Equal(12.0f, styleSet.GetStyle(QStyleKey.FontSize, 0.0f));
+            Assert.True(styleSet.GetStyle(QStyleKey.Bold, false));
+        }
+
+        [Fact]
         public void NullStyleReadsBackAsNull()
         {
             var parent = new QStyleSet();

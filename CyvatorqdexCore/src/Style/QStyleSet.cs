@@ -608,12 +608,13 @@ namespace Cyvator.qdex.Core.Style
                     }
                     if (type.Type.Equals(typeof(bool)))
                     {
-                        // A bool accepts a double, as many script values are numeric, where any
-                        // value other than zero means true. Any other type must already be a bool,
-                        // or the cast throws.
-                        if (value is double doubleValue)
+                        // A bool accepts a number, as many script values are numeric, where any
+                        // value other than zero means true. Scripts pass a whole number as a long
+                        // and any other as a double. Any other type must already be a bool, or the
+                        // cast throws.
+                        if (value is double || value is long)
                         {
-                            SetStyle(key, doubleValue != 0, nonCascading: true);
+                            SetStyle(key, Convert.ToDouble(value) != 0, nonCascading: true);
                         }
                         else
                         {
@@ -622,9 +623,10 @@ namespace Cyvator.qdex.Core.Style
                     }
                     else if (type.Type.Equals(typeof(float)))
                     {
-                        // Only a boxed double is accepted. A boxed float or int throws
-                        // InvalidCastException on unboxing.
-                        SetStyle(key, (float)(double)value, nonCascading: true);
+                        // Only a boxed double or long (a script's whole number) is accepted. A
+                        // boxed float or int throws InvalidCastException on unboxing.
+                        SetStyle(key, value is long longValue ? longValue : (float)(double)value,
+                            nonCascading: true);
                     }
                     else if (type.Type.Equals(typeof(QColor)))
                     {
