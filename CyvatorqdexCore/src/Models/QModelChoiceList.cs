@@ -96,9 +96,9 @@ namespace Cyvator.qdex.Core.Models
         /// </summary>
         public void DeepCloneMembers(Dictionary<IQModel, IQModel> modelMapping, QModelChoiceList original)
         {
-            // The value is set before the children are cloned, so at that point only 0 passes the
-            // range check against the clone's still-empty child list.
-            Value = original.value;
+            // The field is written directly: the children are cloned after it, so the clone's
+            // still-empty child list would fail the range check of the setter.
+            value = original.value;
 
             base.DeepCloneMembers(modelMapping, original);
         }
