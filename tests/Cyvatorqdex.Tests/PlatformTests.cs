@@ -88,6 +88,25 @@ namespace Cyvatorqdex.Tests
         }
 
         [Fact]
+        public void EachPageGetsTheHeadersListsWithTheirSelections()
+        {
+            var file = Path.Combine(Path.GetTempPath(), "header-lists.xml");
+            File.WriteAllText(file, File.ReadAllText(Data("document.xml").LocalPath).Replace("</metadata>",
+                "</metadata><header><choiceList value=\"2\"><choice content=\"Steel\"/><choice content=\"Wood\"/></choiceList>" +
+                "<multiSelectList value=\"1 2\"><option content=\"Arm\"/><option content=\"Load\"/></multiSelectList></header>"));
+
+            QDocumentRoot root = QTestPage.LoadDocumentFromXml(new Uri(file));
+            Assert.Equal(2, root.Pages.Count);
+            foreach (var page in root.Pages)
+            {
+                var models = Descendants(page).ToList();
+                Assert.Equal(2, models.OfType<QModelChoiceList>().Single().Value);
+                Assert.Equal(new[] { 1.0, 2.0 }, models.OfType<QModelMultiSelectList>().Single().Value.ToArray());
+            }
+            File.Delete(file);
+        }
+
+        [Fact]
         public void FormattedTextKeepsTheSpaceBetweenTwoFormattedWords()
         {
             var text = new QModelText();

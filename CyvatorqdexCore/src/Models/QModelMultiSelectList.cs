@@ -120,9 +120,9 @@ namespace Cyvator.qdex.Core.Models
             {
                 tempValue.Add(original.value[i]);
             }
-            // The value is set before the children are cloned, so every position is filtered
-            // against an empty child list and the clone's selection becomes {0}.
-            Value = new vector(tempValue.ToArray());
+            // The field is written directly: the children are cloned after it, so the setter would
+            // filter every position against the clone's still-empty child list.
+            value = new vector(tempValue.ToArray());
 
             base.DeepCloneMembers(modelMapping, original);
         }
