@@ -107,6 +107,26 @@ namespace Cyvatorqdex.Tests
         }
 
         [Fact]
+        public void PaginatorPutsADivisionOnItsSectionsPage()
+        {
+            QDocumentRoot root = QTestPage.LoadDocumentFromXml(Data("document.xml"));
+            var section = root.Model.Children.OfType<QModelSection>().Last();
+            var division = new QModelDivision(section);
+            section.AddChild(division);
+
+            // As QDocumentRoot.Repaginate hands a section's division to the paginator.
+            var paginator = new QPaginatorDefault();
+            paginator.StartDocument(root.Model);
+            paginator.StartSection(section);
+            paginator.StartSectionElement(division);
+            paginator.EndSectionElement(division);
+            paginator.EndSection(section);
+            paginator.EndDocument(root.Model);
+            Assert.True(paginator.PageMap[division].TryGetTarget(out var page));
+            Assert.Same(paginator.Pages.Single(), page);
+        }
+
+        [Fact]
         public void FormattedTextKeepsTheSpaceBetweenTwoFormattedWords()
         {
             var text = new QModelText();

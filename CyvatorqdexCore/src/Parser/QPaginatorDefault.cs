@@ -429,8 +429,8 @@ namespace Cyvator.qdex.Core.Parser
             else
             {
                 currentSubsets.Peek().AddChild(element);
+                AddToPageMap(element);
             }
-            AddToPageMap(element);
         }
 
         /// <summary>
