@@ -7,6 +7,7 @@ using System.Net.Sockets;
 using System.Threading;
 using System.Threading.Tasks;
 using Cyvator.qdex.Core;
+using Cyvator.qdex.Core.Common.Classes;
 using Cyvator.qdex.Core.Communications;
 using Cyvator.qdex.Core.Models;
 using Cyvator.qdex.Core.Style;
@@ -285,6 +286,28 @@ namespace Cyvatorqdex.Tests
                 Assert.Equal(point.X, point.Y, 1);
             }
             root.Close();
+        }
+
+        [Fact]
+        public void SingleThreadContextPumpsWhatIsPostedToItOnEveryRun()
+        {
+            var context = new QSingleThreadSynchronizationContext();
+            for (var run = 1; run <= 2; run++)
+            {
+                var posted = new TaskCompletionSource<int>();
+                Assert.Equal(run, context.RunOnCurrentThread(() =>
+                {
+                    SynchronizationContext.Current.Post(_ => posted.SetResult(run), null);
+                    return posted.Task;
+                }));
+                var done = new TaskCompletionSource<bool>();
+                context.RunOnCurrentThread(() =>
+                {
+                    SynchronizationContext.Current.Post(_ => done.SetResult(true), null);
+                    return (Task)done.Task;
+                });
+                Assert.True(done.Task.IsCompleted);
+            }
         }
 
         [Fact]

@@ -35,6 +35,8 @@ namespace Cyvator.qdex.Core.Common.Classes
         /// </summary>
         public void RunOnCurrentThread(Func<Task> asyncCallback)
         {
+            // Each run gets its own queue, since the previous run's queue was completed.
+            queue = new BlockingCollection<KeyValuePair<SendOrPostCallback, object>>();
             // The previous context is restored in finally, even when the task faults.
             SynchronizationContext oldContext = SynchronizationContext.Current;
             SynchronizationContext.SetSynchronizationContext(this);
@@ -66,14 +68,13 @@ namespace Cyvator.qdex.Core.Common.Classes
         /// <typeparam name="T">Type of the result.</typeparam>
         public T RunOnCurrentThread<T>(Func<Task<T>> asyncCallback)
         {
+            queue = new BlockingCollection<KeyValuePair<SendOrPostCallback, object>>();
             SynchronizationContext oldContext = SynchronizationContext.Current;
             SynchronizationContext.SetSynchronizationContext(this);
             T result = default(T);
             try
             {
                 var runningTask = asyncCallback();
-                // The queue is never reset, so each instance can run only one callback; a second
-                // call finds it already completed.
                 runningTask.ContinueWith((_) => queue.CompleteAdding(), TaskScheduler.Default);
 
                 KeyValuePair<SendOrPostCallback, object> item;
@@ -91,7 +92,7 @@ namespace Cyvator.qdex.Core.Common.Classes
         /// <summary>
         /// Unbounded, so Post never blocks the posting thread.
         /// </summary>
-        private readonly BlockingCollection<KeyValuePair<SendOrPostCallback, object>> queue =
+        private BlockingCollection<KeyValuePair<SendOrPostCallback, object>> queue =
             new BlockingCollection<KeyValuePair<SendOrPostCallback, object>>();
     }
 }
