@@ -1,6 +1,8 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Threading.Tasks;
 using Cyvator.qdex.Core;
 using Cyvator.qdex.Core.Models;
 using Cyvator.qdex.Core.State;
@@ -134,6 +136,46 @@ namespace Cyvatorqdex.Tests
             }
         }
 
+        [Fact]
+        public void SecondWebImageOfATextKeepsItsOwnPlaceAndFormatting()
+        {
+            // Two inline images from web addresses; only the second may be inspected.
+            var url = "http://127.0.0.1:" + QTestApp.FreeLoopbackPort() + "/";
+            var listener = new HttpListener();
+            listener.Prefixes.Add(url);
+            listener.Start();
+            var modules = CopyModulesWithOne("Two Web Images", "<title>Web images</title><p>A plain <image src=\"" + url + "first.png\"/> and an inspectable <image src=\"" + url + "second.png\" inspect=\"true\"/> image.</p>");
+            var image = File.ReadAllBytes(Path.Combine(modules, "first-order-response", "cover.png"));
+            Task.Run(async () =>
+            {
+                while (listener.IsListening)
+                {
+                    var context = await listener.GetContextAsync();
+                    context.Response.ContentType = "image/png";
+                    await context.Response.OutputStream.WriteAsync(image, 0, image.Length);
+                    context.Response.Close();
+                }
+            });
+            using (var host = HostSession.Start("--modules", modules))
+            try
+            {
+                host.WaitAndTap("Two Web Images");
+                // Once downloaded, the second image is a link of its own, which opens its picture.
+                var screen = host.Send("wait _");
+                Assert.DoesNotContain("is not shown", screen);
+                Assert.Contains("QSpannableTextView \"A plain _ and an inspectable _ image.\" links \"_\"\n", screen.Replace("\r", string.Empty));
+                screen = host.Send("tap _");
+                Assert.Contains("activity QModalActivity", screen);
+                Assert.Matches(@"WebView page \S+/Images/", screen);
+            }
+            finally
+            {
+                output.WriteLine(host.Transcript);
+                listener.Stop();
+                Directory.Delete(modules, true);
+            }
+        }
+
         private static IQModel Find(string reference)
         {
             return ((IQModel)QContext.CurrentDocument.Model).GetReferencedModel(new QSourceContext(), reference);
@@ -145,14 +187,23 @@ namespace Cyvatorqdex.Tests
         /// </summary>
         private static string CopyModulesWithBrokenOne()
         {
+            return CopyModulesWithOne("A Broken Module", "<title>Oops</title><p>An <b>unclosed element.</p>");
+        }
+
+        /// <summary>
+        /// The server's modules with one more, titled title, whose one section holds section. Its id
+        /// is new to this run, so the phone has not downloaded it before.
+        /// </summary>
+        private static string CopyModulesWithOne(string title, string section)
+        {
             var copy = HostSession.CopyServerModules();
             var source = Path.Combine(copy, "first-order-response");
-            var broken = Directory.CreateDirectory(Path.Combine(copy, "broken-module")).FullName;
-            File.WriteAllText(Path.Combine(broken, "module.json"), File.ReadAllText(Path.Combine(source, "module.json"))
+            var module = Directory.CreateDirectory(Path.Combine(copy, Guid.NewGuid().ToString("N"))).FullName;
+            File.WriteAllText(Path.Combine(module, "module.json"), File.ReadAllText(Path.Combine(source, "module.json"))
                 .Replace("295e2c4c-0a21-4d68-9946-1e0433e28cce", Guid.NewGuid().ToString())
-                .Replace("A First-Order System", "A Broken Module"));
-            File.WriteAllText(Path.Combine(broken, "document.xml"),
-                "<document><metadata><title>A Broken Module</title><creator>Ada Author</creator><abstract>A module with a mistake.</abstract></metadata><section><title>Oops</title><p>An <b>unclosed element.</p></section></document>");
+                .Replace("A First-Order System", title));
+            File.WriteAllText(Path.Combine(module, "document.xml"),
+                "<document><metadata><title>" + title + "</title><creator>Ada Author</creator><abstract>A module of one section, written by the test that reads it, with just what the test needs the reader to show on its page.</abstract></metadata><section>" + section + "</section></document>");
             return copy;
         }
     }

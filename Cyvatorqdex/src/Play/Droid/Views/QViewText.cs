@@ -562,34 +562,30 @@ namespace Cyvator.qdex.Play.Droid.Views
                         imageClient = QContext.Container.Resolve<IQImageClient>();
                     }
 
-                    if(imageClientCompletionHandler == null)
+                    // A handler is built for each image, so its download is placed at this
+                    // image's start and end, with its own formatting and scale.
+                    imageClientCompletionHandler = (imageSource, response) =>
                     {
-                        // The handler is built once and then reused. It captures the start, end
-                        // and formatting of the first image span that created it, so later
-                        // downloads are placed with those values.
-                        imageClientCompletionHandler = (imageSource, response) =>
+                        QAndroidContext.CurrentContext.RunOnUiThread(() =>
                         {
-                            QAndroidContext.CurrentContext.RunOnUiThread(() =>
+                            if (textView != null && textView.Handle != IntPtr.Zero)
                             {
-                                if (textView != null && textView.Handle != IntPtr.Zero)
+                                string img = response.Value;
+
+                                if (response.Error != null)
                                 {
-                                    string img = response.Value;
-
-                                    if (response.Error != null)
-                                    {
-                                        img = QViewImageBase.IMAGE_NOT_AVAILABLE_DEFAULT_IMAGE;
-                                        // The fallback image is sized to the text line instead of
-                                        // using the requested scale.
-                                        scalingFactor = 0;
-                                    }
-
-                                    // Images that failed to load cannot be inspected.
-                                    CreateAndSetImageAttachment(img, scalingFactor, baselineOffset, fontSize, textView, start, end, ((formatting.Styles & QFormattingStyle.Inspectable) != QFormattingStyle.None && response.Error == null));
-                                    textView.CommitSpans();
+                                    img = QViewImageBase.IMAGE_NOT_AVAILABLE_DEFAULT_IMAGE;
+                                    // The fallback image is sized to the text line instead of
+                                    // using the requested scale.
+                                    scalingFactor = 0;
                                 }
-                            });
-                        };
-                    }
+
+                                // Images that failed to load cannot be inspected.
+                                CreateAndSetImageAttachment(img, scalingFactor, baselineOffset, fontSize, textView, start, end, ((formatting.Styles & QFormattingStyle.Inspectable) != QFormattingStyle.None && response.Error == null));
+                                textView.CommitSpans();
+                            }
+                        });
+                    };
 
                     CreateAndSetImageAttachment(QViewImageBase.IMAGE_PLACEHOLDER_DEFAULT_IMAGE, 0, baselineOffset, fontSize, textView, start, end);
                     imageClient.GetImageCacheForImageSource(imgSrc, imageClientCompletionHandler);
