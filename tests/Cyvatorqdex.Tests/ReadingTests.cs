@@ -176,6 +176,27 @@ namespace Cyvatorqdex.Tests
             }
         }
 
+        [Fact]
+        public void ImageOfTheAppsResourcesOpensInTheModal()
+        {
+            // A resource: image is the app's drawable of that name, which a page finds in android_res.
+            var modules = CopyModulesWithOne("A Resource Image", "<title>Resource image</title><image src=\"resource:///Image_loading.png\" inspect=\"true\"/>");
+            using (var host = HostSession.Start("--modules", modules))
+            try
+            {
+                host.WaitAndTap("A Resource Image");
+                host.Send("wait QImageView");
+                var screen = host.Send("tap QImageView");
+                Assert.Contains("activity QModalActivity", screen);
+                Assert.Contains("WebView page file:///android_res/drawable/", screen);
+            }
+            finally
+            {
+                output.WriteLine(host.Transcript);
+                Directory.Delete(modules, true);
+            }
+        }
+
         private static IQModel Find(string reference)
         {
             return ((IQModel)QContext.CurrentDocument.Model).GetReferencedModel(new QSourceContext(), reference);

@@ -45,11 +45,12 @@ namespace Cyvator.qdex.Play.Droid.Views
 			string fileName = System.IO.Path.GetFileName(imageName);
 			string baseUrl;
 
-			// For resource: names, both values are emptied, so the page refers to no file.
+			// A resource: name is the app's drawable of that file name, found by its lower-case
+			// name as QImageView finds it; a page reaches the drawables under android_res.
 			if (imageName.StartsWith(RESOURCE_SCHEME))
 			{
-				baseUrl = "";
-				fileName = "";
+				baseUrl = "file:///android_res/drawable/";
+				fileName = fileName.ToLower();
 			}
 			else
 			{
