@@ -32,7 +32,6 @@ namespace Cyvator.qdex.Play.Droid.Views
         private QSpannableTextView textView;
 
         private IQImageClient imageClient;
-        private Action<string, IQImageClientResponse<string>> imageClientCompletionHandler;
 
         /// <summary>
         /// Opens the tapped inline image in a modal and records an inspect-image analytics event
@@ -564,7 +563,7 @@ namespace Cyvator.qdex.Play.Droid.Views
 
                     // A handler is built for each image, so its download is placed at this
                     // image's start and end, with its own formatting and scale.
-                    imageClientCompletionHandler = (imageSource, response) =>
+                    Action<string, IQImageClientResponse<string>> imageClientCompletionHandler = (imageSource, response) =>
                     {
                         QAndroidContext.CurrentContext.RunOnUiThread(() =>
                         {
