@@ -5,6 +5,13 @@ using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Net.Http.Headers;
+using System.Threading.Tasks;
+using Android.Host;
+using Android.Support.V7.App;
+using Android.Widget;
+using Cyvator.qdex.Core;
+using Cyvator.qdex.Core.Account;
+using Cyvator.qdex.Play.Droid.Activities;
 using Newtonsoft.Json.Linq;
 using Xunit;
 using Xunit.Abstractions;
@@ -144,6 +151,32 @@ namespace Cyvatorqdex.Tests
                 {
                     output.WriteLine(host.Transcript);
                 }
+            }
+        }
+
+        [Fact]
+        public async Task ManageProfileKeepsTheTypedNameWhenTheUserComesBackFromAnotherApp()
+        {
+            using (var server = QdexServerProcess.Start())
+            {
+                QTestApp.Start(server);
+                Assert.True(await QContext.AccountManager.Login(AccountTests.PasswordLogin("author@company.example", "author-password")));
+                Device.Start(typeof(QAccountDetailsActivity));
+                var email = (TextView)Device.FindViews("account_details_update_name_email_text_view").Single();
+                var firstName = (EditText)Device.FindViews("account_details_update_name_first_name_edit_text_view").Single();
+                Assert.True(QTestApp.RunUiLoopUntil(() => email.Text == "author@company.example"));
+                Device.TypeText(firstName, "Edited");
+
+                // Another app comes to the front, and the user comes back to the screen, whose
+                // stored names answer on the loopback well within two seconds.
+                Device.Start(typeof(AppCompatActivity)).Finish();
+                for (var until = DateTime.UtcNow.AddSeconds(2); DateTime.UtcNow < until; Device.WaitForUiWork(TimeSpan.FromMilliseconds(50)))
+                {
+                    Device.RunUiLoop();
+                }
+                Assert.IsType<QAccountDetailsActivity>(Device.CurrentActivity);
+                Assert.Equal("Edited", firstName.Text);
+                await QContext.AccountManager.Logout(QLogoutOption.CurrentSession, false);
             }
         }
 

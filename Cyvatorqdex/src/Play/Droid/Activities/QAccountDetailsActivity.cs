@@ -469,16 +469,18 @@ namespace Cyvator.qdex.Play.Droid.Activities
 
                 var account = await QContext.AccountManager.GetAccountDetails();
 
-                if (account != null)
+                // A start after the user has edited the names, such as a return from another app,
+                // keeps the edits rather than the stored values.
+                if (account != null && IsModified == false)
                 {
                     emailTextView.Text = account.Email;
                     // The text is filled before the listeners are attached, so loading the account
                     // does not mark the page as modified.
                     firstNameEditTextView.Text = account.FirstName;
                     lastNameEditTextView.Text = account.LastName;
-                    // Runs on every start with an account, so a stop and start without the view
-                    // being destroyed attaches the handler a second time; it only sets a flag, so
-                    // the result is the same.
+                    // Runs on every start with an account and no edits, so a stop and start
+                    // without the view being destroyed attaches the handler a second time; it only
+                    // sets a flag, so the result is the same.
                     AddEvents();
                 }
 
