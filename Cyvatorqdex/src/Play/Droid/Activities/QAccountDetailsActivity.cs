@@ -377,6 +377,17 @@ namespace Cyvator.qdex.Play.Droid.Activities
                 return fragment;
             }
 
+            /// <summary>
+            /// Keeps the page's fragment, including one that the fragment manager restored after the
+            /// activity was recreated, which it attaches without calling GetItem.
+            /// </summary>
+            public override Java.Lang.Object InstantiateItem(ViewGroup container, int position)
+            {
+                var fragment = base.InstantiateItem(container, position);
+                this.fragments[position] = (Fragment)fragment;
+                return fragment;
+            }
+
             public override void DestroyItem(View container, int position, Java.Lang.Object objectValue)
             {
                 base.DestroyItem(container, position, objectValue);
